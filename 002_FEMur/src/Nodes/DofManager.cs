@@ -1,0 +1,9 @@
+/*
+ * Declares an empty internal class with no members.
+ */
+namespace FEMur.Nodes
+{
+    internal class DofManager
+    {
+    }
+}
