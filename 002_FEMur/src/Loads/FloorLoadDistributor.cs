@@ -687,7 +687,7 @@ internal static class FloorLoadDistributor
             zeroMoment,
             offsetStart,
             offsetEnd,
-            absolute: false)
+            local: false)
         { LoadCase = floorLoad.LoadCase });
     }
 

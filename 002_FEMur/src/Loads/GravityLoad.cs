@@ -212,7 +212,7 @@ namespace FEMur.Loads
             var localTorque = new Vector3(0, 0, 0);
 
             // Create and return element load
-            return new ElementLoad(element.Id, localForce, localTorque, isGlobalCoordinate: true);
+            return new ElementLoad(element.Id, localForce, localTorque, local: true);
         }
 
         public override string ToString()
