@@ -15,7 +15,6 @@ using FEMur.Elements.Shell;
 using FEMur.Loads;
 using FEMur.Models;
 using FEMur.Solver;
-using FEMur.Supports;
 
 namespace FEMur.Common
 {

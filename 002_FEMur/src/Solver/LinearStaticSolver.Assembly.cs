@@ -151,12 +151,17 @@ namespace FEMur.Solver
             if (model == null) throw new ArgumentNullException(nameof(model));
             foreach (var element in model.Elements.OfType<StatusTrussElementBase>())
                 element.ResetStatus();
-            if (model.SurfaceSprings == null) return;
+            if (model.SurfaceSprings == null || model.SurfaceSprings.Count == 0) return;
+            var shellNodeCount = new Dictionary<int, int>();
+            foreach (var shell in model.Elements.OfType<ShellElement>())
+            {
+                if (!shellNodeCount.ContainsKey(shell.Id))
+                    shellNodeCount[shell.Id] = shell.NodeIds?.Count ?? 0;
+            }
             foreach (var spring in model.SurfaceSprings)
             {
                 if (spring == null) continue;
-                var host = model.Elements.FirstOrDefault(e => e is ShellElement && e.Id == spring.ElementId);
-                spring.ResetActiveState(host?.NodeIds?.Count ?? 0);
+                spring.ResetActiveState(shellNodeCount.TryGetValue(spring.ElementId, out int count) ? count : 0);
             }
         }
 
