@@ -16,8 +16,15 @@ namespace FEMur.Export
     /// </summary>
     internal static class MgtFormat
     {
-        /// <summary>Formats <paramref name="value"/> so that parsing it gives the same double.</summary>
-        internal static string Num(double value) => value.ToString("R", CultureInfo.InvariantCulture);
+        /// <summary>
+        /// Formats <paramref name="value"/> so that parsing it gives the same double: with 15
+        /// significant digits when they suffice, else with all that are needed.
+        /// </summary>
+        internal static string Num(double value)
+        {
+            string text = value.ToString("G15", CultureInfo.InvariantCulture);
+            return double.Parse(text, CultureInfo.InvariantCulture) == value ? text : value.ToString("R", CultureInfo.InvariantCulture);
+        }
 
         /// <summary>Parses a numeric field; an empty field is 0.</summary>
         /// <exception cref="FormatException">The field is not a number.</exception>

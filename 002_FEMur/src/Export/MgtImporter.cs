@@ -705,9 +705,11 @@ namespace FEMur.Export
         private ElementBase BuildElement(ElementRecord r)
         {
             string label = $"Element {r.Id} ({r.Type})";
-            string problem = r.Nodes.Count < 2 || r.Nodes.Any(n => !_nodesById.ContainsKey(n)) ? "one of its nodes is not defined"
+            bool plate = r.Type == "PLATE";
+            string problem = r.Nodes.Count < (plate ? 3 : 2) ? "it has too few nodes"
+                : r.Nodes.Any(n => !_nodesById.ContainsKey(n)) ? "one of its nodes is not defined"
                 : !_materials.ContainsKey(r.Material) ? $"its material {r.Material} was not read"
-                : r.Type == "PLATE" ? (_thicknesses.ContainsKey(r.Property) && r.Nodes.Count >= 3 ? null : $"its thickness {r.Property} was not read")
+                : plate ? (_thicknesses.ContainsKey(r.Property) ? null : $"its thickness {r.Property} was not read")
                 : !_sections.ContainsKey(r.Property) ? $"its section {r.Property} was not read"
                 : null;
             if (problem != null)
@@ -717,7 +719,7 @@ namespace FEMur.Export
             }
 
             Material material = _materials[r.Material];
-            if (r.Type == "PLATE") return ShellElement.FromNodeIds(r.Nodes, material, _thicknesses[r.Property], id: r.Id);
+            if (plate) return ShellElement.FromNodeIds(r.Nodes, material, _thicknesses[r.Property], id: r.Id);
 
             CrossSection_Beam section = _sections[r.Property];
             if (r.Type is "TENSTR" or "COMPTR" && r.SubType > 1)
