@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel;
-using FEMur.Sections;
 using FEMurGH.Goo;
 using FEMurGH.Properties;
 

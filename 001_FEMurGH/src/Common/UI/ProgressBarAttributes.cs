@@ -105,7 +105,7 @@ namespace FEMurGH.Common.UI
 
         private static void RenderFill (Graphics graphics, IProgressBarOwner owner, RectangleF trackPath)
         {
-            double progress = owner.ProgressState == GH_ProgressState.Indeterminate ? 0 : owner.ProgressValue;
+            double progress = owner.ProgressState == ProgressBarState.Idle ? 0 : owner.ProgressValue;
 
             if (progress <= 0) return;
 

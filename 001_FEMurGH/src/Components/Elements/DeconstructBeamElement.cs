@@ -53,7 +53,7 @@ public class DeconstructBeamElement : GH_Component
         }
 
         // Verify it's a BeamElement
-        if (elementBase is not BeamElement beamElement)
+        if (elementBase is not FEMur.Elements.BeamElement beamElement)
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Input is not a BeamElement. Got: {elementBase.GetType().Name}");
             return;

@@ -53,7 +53,7 @@ public class DeconstructTrussElement : GH_Component
         }
 
         // Verify it's a TrussElement
-        if (elementBase is not TrussElement trussElement)
+        if (elementBase is not FEMur.Elements.TrussElement trussElement)
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Input is not a TrussElement. Got: {elementBase.GetType().Name}");
             return;

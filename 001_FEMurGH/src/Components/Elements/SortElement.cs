@@ -45,17 +45,17 @@ public class SortElement : GH_Component
             return;
         }
 
-        var beamElements = new List<BeamElement>();
-        var trussElements = new List<TrussElement>();
+        var beamElements = new List<FEMur.Elements.BeamElement>();
+        var trussElements = new List<FEMur.Elements.TrussElement>();
         var shellElements = new List<FEMur.Elements.ShellElement>();
 
         foreach (var element in inputElements)
         {
-            if (element is BeamElement beamElement)
+            if (element is FEMur.Elements.BeamElement beamElement)
             {
                 beamElements.Add(beamElement);
             }
-            else if (element is TrussElement trussElement)
+            else if (element is FEMur.Elements.TrussElement trussElement)
             {
                 trussElements.Add(trussElement);
             }

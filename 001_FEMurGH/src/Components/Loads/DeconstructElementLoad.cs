@@ -40,7 +40,7 @@ namespace FEMurGH.Components.Loads
                 return;
             }
             
-            ElementLoad elementLoad = load as ElementLoad;
+            FEMur.Loads.ElementLoad elementLoad = load as FEMur.Loads.ElementLoad;
             if (elementLoad == null)
             {
                 string inputType = load.GetType().Name;

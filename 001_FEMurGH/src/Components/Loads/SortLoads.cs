@@ -99,16 +99,16 @@ namespace FEMurGH.Components.Loads
                 // and PointDisplacement are tested before PointLoad.
                 switch (load)
                 {
-                    case NodalMass:
+                    case FEMur.Loads.NodalMass:
                         nodalMasses.Add(ghLoad);
                         break;
-                    case PointDisplacement:
+                    case FEMur.Loads.PointDisplacement:
                         pointDisplacements.Add(ghLoad);
                         break;
-                    case PointLoad:
+                    case FEMur.Loads.PointLoad:
                         pointLoads.Add(ghLoad);
                         break;
-                    case ElementLoad eload:
+                    case FEMur.Loads.ElementLoad eload:
                         // A trapezoidal element load (differing start/end intensity or offsets) is a separate category
                         // from a uniform element load.
                         bool isUniform = eload.OffsetStart == 0
@@ -131,13 +131,13 @@ namespace FEMurGH.Components.Loads
                             trapezoidalLoads.Add(ghLoad);
                         }
                         break;
-                    case GravityLoad:
+                    case FEMur.Loads.GravityLoad:
                         gravityLoads.Add(ghLoad);
                         break;
-                    case BodyForce:
+                    case FEMur.Loads.BodyForce:
                         bodyForces.Add(ghLoad);
                         break;
-                    case LoadToMass:
+                    case FEMur.Loads.LoadToMass:
                         loadToMass.Add(ghLoad);
                         break;
                     // The name is fully qualified because the SurfaceLoad component class in this

@@ -70,7 +70,7 @@ namespace FEMurGH.Components.Loads
             DA.GetData(5, ref getLocal);
             DA.GetData(6, ref loadCaseInput);
 
-            var loads = new List<ElementLoad>();
+            var loads = new List<FEMur.Loads.ElementLoad>();
 
             int elementCount = elementsOrIds.Count;
             int qsCount = qsInputs.Count;
@@ -95,18 +95,18 @@ namespace FEMurGH.Components.Loads
                 FEMur.Geometry.Vector3 moment4Dm = msVector.ToFEMurVector3();
                 FEMur.Geometry.Vector3 moment4Dq = meVector.ToFEMurVector3();
 
-                ElementLoad load = null;
+                FEMur.Loads.ElementLoad load = null;
 
                 // 優先度順処理（値の型や実オブジェクトのキャスト優先）
                 // 1. GH_Element型
                 if (input is GH_Element ghElement && ghElement.Value is LineElement lineElement)
                 {
-                    load = new ElementLoad(lineElement, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                    load = new FEMur.Loads.ElementLoad(lineElement, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
                 }
                 // 2. LineElement型
                 else if (input is LineElement directElement)
                 {
-                    load = new ElementLoad(directElement, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                    load = new FEMur.Loads.ElementLoad(directElement, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
                 }
                 // 3. ElementBase型 (基底クラス対応)
                 else if (input is ElementBase elementBase)
@@ -114,7 +114,7 @@ namespace FEMurGH.Components.Loads
                     // LineElementのみサポート（分布荷重はLineElementにしか作用できない）
                     if (elementBase is LineElement)
                     {
-                        load = new ElementLoad(elementBase, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                        load = new FEMur.Loads.ElementLoad(elementBase, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
                     }
                     else
                     {
@@ -131,7 +131,7 @@ namespace FEMurGH.Components.Loads
                     {
                         if (int.TryParse(ghStr.Value, out elementId))
                         {
-                            load = new ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                            load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
                         }
                         else
                         {
@@ -143,7 +143,7 @@ namespace FEMurGH.Components.Loads
                     else if (input is GH_Integer ghInt)
                     {
                         elementId = ghInt.Value;
-                        load = new ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                        load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
                     }
                     // 整数値のdouble型（Grasshopper Number対応）
                     else if (input is GH_Number ghNum)
@@ -151,7 +151,7 @@ namespace FEMurGH.Components.Loads
                         if (Math.Abs(ghNum.Value - Math.Round(ghNum.Value)) < 1e-10)
                         {
                             elementId = (int)Math.Round(ghNum.Value);
-                            load = new ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                            load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
                         }
                         else
                         {
@@ -163,7 +163,7 @@ namespace FEMurGH.Components.Loads
                     else if (input is int intElementId)
                     {
                         elementId = intElementId;
-                        load = new ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                        load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
                     }
                     // 整数値のdouble型
                     else if (input is double doubleElementId)
@@ -171,7 +171,7 @@ namespace FEMurGH.Components.Loads
                         if (Math.Abs(doubleElementId - Math.Round(doubleElementId)) < 1e-10)
                         {
                             elementId = (int)Math.Round(doubleElementId);
-                            load = new ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                            load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
                         }
                         else
                         {

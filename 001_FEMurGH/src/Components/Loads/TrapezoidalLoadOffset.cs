@@ -100,7 +100,7 @@ namespace FEMurGH.Components.Loads
             DA.GetData(7, ref local);
             DA.GetData(8, ref loadCase);
 
-            var loads = new List<ElementLoad>();
+            var loads = new List<FEMur.Loads.ElementLoad>();
 
             int maxCount = new[] { inputElements.Count, qSList.Count, qEList.Count, mSList.Count, mEList.Count, oSList.Count, oEList.Count }.Max();
 
@@ -126,7 +126,7 @@ namespace FEMurGH.Components.Loads
                     continue;
                 }
 
-                ElementLoad elementLoad;
+                FEMur.Loads.ElementLoad elementLoad;
 
                 if (kind == TargetKind.Element)
                 {
@@ -147,7 +147,7 @@ namespace FEMurGH.Components.Loads
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Input[{i}]: a+b=L (triangle) with qStart != qEnd causes a discontinuity at the peak.");
                     }
 
-                    var load = new ElementLoad(lineElement, qS, qE, mS, mE, oS, oE, local)
+                    var load = new FEMur.Loads.ElementLoad(lineElement, qS, qE, mS, mE, oS, oE, local)
                     {
                         LoadCase = loadCase
                     };
@@ -155,7 +155,7 @@ namespace FEMurGH.Components.Loads
                 }
                 else
                 {
-                    var load = new ElementLoad(elementId, qS, qE, mS, mE, oS, oE, local)
+                    var load = new FEMur.Loads.ElementLoad(elementId, qS, qE, mS, mE, oS, oE, local)
                     {
                         LoadCase = loadCase
                     };

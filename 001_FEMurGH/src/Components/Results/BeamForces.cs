@@ -156,7 +156,7 @@ namespace FEMurGH.Components.Results
                 if (stress != null && elementById.TryGetValue(elementId, out var element))
                 {
                     var sectionForces = ElementStressCalculator.CalcSectionForces(
-                        stress, element, loadsToUse, model.Nodes, numPoints: 2);
+                        stress, element, loadsToUse, model.Nodes, divisions: 2);
 
                     forcesI.Add(new Vector3d(sectionForces[0].Fx, sectionForces[0].Fy, sectionForces[0].Fz));
                     momentsI.Add(new Vector3d(sectionForces[0].Mx, sectionForces[0].My, sectionForces[0].Mz));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using FEMur.Enums;
 using FEMur.Geometry;
 using FEMur.Models;
 using FEMur.Nodes;
@@ -97,8 +96,8 @@ namespace FEMurGH.Components.Results
             _animation = new AnimationDriver(
                 this,
                 getSpeed: () => AnimationSpeed,
-                advance: AdvanceAnimation,
-                isDisplayTabExpanded: () => IsDisplaySettingsTabExpanded);
+                onTick: AdvanceAnimation,
+                refreshCanvasOnTick: () => IsDisplaySettingsTabExpanded);
         }
 
         public override void CreateAttributes()
@@ -428,7 +427,7 @@ namespace FEMurGH.Components.Results
             base.DocumentContextChanged(document, context);
         }
 
-        public void RefreshPreviewOnly() => AnimationDriver.RefreshPreview(this, redraw: true);
+        public void RefreshPreviewOnly() => AnimationDriver.RefreshPreview(this, refreshCanvas: true);
 
         public override BoundingBox ClippingBox
         {

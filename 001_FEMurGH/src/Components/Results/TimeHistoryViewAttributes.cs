@@ -162,7 +162,7 @@ namespace FEMurGH.Components.Results
                 totalHeight += SECTION_GAP + LEGEND_SETTINGS_CONTENT_HEIGHT;
             totalHeight += BOTTOM_PADDING;
 
-            bounds.Height += totalHeight;
+            bounds.Height += (int)totalHeight;
             Bounds = bounds;
 
             float left = bounds.Left + COMPONENT_MARGIN_HORIZONTAL;

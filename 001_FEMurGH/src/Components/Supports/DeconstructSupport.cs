@@ -47,7 +47,7 @@ namespace FEMurGH.Components.Supports
             }
 
             // Only nodal supports are handled; these outputs describe a single-node DOF set.
-            if (!(supportBase is Support support))
+            if (!(supportBase is FEMur.Supports.Support support))
             {
                 // Other support kinds, such as surface springs, only raise a warning, and all
                 // outputs are left empty.

@@ -206,11 +206,11 @@ namespace FEMurGH.Components.Supports
                 // order of the accepted inputs.
                 if (pos is Point3 point)
                 {
-                    supports.Add(Support.AtPoint(point, condition_temp, stiffness_temp));
+                    supports.Add(FEMur.Supports.Support.AtPoint(point, condition_temp, stiffness_temp));
                 }
                 else if (pos is int nodeId)
                 {
-                    supports.Add(Support.AtNode(nodeId, condition_temp, stiffness_temp));
+                    supports.Add(FEMur.Supports.Support.AtNode(nodeId, condition_temp, stiffness_temp));
                 }
             }
 

@@ -1,0 +1,124 @@
+/*
+ * Stand-in for the host (GH_IO): an in-memory archive. A GH_Chunk holds named items (each optionally
+ * indexed, as arrays are written) and child chunks, and is both the writer and the reader, so what is
+ * written reads back unchanged. GH_Archive holds a root chunk and writes/reads whole objects into named
+ * top-level chunks, the way a document is saved and reopened. Reading an absent item throws, as reading a
+ * key that was never written is a fault; ItemExists and TryGetString are the tolerant calls.
+ */
+using System;
+using System.Collections.Generic;
+
+namespace GH_IO.Serialization
+{
+    /// <summary>One chunk of an archive: typed items and child chunks.</summary>
+    public class GH_Chunk : GH_IWriter, GH_IReader
+    {
+        private readonly Dictionary<(string Name, int Index), object> _items = new Dictionary<(string, int), object>();
+        private readonly List<GH_Chunk> _chunks = new List<GH_Chunk>();
+
+        /// <summary>Creates an empty chunk.</summary>
+        public GH_Chunk(string name) { Name = name; }
+
+        /// <inheritdoc/>
+        public string Name { get; }
+
+        /// <summary>Number of items stored in this chunk (child chunks not counted).</summary>
+        public int ItemCount => _items.Count;
+
+        /// <summary>The child chunks in the order they were created.</summary>
+        public IReadOnlyList<GH_Chunk> Chunks => _chunks;
+
+        /// <inheritdoc/>
+        public GH_IWriter CreateChunk(string name)
+        {
+            var chunk = new GH_Chunk(name);
+            _chunks.Add(chunk);
+            return chunk;
+        }
+
+        /// <inheritdoc/>
+        public GH_IReader FindChunk(string name) => _chunks.Find(c => c.Name == name);
+
+        /// <inheritdoc/>
+        public bool ItemExists(string itemName) => _items.ContainsKey((itemName, -1));
+
+        /// <inheritdoc/>
+        public void SetBoolean(string itemName, bool itemValue) => _items[(itemName, -1)] = itemValue;
+        /// <inheritdoc/>
+        public void SetBoolean(string itemName, int itemIndex, bool itemValue) => _items[(itemName, itemIndex)] = itemValue;
+        /// <inheritdoc/>
+        public void SetInt32(string itemName, int itemValue) => _items[(itemName, -1)] = itemValue;
+        /// <inheritdoc/>
+        public void SetInt32(string itemName, int itemIndex, int itemValue) => _items[(itemName, itemIndex)] = itemValue;
+        /// <inheritdoc/>
+        public void SetDouble(string itemName, double itemValue) => _items[(itemName, -1)] = itemValue;
+        /// <inheritdoc/>
+        public void SetDouble(string itemName, int itemIndex, double itemValue) => _items[(itemName, itemIndex)] = itemValue;
+        /// <inheritdoc/>
+        public void SetString(string itemName, string itemValue) => _items[(itemName, -1)] = itemValue;
+        /// <inheritdoc/>
+        public void SetString(string itemName, int itemIndex, string itemValue) => _items[(itemName, itemIndex)] = itemValue;
+
+        /// <inheritdoc/>
+        public bool GetBoolean(string itemName) => Get<bool>(itemName, -1);
+        /// <inheritdoc/>
+        public bool GetBoolean(string itemName, int itemIndex) => Get<bool>(itemName, itemIndex);
+        /// <inheritdoc/>
+        public int GetInt32(string itemName) => Get<int>(itemName, -1);
+        /// <inheritdoc/>
+        public int GetInt32(string itemName, int itemIndex) => Get<int>(itemName, itemIndex);
+        /// <inheritdoc/>
+        public double GetDouble(string itemName) => Get<double>(itemName, -1);
+        /// <inheritdoc/>
+        public double GetDouble(string itemName, int itemIndex) => Get<double>(itemName, itemIndex);
+        /// <inheritdoc/>
+        public string GetString(string itemName) => Get<string>(itemName, -1);
+        /// <inheritdoc/>
+        public string GetString(string itemName, int itemIndex) => Get<string>(itemName, itemIndex);
+
+        /// <inheritdoc/>
+        public bool TryGetString(string itemName, ref string value)
+        {
+            if (!_items.TryGetValue((itemName, -1), out object stored) || !(stored is string s)) return false;
+            value = s;
+            return true;
+        }
+
+        /// <summary>The stored item; an absent item or one of another type throws.</summary>
+        private T Get<T>(string itemName, int itemIndex)
+        {
+            string label = itemIndex < 0 ? itemName : itemName + "(" + itemIndex + ")";
+            if (!_items.TryGetValue((itemName, itemIndex), out object stored))
+                throw new KeyNotFoundException("Item '" + label + "' does not exist in chunk '" + Name + "'.");
+            if (stored is T value) return value;
+            if (stored == null && default(T) == null) return default;
+            throw new InvalidCastException("Item '" + label + "' in chunk '" + Name + "' is a " +
+                stored.GetType().Name + ", not a " + typeof(T).Name + ".");
+        }
+    }
+
+    /// <summary>An archive: a root chunk whose top-level chunks hold whole objects.</summary>
+    public class GH_Archive
+    {
+        private GH_Chunk _root = new GH_Chunk("Archive");
+
+        /// <summary>The root chunk.</summary>
+        public GH_Chunk GetRootNode => _root;
+
+        /// <summary>Starts a new, empty archive.</summary>
+        public void Clear() => _root = new GH_Chunk("Archive");
+
+        /// <summary>Adds a top-level chunk and returns it for writing.</summary>
+        public GH_IWriter CreateTopLevelNode(string name) => _root.CreateChunk(name);
+
+        /// <summary>Writes <paramref name="obj"/> into a new top-level chunk called <paramref name="name"/>.</summary>
+        public bool AppendObject(GH_ISerializable obj, string name) => obj.Write(CreateTopLevelNode(name));
+
+        /// <summary>Reads <paramref name="obj"/> back from the top-level chunk called <paramref name="name"/>; false when absent.</summary>
+        public bool ExtractObject(GH_ISerializable obj, string name)
+        {
+            GH_IReader chunk = _root.FindChunk(name);
+            return chunk != null && obj.Read(chunk);
+        }
+    }
+}
