@@ -104,7 +104,8 @@ namespace FEMurGH.Components.Models
                 SplitElementsAtNodes = settings.SplitElementsAtNodes,
                 SplitElementsAtIntersections = settings.SplitElementsAtIntersections,
             };
-            List<Func<Point3, bool>> diaphragms = (settings.RigidDiaphragms ?? new List<RigidDiaphragmSetting>())
+            // A setting made without a surface (its parameterless constructor) is left out.
+            List<Func<Point3, bool>> diaphragms = settings.RigidDiaphragms
                 .Where(d => d?.Surface != null)
                 .Select(DiaphragmSelector)
                 .ToList();
@@ -202,6 +203,8 @@ namespace FEMurGH.Components.Models
                 Label = label,
             });
         }
+
+        public override bool IsPreviewCapable => true;
 
         public override BoundingBox ClippingBox
         {
