@@ -51,15 +51,16 @@ namespace FEMurGH.Components.Loads
             // Extract ElementID
             int elementID = elementLoad.ElementId;
             
-            // Use start load values (for uniform loads, these are the same as end loads)
-            FEMur.Geometry.Vector3 qVector = elementLoad.QLocalStart;
+            // Use start load values (for uniform loads, these are the same as end loads), from the
+            // frame that Local names: a global load leaves its local set zero until assembly.
+            FEMur.Geometry.Vector3 qVector = elementLoad.Local ? elementLoad.QLocalStart : elementLoad.QGlobalStart;
             
             // Convert FEMur Vector3 to Rhino Vector3d
             Rhino.Geometry.Vector3d qLoad = new Rhino.Geometry.Vector3d(
                 qVector.X, qVector.Y, qVector.Z);
             
             // Use start moment values
-            FEMur.Geometry.Vector3 mVector = elementLoad.MLocalStart;
+            FEMur.Geometry.Vector3 mVector = elementLoad.Local ? elementLoad.MLocalStart : elementLoad.MGlobalStart;
             
             // Convert FEMur Vector3 to Rhino Vector3d
             Rhino.Geometry.Vector3d moment = new Rhino.Geometry.Vector3d(

@@ -85,10 +85,12 @@ public class DeconstructTrapezoidalLoad : GH_Component
 
         // --- 1. Prepare outputs ---
         var elementId = trapLoad.ElementId;
-        var qs = trapLoad.QLocalStart;
-        var qe = trapLoad.QLocalEnd;
-        var ms = trapLoad.MLocalStart;
-        var me = trapLoad.MLocalEnd;
+        // Values of the frame that Local names: a global load leaves its local set zero until assembly.
+        bool local = trapLoad.Local;
+        var qs = local ? trapLoad.QLocalStart : trapLoad.QGlobalStart;
+        var qe = local ? trapLoad.QLocalEnd : trapLoad.QGlobalEnd;
+        var ms = local ? trapLoad.MLocalStart : trapLoad.MGlobalStart;
+        var me = local ? trapLoad.MLocalEnd : trapLoad.MGlobalEnd;
 
         var loadStart = new Vector3d(qs.X, qs.Y, qs.Z);
         var loadEnd = new Vector3d(qe.X, qe.Y, qe.Z);
