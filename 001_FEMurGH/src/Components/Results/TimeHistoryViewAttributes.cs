@@ -154,10 +154,10 @@ namespace FEMurGH.Components.Results
             totalHeight += TAB_HEIGHT;
             if (Cmp.IsDisplayTabExpanded)
                 totalHeight += SECTION_GAP + DISPLAY_CONTENT_HEIGHT;
-            totalHeight += TAB_HEIGHT;
+            totalHeight += SECTION_GAP + TAB_HEIGHT;
             if (Cmp.IsDisplaySettingsTabExpanded)
                 totalHeight += SECTION_GAP + DISPLAY_SETTINGS_CONTENT_HEIGHT;
-            totalHeight += TAB_HEIGHT;
+            totalHeight += SECTION_GAP + TAB_HEIGHT;
             if (Cmp.IsLegendSettingsTabExpanded)
                 totalHeight += SECTION_GAP + LEGEND_SETTINGS_CONTENT_HEIGHT;
             totalHeight += BOTTOM_PADDING;
