@@ -233,9 +233,11 @@ namespace FEMur.Solver
             {
                 return SparseCholesky.Create(BuildReducedStiffness(k, reducedIndex, nf, diagonal), CSparse.ColumnOrdering.MinimumDegreeAtPlusA);
             }
-            catch (Exception ex) when (ex.GetType() == typeof(Exception))
+            catch (Exception ex) when (ex.GetType() == typeof(Exception) || ex is ArgumentNullException)
             {
                 // CSparse throws a plain Exception for a zero or negative pivot: a mechanism or unsupported motion.
+                // A reduced matrix with no entry at all (e.g. every tension/compression-only truss inactive) has no
+                // row indices, which CSparse rejects with ArgumentNullException; it is as singular.
             }
 
             var boosted = (double[])diagonal.Clone();
