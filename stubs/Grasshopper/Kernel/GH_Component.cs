@@ -171,9 +171,6 @@ namespace Grasshopper.Kernel
             /// <summary>The input at <paramref name="index"/>.</summary>
             public IGH_Param this[int index] => _list[index];
 
-            /// <summary>The input at <paramref name="index"/> (the indexer under its other name).</summary>
-            public IGH_Param Param(int index) => _list[index];
-
             /// <summary>Registers <paramref name="parameter"/> as an input; returns its index.</summary>
             public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access) =>
                 RegisterParam(_list, parameter, name, nickname, description, access);

@@ -52,9 +52,9 @@ public class MaxResponses : GH_Component
             "Quantity as an integer: 0 = Displacement [mm, rad], 1 = Velocity [mm/s, rad/s], 2 = Absolute acceleration [mm/s², rad/s²]",
             GH_ParamAccess.item,
             0);
-        pManager.Param(1).Optional = true;
-        pManager.Param(2).Optional = true;
-        pManager.Param(3).Optional = true;
+        pManager[1].Optional = true;
+        pManager[2].Optional = true;
+        pManager[3].Optional = true;
     }
 
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)
