@@ -3,7 +3,7 @@
  * names and the type identity; GH_DocumentObject adds attributes, icon, exposure, Write/Read of the names,
  * menu helpers, undo records (no-ops: the stand-in keeps no undo history) and the expire/document hooks;
  * GH_ActiveObject adds the lock flag, runtime messages and the CollectData/ComputeData steps of a solution.
- * No object of the stand-in ever sits in a document, so OnPingDocument gives null.
+ * An object sits in a document once GH_Document.AddObject put it there; OnPingDocument gives that document, else null.
  */
 using System;
 using System.Collections.Generic;
@@ -101,8 +101,11 @@ namespace Grasshopper.Kernel
         /// <summary>Marks the viewport preview stale (nothing is cached by the stand-in).</summary>
         public virtual void ExpirePreview(bool redraw) { }
 
-        /// <summary>The document holding this object; always null in the stand-in.</summary>
-        public GH_Document OnPingDocument() => null;
+        /// <summary>The document that <see cref="GH_Document.AddObject"/> put this object into.</summary>
+        internal GH_Document _document;
+
+        /// <summary>The document holding this object, or null.</summary>
+        public GH_Document OnPingDocument() => _document;
 
         /// <summary>Records an undo step; the stand-in keeps no undo history.</summary>
         public Guid RecordUndoEvent(string undoName) => Guid.Empty;

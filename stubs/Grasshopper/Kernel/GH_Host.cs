@@ -1,7 +1,7 @@
 /*
  * Stand-in for the host (Grasshopper): the small kernel services the plug-in reaches: the canvas fonts, the
- * component server (tab names, symbols and icons, kept so they can be read back), the document (no object
- * of the stand-in ever sits in one), the assembly priority base, and the preview arguments handed to
+ * component server (tab names, symbols and icons, kept so they can be read back), the document (holding the
+ * objects added to it), the assembly priority base, and the preview arguments handed to
  * DrawViewportWires/DrawViewportMeshes.
  */
 using System.Collections.Generic;
@@ -49,9 +49,16 @@ namespace Grasshopper.Kernel
         public char GetCategorySymbolName(string name) => _symbols.TryGetValue(name, out char c) ? c : '\0';
     }
 
-    /// <summary>A document (the stand-in runs objects without one).</summary>
+    /// <summary>A document; objects run without one unless added to it.</summary>
     public class GH_Document
     {
+        /// <summary>Puts <paramref name="obj"/> into this document, so that its OnPingDocument finds it.</summary>
+        public bool AddObject(IGH_DocumentObject obj, bool update)
+        {
+            ((GH_DocumentObject)obj)._document = this;
+            return true;
+        }
+
         /// <summary>Called before a scheduled solution starts.</summary>
         public delegate void GH_ScheduleDelegate(GH_Document doc);
 
