@@ -127,6 +127,20 @@ namespace FEMur.Tests
         }
 
         [Fact]
+        public void TrapezoidalLoadOffset_ByIds_LeftOutAtAssemblyWhenItsOffsetsExceedTheElement()
+        {
+            var load = Run(new C.TrapezoidalLoadOffset(), ("E|ID", new object[] { new GH_Integer(0), new GH_Integer(1) }),
+                ("qS", new Vector3d(0, 0, -1)), ("qE", new Vector3d(0, 0, -1)), ("oS", new[] { 1500.0, 500.0 }), ("oE", new[] { 1000.0, 500.0 }));
+            var assemble = new AssembleModel();
+            PluginHost.SetInput(assemble, "Elements", Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)), Beam(new Point3(L, 0, 0), new Point3(2 * L, 0, 0)));
+            PluginHost.Connect(load, "TL", assemble, "Loads");
+            PluginHost.Solve(assemble);
+
+            Assert.Contains(Messages(assemble, GH_RuntimeMessageLevel.Warning), m => m.Contains("OffsetStart + OffsetEnd (2500) exceeds element length (2000)"));
+            Assert.Equal(1, ((ElementLoad)Assert.Single(PluginHost.Values<Model>(assemble, "Model").Single().Loads)).ElementId);
+        }
+
+        [Fact]
         public void Deconstructors_GiveBackWhatTheCreatorsMade()
         {
             var beam = new[] { Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)) };

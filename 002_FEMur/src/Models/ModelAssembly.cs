@@ -167,23 +167,31 @@ namespace FEMur.Models
 
         /// <summary>
         /// Ties an element load given by start/end points to its line element. False (with a
-        /// warning) when it names no element.
+        /// warning) when it names no element, or when its offsets exceed its line element's length.
         /// </summary>
         private bool TryResolveElementLoad(ElementLoad load, List<string> warnings)
         {
-            if (load.ElementId >= 0)
+            if (load.ElementId < 0)
             {
-                return true;
+                int? id = load.StartPoint is { } start && load.EndPoint is { } end ? FindLineElementIdByPoints(start, end) : null;
+                if (id == null)
+                {
+                    warnings.Add($"{load}: no line element has these end points; the load was left out.");
+                    return false;
+                }
+
+                load.ElementId = id.Value;
             }
 
-            int? id = load.StartPoint is { } start && load.EndPoint is { } end ? FindLineElementIdByPoints(start, end) : null;
-            if (id == null)
+            double length = Elements.FirstOrDefault(e => e.Id == load.ElementId) is LineElement { Points.Count: >= 2 } line
+                ? line.Points[0].DistanceTo(line.Points[1])
+                : 0.0;
+            if (length > 0 && load.OffsetStart + load.OffsetEnd > length + 1e-6)
             {
-                warnings.Add($"{load}: no line element has these end points; the load was left out.");
+                warnings.Add($"{load}: OffsetStart + OffsetEnd ({load.OffsetStart + load.OffsetEnd}) exceeds element length ({length}); the load was left out.");
                 return false;
             }
 
-            load.ElementId = id.Value;
             return true;
         }
 
