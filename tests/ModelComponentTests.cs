@@ -18,6 +18,8 @@ using FEMur.Supports;
 using FEMurGH.Common.Settings;
 using FEMurGH.Components.Models;
 using FEMurGH.Components.Solver;
+using FEMurGH.Goo;
+using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Rhino.Display;
 using Rhino.Geometry;
@@ -144,6 +146,22 @@ public class ModelComponentTests
 
         GH_Component idle = Analyse(model, run: false);
         Assert.Same(model, PluginHost.Values<Model>(idle, "AnalyzedModel").Single());
+    }
+
+    [Fact]
+    public void AnalysedModel_SavedAndReadBackThroughItsGoo_SolvesToTheSameDisplacements()
+    {
+        Model solved = PluginHost.Values<Model>(Analyse(AssembledModel(
+            new PointLoad(new Point3(2000, 0, 0), new Vector3(0, 0, -1000), new Vector3(0, 0, 0)))), "AnalyzedModel").Single();
+        var chunk = new GH_Chunk("Model");
+        new GH_Model(solved).Write(chunk);
+        var read = new GH_Model();
+        read.Read(chunk);
+
+        GH_Component again = Analyse(read.Value);
+        Assert.Empty(PluginHost.Problems(again));
+        Model resolved = PluginHost.Values<Model>(again, "AnalyzedModel").Single();
+        Assert.Equal(solved.Results["DL"].DisplacementVector.ToArray(), resolved.Results["DL"].DisplacementVector.ToArray());
     }
 
     [Fact]

@@ -472,9 +472,12 @@ namespace FEMurGH.Serialization
                 types[i] = (SupportCondition)r.GetInt32("Type", i);
                 spring[i] = r.GetDouble("Spring", i);
             }
-            return pos.HasValue
+            Support support = pos.HasValue
                 ? Support.AtPoint(pos.Value, types, spring)
                 : Support.AtNode(nodeId, types, spring);
+            // An assembled support keeps its position beside the node id that ties it to its node.
+            support.NodeId = nodeId;
+            return support;
         }
 
         private static void WriteSurfaceSpringBody(GH_IWriter w, SurfaceSpring s)
@@ -775,7 +778,7 @@ namespace FEMurGH.Serialization
             var pos = ReadNullablePoint3(r, "Position");
             var f = ReadVector3(r, "Force");
             var m = ReadVector3(r, "Moment");
-            return pos.HasValue ? new PointLoad(pos.Value, f, m) : new PointLoad(r.GetInt32("NodeId"), f, m);
+            return pos.HasValue ? new PointLoad(pos.Value, f, m) { NodeId = r.GetInt32("NodeId") } : new PointLoad(r.GetInt32("NodeId"), f, m);
         }
 
         private static PointDisplacement BuildPointDisplacement(GH_IReader r)
@@ -783,7 +786,7 @@ namespace FEMurGH.Serialization
             var pos = ReadNullablePoint3(r, "Position");
             var d = ReadVector3(r, "Displacement");
             var rot = ReadVector3(r, "Rotation");
-            return pos.HasValue ? new PointDisplacement(pos.Value, d, rot) : new PointDisplacement(r.GetInt32("NodeId"), d, rot);
+            return pos.HasValue ? new PointDisplacement(pos.Value, d, rot) { NodeId = r.GetInt32("NodeId") } : new PointDisplacement(r.GetInt32("NodeId"), d, rot);
         }
 
         private static NodalMass BuildNodalMass(GH_IReader r)
@@ -791,7 +794,7 @@ namespace FEMurGH.Serialization
             var pos = ReadNullablePoint3(r, "Position");
             var m = ReadVector3(r, "Mass");
             var i = ReadVector3(r, "Inertia");
-            return pos.HasValue ? new NodalMass(pos.Value, m, i) : new NodalMass(r.GetInt32("NodeId"), m, i);
+            return pos.HasValue ? new NodalMass(pos.Value, m, i) { NodeId = r.GetInt32("NodeId") } : new NodalMass(r.GetInt32("NodeId"), m, i);
         }
 
         private static ElementLoad BuildElementLoad(GH_IReader r)
@@ -871,7 +874,7 @@ namespace FEMurGH.Serialization
             var m = ReadVector3(r, "Moment");
             var fn = ReadTimeFunction(r, "Function");
             return pos.HasValue
-                ? new TimeHistoryPointLoad(pos.Value, f, m, fn)
+                ? new TimeHistoryPointLoad(pos.Value, f, m, fn) { NodeId = r.GetInt32("NodeId") }
                 : new TimeHistoryPointLoad(r.GetInt32("NodeId"), f, m, fn);
         }
 
