@@ -1,7 +1,7 @@
 /*
  * Tests of the plug-in's goo as a saved and reopened document uses them: a FEMur value of each
  * kind (model, element, load, material, support, cross section, joint, time function) is written
- * through its wrapper into a GH_IO archive and read back into a fresh wrapper, and must come back
+ * through its wrapper into a GH_IO chunk and read back into a fresh wrapper, and must come back
  * with every public property equal.
  */
 using System.Collections;
@@ -24,12 +24,12 @@ namespace FEMur.Tests
 {
     public class PluginGooTests
     {
-        /// <summary>Writes the wrapper into an archive, reads it into a fresh wrapper and returns that one's value.</summary>
+        /// <summary>Writes the wrapper into a chunk, reads it into a fresh wrapper and returns that one's value.</summary>
         private static T RoundTrip<T>(GH_Goo<T> goo, GH_Goo<T> fresh)
         {
-            var archive = new GH_Archive();
-            Assert.True(archive.AppendObject(goo, "goo"));
-            Assert.True(archive.ExtractObject(fresh, "goo"));
+            var chunk = new GH_Chunk("goo");
+            Assert.True(goo.Write(chunk));
+            Assert.True(fresh.Read(chunk));
             return fresh.Value;
         }
 
