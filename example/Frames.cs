@@ -148,7 +148,7 @@ namespace FEMur.Example
         }
 
         /// <summary>Beam elements along <paramref name="curves"/> with a steel material and <paramref name="section"/>.</summary>
-        private static GH_Component Beams(PluginHost host, FrameResult result, GH_Component section, params Curve[] curves)
+        public static GH_Component Beams(PluginHost host, FrameResult result, GH_Component section, params Curve[] curves)
         {
             GH_Component material = Run(host, "OneDMaterial", result, c =>
             {
@@ -164,7 +164,7 @@ namespace FEMur.Example
         }
 
         /// <summary>Fixed supports (every DOF, the Support component's default) at <paramref name="points"/>.</summary>
-        private static GH_Component Supports(PluginHost host, FrameResult result, params Point3d[] points) =>
+        public static GH_Component Supports(PluginHost host, FrameResult result, params Point3d[] points) =>
             Run(host, "Support", result, c => PluginHost.SetInput(c, "P|ID", points.Cast<object>().ToArray()));
 
         /// <summary>

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using FEMur.Common.Units;
@@ -27,6 +26,7 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Xunit;
+using static FEMur.Tests.TestHost;
 using Timer = System.Windows.Forms.Timer;
 
 namespace FEMur.Tests
@@ -38,22 +38,6 @@ namespace FEMur.Tests
     [Collection("Canvas windows")]
     public class CanvasWindowTests
     {
-        private static object Field(object owner, string name) =>
-            owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
-        /// <summary>Renders the canvas face into a bitmap and returns the canvas (made the active one).</summary>
-        private static GH_Canvas Render(GH_Component view)
-        {
-            var canvas = new GH_Canvas { Graphics = Graphics.FromImage(new Bitmap(400, 800)) };
-            view.Attributes.Pivot = new PointF(20, 20);
-            view.Attributes.ExpireLayout();
-            view.Attributes.RenderToCanvas(canvas, GH_CanvasChannel.Objects);
-            return canvas;
-        }
-
-        private static GH_CanvasMouseEvent At(GH_Canvas canvas, RectangleF r) => new GH_CanvasMouseEvent(canvas.Viewport,
-            new MouseEventArgs(MouseButtons.Left, 1, (int)(r.Left + r.Width / 2), (int)(r.Top + r.Height / 2), 0));
-
         /// <summary>Runs the message loop until <paramref name="done"/> or two seconds have passed.</summary>
         private static void Pump(Func<bool> done, int milliseconds = 2000)
         {
@@ -154,9 +138,7 @@ namespace FEMur.Tests
         {
             var view = new BeamForceView { IsDisplaySettingsTabExpanded = true };
             var canvas = Render(view);
-            object slider = ((System.Collections.IEnumerable)Field(view.Attributes, "_sliders")).Cast<object>()
-                .Single(s => (string)s.GetType().GetField("Label").GetValue(s) == "Scale");
-            var track = (RectangleF)slider.GetType().GetField("Track").GetValue(slider);
+            var track = Track(view, "Scale");
 
             void DoubleClick() => Assert.Equal(GH_ObjectResponse.Handled, view.Attributes.RespondToMouseDoubleClick(canvas, At(canvas, track)));
 

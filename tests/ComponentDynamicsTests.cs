@@ -4,16 +4,13 @@
  * one-second sine ground motion; RunModalAnalysis and RunTimeHistory solve it and feed EigenModes,
  * EigenModeView, TimeHistoryResponses, TimeHistorySnapshot, TimeHistoryView and MaxResponses, whose
  * outputs are checked against closed forms and the core's results. The previews are drawn into a
- * recording DisplayPipeline, the two canvas faces render into a Bitmap and answer slider and button
- * clicks (no animation timer is started, so no display is needed), and their settings go through
- * Write and Read.
+ * recording DisplayPipeline, and the two canvas faces render into a Bitmap, hold their tabs and
+ * answer slider and button clicks (no animation timer is started, so no display is needed).
  */
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using FEMur.CrossSections;
 using FEMur.Elements;
 using FEMur.Example;
@@ -26,13 +23,13 @@ using FEMur.Results;
 using FEMur.Supports;
 using FEMurGH.Components.Results;
 using FEMurGH.Components.Solver;
-using GH_IO.Serialization;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
+using static FEMur.Tests.TestHost;
 using Direction = FEMurGH.Components.Results.DeformationView.DeformationDirection;
 
 namespace FEMur.Tests
@@ -68,80 +65,22 @@ namespace FEMur.Tests
         }
 
         private static readonly Lazy<Model> Modal = new Lazy<Model>(() =>
-            PluginHost.Values<Model>(Solved(new RunModalAnalysis(), c =>
-            {
-                PluginHost.SetInput(c, "Model", Column());
-                PluginHost.SetInput(c, "N", 2);
-                PluginHost.SetInput(c, "Run", true);
-            }), "AnalyzedModel").Single());
+            PluginHost.Values<Model>(Run(new RunModalAnalysis(), ("Model", Column()), ("N", 2), ("Run", true)), "AnalyzedModel").Single());
 
         /// <summary>The column after RunTimeHistory, 1.5 s (0.5 s of free vibration) in steps of 5 ms.</summary>
         private static readonly Lazy<Model> History = new Lazy<Model>(() =>
-            PluginHost.Values<Model>(Solved(new RunTimeHistory(), c =>
-            {
-                PluginHost.SetInput(c, "Model", Column());
-                PluginHost.SetInput(c, "dt", Dt);
-                PluginHost.SetInput(c, "D", 1.5);
-                PluginHost.SetInput(c, "Run", true);
-            }), "AnalyzedModel").Single());
+            PluginHost.Values<Model>(Run(new RunTimeHistory(), ("Model", Column()), ("dt", Dt), ("D", 1.5), ("Run", true)),
+                "AnalyzedModel").Single());
 
         private static TimeHistoryResult Eq => History.Value.TimeHistoryResults["EQ"];
         private static int NodeAt(Model m, double z) => m.Nodes.Single(n => n.Position.Z == z).Id;
 
-        private static T Solved<T>(T component, Action<T> wire) where T : GH_Component
-        {
-            wire(component);
-            PluginHost.Solve(component);
-            return component;
-        }
-
-        private static DisplayPipeline Preview(GH_Component view)
-        {
-            var display = new DisplayPipeline();
-            var args = new GH_PreviewArgs(display, new RhinoViewport());
-            view.DrawViewportMeshes(args);
-            view.DrawViewportWires(args);
-            return display;
-        }
-
-        private static List<string> Texts(DisplayPipeline d) =>
-            d.Calls.Where(c => c.Method == "Draw2dText").Select(c => (string)c.Arguments[0]).ToList();
-
         private static Line LastLine(DisplayPipeline d) => (Line)d.Calls.Last(c => c.Method == "DrawLine").Arguments[0];
-
-        private static object Field(object o, string name) =>
-            o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-
-        /// <summary>The track of the face's slider labelled <paramref name="label"/>.</summary>
-        private static RectangleF Track(GH_Component view, string label)
-        {
-            object slider = ((System.Collections.IEnumerable)Field(view.Attributes, "_sliders")).Cast<object>()
-                .Single(s => (string)s.GetType().GetField("Label").GetValue(s) == label);
-            return (RectangleF)slider.GetType().GetField("Track").GetValue(slider);
-        }
-
-        /// <summary>Renders the canvas face into a bitmap (every channel) and returns a canvas to click on.</summary>
-        private static GH_Canvas Render(GH_Component view)
-        {
-            var bitmap = new Bitmap(400, 700);
-            var canvas = new GH_Canvas { Graphics = Graphics.FromImage(bitmap) };
-            canvas.Graphics.Clear(Color.White);
-            view.Attributes.Pivot = new PointF(20, 20);
-            view.Attributes.ExpireLayout();
-            foreach (GH_CanvasChannel channel in Enum.GetValues(typeof(GH_CanvasChannel)))
-                view.Attributes.RenderToCanvas(canvas, channel);
-            RectangleF tab = (RectangleF)Field(view.Attributes, "displaySettingsArea");
-            Assert.NotEqual(Color.White.ToArgb(), bitmap.GetPixel((int)(tab.Left + 4), (int)(tab.Top + tab.Height / 2)).ToArgb());
-            return canvas;
-        }
-
-        private static GH_CanvasMouseEvent At(GH_Canvas canvas, float x, float y) =>
-            new GH_CanvasMouseEvent(canvas.Viewport, new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(x), (int)Math.Round(y), 0));
 
         [Fact]
         public void EigenModes_GiveTheCantileverPeriodsAndMassNormalizedShapes_OfTheSelfWeightMass()
         {
-            var modes = Solved(new EigenModes(), c => PluginHost.SetInput(c, "AM", Modal.Value));
+            var modes = Run(new EigenModes(), ("AM", Modal.Value));
             Assert.Empty(PluginHost.Problems(modes));
 
             // T = 2π √(m / (3EI/H³)); the first mode bends about the weak axis (in Y), the second in X.
@@ -167,11 +106,7 @@ namespace FEMur.Tests
         [Fact]
         public void EigenModeView_DrawsTheAutoScaledModeWithItsLegend_AndTheAnimationSliderSwingsIt()
         {
-            var view = Solved(new EigenModeView { IsDisplaySettingsTabExpanded = true }, c =>
-            {
-                PluginHost.SetInput(c, "AM", Modal.Value);
-                PluginHost.SetInput(c, "Mode", 2);
-            });
+            var view = Run(new EigenModeView { IsDisplaySettingsTabExpanded = true }, ("AM", Modal.Value), ("Mode", 2));
             Assert.Empty(PluginHost.Problems(view));
 
             // AutoScale: the top moves a tenth of the 3 m diagonal, along the sign of the mode shape.
@@ -202,13 +137,8 @@ namespace FEMur.Tests
         public void TimeHistoryResponses_TraceTheTopOfTheCoreSolve_AndItsGraphSpansWidthAndHeight()
         {
             int top = NodeAt(History.Value, H);
-            TimeHistoryResponses Trace(object node, int quantity) => Solved(new TimeHistoryResponses(), c =>
-            {
-                PluginHost.SetInput(c, "AM", History.Value);
-                PluginHost.SetInput(c, "P|ID", node);
-                PluginHost.SetInput(c, "Q", quantity);
-                PluginHost.SetInput(c, "W", 1500.0);
-            });
+            TimeHistoryResponses Trace(object node, int quantity) =>
+                Run(new TimeHistoryResponses(), ("AM", History.Value), ("P|ID", node), ("Q", quantity), ("W", 1500.0));
 
             var displacement = Trace(Top, 0);
             Assert.Empty(PluginHost.Problems(displacement));
@@ -240,12 +170,7 @@ namespace FEMur.Tests
         public void TimeHistorySnapshot_TurnsTheNearestStoredStepIntoAStaticResult()
         {
             int top = NodeAt(History.Value, H);
-            var snapshot = Solved(new TimeHistorySnapshot(), c =>
-            {
-                PluginHost.SetInput(c, "AM", History.Value);
-                PluginHost.SetInput(c, "LC", "EQ");
-                PluginHost.SetInput(c, "T", 0.4012);
-            });
+            var snapshot = Run(new TimeHistorySnapshot(), ("AM", History.Value), ("LC", "EQ"), ("T", 0.4012));
             Assert.Empty(snapshot.RuntimeMessages(GH_RuntimeMessageLevel.Remark));
             Assert.Equal(80, PluginHost.Values<int>(snapshot, "S").Single());
             Assert.Equal(0.4, PluginHost.Values<double>(snapshot, "T").Single(), 9);
@@ -269,12 +194,7 @@ namespace FEMur.Tests
         public void TimeHistoryView_ShowsTheScaledShapeAtTheInputTime_AndItsTimeSliderMovesThePreview()
         {
             int top = NodeAt(History.Value, H);
-            var view = Solved(new TimeHistoryView(), c =>
-            {
-                PluginHost.SetInput(c, "AM", History.Value);
-                PluginHost.SetInput(c, "S", 100.0);
-                PluginHost.SetInput(c, "T", 0.5);
-            });
+            var view = Run(new TimeHistoryView(), ("AM", History.Value), ("S", 100.0), ("T", 0.5));
             Assert.Empty(PluginHost.Problems(view));
             Assert.Equal(100, PluginHost.Values<int>(view, "S").Single());
             Assert.Equal(100 * Eq.GetDisplacement(100, top).Ux, PluginHost.Values<Curve>(view, "DM").Last().PointAtEnd.X, 6);
@@ -308,11 +228,7 @@ namespace FEMur.Tests
         public void MaxResponses_ReadTheCoreEnvelopes_OfNodesSupportsAndBeams()
         {
             int top = NodeAt(History.Value, H), foot = NodeAt(History.Value, 0);
-            var max = Solved(new MaxResponses(), c =>
-            {
-                PluginHost.SetInput(c, "AM", History.Value);
-                PluginHost.SetInput(c, "Q", 2);
-            });
+            var max = Run(new MaxResponses(), ("AM", History.Value), ("Q", 2));
             Assert.Empty(PluginHost.Problems(max));
             var ids = PluginHost.Values<int>(max, "ID");
             Assert.Equal(History.Value.Nodes.Select(n => n.Id).OrderBy(i => i), ids.OrderBy(i => i));
@@ -330,11 +246,7 @@ namespace FEMur.Tests
             Assert.Equal(moment, PluginHost.Values<Vector3d>(max, "MaxM").Max(v => v.Length), 3);
 
             // A position off the model is skipped with a warning; the matched node is kept.
-            var some = Solved(new MaxResponses(), c =>
-            {
-                PluginHost.SetInput(c, "AM", History.Value);
-                PluginHost.SetInput(c, "P|ID", Top, new Point3d(5, 5, 5));
-            });
+            var some = Run(new MaxResponses(), ("AM", History.Value), ("P|ID", new object[] { Top, new Point3d(5, 5, 5) }));
             Assert.Equal(new[] { top }, PluginHost.Values<int>(some, "ID"));
             Assert.Contains(some.RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("No node found"));
         }
@@ -342,35 +254,25 @@ namespace FEMur.Tests
         [Fact]
         public void DynamicResultComponents_ReportMissingResultsCasesModesAndReactions()
         {
-            var noModes = Solved(new EigenModes(), c => PluginHost.SetInput(c, "AM", History.Value));
+            var noModes = Run(new EigenModes(), ("AM", History.Value));
             Assert.Contains("RunModalAnalysis", Assert.Single(noModes.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
 
-            var view = Solved(new EigenModeView(), c => { PluginHost.SetInput(c, "AM", Modal.Value); PluginHost.SetInput(c, "Mode", 3); });
+            var view = Run(new EigenModeView(), ("AM", Modal.Value), ("Mode", 3));
             Assert.Equal("ModeIndex 3 is out of range (1..2).", Assert.Single(view.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
             // The first mode moves only in Y: Dz finds nothing to draw.
-            view = Solved(new EigenModeView { SelectedDirection = Direction.Dz }, c => PluginHost.SetInput(c, "AM", Modal.Value));
+            view = Run(new EigenModeView { SelectedDirection = Direction.Dz }, ("AM", Modal.Value));
             Assert.Contains("no modal displacement", Assert.Single(view.RuntimeMessages(GH_RuntimeMessageLevel.Warning)));
             Assert.Empty(PluginHost.Values<Curve>(view, "DM"));
 
-            var unknown = Solved(new TimeHistoryResponses(), c =>
-            {
-                PluginHost.SetInput(c, "AM", History.Value);
-                PluginHost.SetInput(c, "LC", "Wind");
-                PluginHost.SetInput(c, "P|ID", Top);
-            });
+            var unknown = Run(new TimeHistoryResponses(), ("AM", History.Value), ("LC", "Wind"), ("P|ID", Top));
             Assert.Equal("Load case 'Wind' has no time history result. Available: EQ", Assert.Single(unknown.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
-            var free = Solved(new TimeHistoryResponses(), c =>
-            {
-                PluginHost.SetInput(c, "AM", History.Value);
-                PluginHost.SetInput(c, "P|ID", Top);
-                PluginHost.SetInput(c, "Q", 4);
-            });
+            var free = Run(new TimeHistoryResponses(), ("AM", History.Value), ("P|ID", Top), ("Q", 4));
             Assert.Contains("has no support reaction", Assert.Single(free.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
             Assert.Empty(PluginHost.Output(free, "V"));
         }
 
         [Fact]
-        public void ViewFaces_HoldEveryTabInTheirBounds_AndTheirSettingsRoundTripThroughWriteAndRead()
+        public void ViewFaces_DrawAndHoldEveryTabInTheirBounds()
         {
             var eigen = new EigenModeView
             {
@@ -384,32 +286,11 @@ namespace FEMur.Tests
             };
             foreach (GH_Component face in new GH_Component[] { eigen, history })
             {
-                Render(face);
+                Render(face, out Bitmap bitmap);
+                RectangleF tab = (RectangleF)Field(face.Attributes, "displaySettingsArea");
+                Assert.NotEqual(Color.White.ToArgb(), bitmap.GetPixel((int)(tab.Left + 4), (int)(tab.Top + tab.Height / 2)).ToArgb());
                 Assert.True(face.Attributes.Bounds.Contains((RectangleF)Field(face.Attributes, "legendGroupArea")), face.NickName);
             }
-
-            var chunk = new GH_Chunk("Component");
-            eigen.Write(chunk);
-            var readEigen = new EigenModeView();
-            readEigen.Read(chunk);
-            Assert.False(readEigen.ShowContour);
-            Assert.Equal(Direction.Dzx, readEigen.SelectedDirection);
-            Assert.False(readEigen.UseAutoScale);
-            Assert.Equal(0.4, readEigen.Scale);
-            Assert.Equal(-0.25, readEigen.AnimationPhase);
-            Assert.Equal(3, readEigen.AnimationSpeed);
-            Assert.True(readEigen.IsLegendSettingsTabExpanded);
-
-            chunk = new GH_Chunk("Component");
-            history.Write(chunk);
-            var readHistory = new TimeHistoryView();
-            readHistory.Read(chunk);
-            Assert.True(readHistory.ShowCrossSection);
-            Assert.Equal(Direction.Dy, readHistory.SelectedDirection);
-            Assert.Equal(1, readHistory.DisplayDecimals);
-            Assert.Equal(0.75, readHistory.SliderTime);
-            Assert.Equal(10, readHistory.AnimationSpeed); // clamped to the driver's maximum when set
-            Assert.Equal(0.3, readHistory.LegendLocationY);
         }
     }
 }

@@ -7,12 +7,9 @@
  * click and its setting round-trips through the archive. Error paths the jobs rest on are grouped
  * with them.
  */
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using FEMur.Common;
 using FEMur.CrossSections;
 using FEMur.Elements;
@@ -27,12 +24,12 @@ using FEMurGH.Components.Models;
 using FEMurGH.Components.Solver;
 using FEMurGH.Goo;
 using GH_IO.Serialization;
-using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Xunit;
+using static FEMur.Tests.TestHost;
 using C = FEMurGH.Components.Loads;
 using S = FEMurGH.Components.Supports;
 
@@ -45,44 +42,18 @@ namespace FEMur.Tests
         private static readonly CrossSection_Beam Section = new FEMur.CrossSections.CrossSection_Box("100x200", 100, 200, 0, 0);
         private static readonly Vector3d Zero = Vector3d.Zero;
 
-        /// <summary>Sets the named inputs (a non-text sequence becomes a list) and solves as the host does.</summary>
-        private static T Run<T>(T component, params (string Input, object Value)[] inputs) where T : GH_Component
-        {
-            foreach (var (input, value) in inputs)
-                PluginHost.SetInput(component, input, value is IEnumerable list && !(value is string) ? list.Cast<object>().ToArray() : new[] { value });
-            PluginHost.Solve(component);
-            return component;
-        }
-
-        private static List<T> Out<T>(GH_Component component, int index) =>
-            component.Params.Output[index].VolatileData.AllData(true).Select(g => g.ScriptVariable()).OfType<T>().ToList();
-
-        private static List<string> Messages(GH_Component c, GH_RuntimeMessageLevel level) => c.RuntimeMessages(level).ToList();
-
         private static GH_Element Beam(Point3 a, Point3 b) => new GH_Element(BeamElement.FromPoints(a, b, Steel, Section));
 
         private static Support Fixed(Point3 at) =>
             Support.AtPoint(at, Enumerable.Repeat(SupportCondition.Fixed, 6).ToArray(), new double[6]);
 
-        /// <summary>AssembleModel fed with the parts and every load component's first output, then the static analysis run.</summary>
-        private static Model Analyse(IEnumerable<object> elements, IEnumerable<object> supports, params GH_Component[] loads)
-        {
-            var assemble = new AssembleModel();
-            PluginHost.SetInput(assemble, "Elements", elements.ToArray());
-            PluginHost.SetInput(assemble, "Supports", supports.ToArray());
-            foreach (var load in loads) PluginHost.Connect(load, load.Params.Output[0].Name, assemble, "Loads");
-            PluginHost.Solve(assemble);
-            Assert.Empty(PluginHost.Problems(assemble));
-            var analysis = Run(new RunAnalysis(), ("Run", true));
-            PluginHost.Connect(assemble, "Model", analysis, "Model");
-            PluginHost.Solve(analysis);
-            Assert.Empty(PluginHost.Problems(analysis));
-            return PluginHost.Values<Model>(analysis, "AnalyzedModel").Single();
-        }
+        /// <summary>The goo of each component's first output, as wired into AssembleModel's Loads.</summary>
+        private static IEnumerable<object> Outputs(params GH_Component[] components) =>
+            components.SelectMany(c => PluginHost.Output(c, c.Params.Output[0].Name));
 
         /// <summary>The 2 m cantilever along X, fixed at the origin, with the given loads solved.</summary>
         private static Model Cantilever(params GH_Component[] loads) =>
-            Analyse(new[] { Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)) }, new[] { Fixed(new Point3(0, 0, 0)) }, loads);
+            Analyse(new[] { Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)) }, new[] { Fixed(new Point3(0, 0, 0)) }, Outputs(loads));
 
         private static int NodeAt(Model model, Point3 p) => model.Nodes.Single(n => n.Position.DistanceTo(p) < 1e-6).Id;
 
@@ -118,12 +89,12 @@ namespace FEMur.Tests
             var beam = Beam(new Point3(0, 0, 0), new Point3(L, 0, 0));
             var offset = Run(new C.TrapezoidalLoadOffset(), ("E|ID", new object[] { beam, new GH_Integer(4) }), ("qS", new Vector3d(0, 0, -1)),
                 ("oS", new[] { 1500.0, -1.0 }), ("oE", 600.0));
-            Assert.Equal(2, Messages(offset, GH_RuntimeMessageLevel.Error).Count);
-            Assert.Empty(Out<ElementLoad>(offset, 0));
+            Assert.Equal(2, offset.RuntimeMessages(GH_RuntimeMessageLevel.Error).Count);
+            Assert.Empty(PluginHost.Output(offset, "TL"));
 
             var byId = Run(new C.ElementLoad(), ("E|ID", new object[] { new GH_Integer(3), new GH_Number(2.5), new GH_String("7") }), ("q", new Vector3d(0, 0, -1)));
-            Assert.Equal(new[] { 3, 7 }, Out<ElementLoad>(byId, 0).Select(l => l.ElementId));
-            Assert.Contains(Messages(byId, GH_RuntimeMessageLevel.Warning), m => m.Contains("'2.5' is not an integer"));
+            Assert.Equal(new[] { 3, 7 }, PluginHost.Values<ElementLoad>(byId, "EL").Select(l => l.ElementId));
+            Assert.Contains(byId.RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("'2.5' is not an integer"));
         }
 
         [Fact]
@@ -131,12 +102,10 @@ namespace FEMur.Tests
         {
             var load = Run(new C.TrapezoidalLoadOffset(), ("E|ID", new object[] { new GH_Integer(0), new GH_Integer(1) }),
                 ("qS", new Vector3d(0, 0, -1)), ("qE", new Vector3d(0, 0, -1)), ("oS", new[] { 1500.0, 500.0 }), ("oE", new[] { 1000.0, 500.0 }));
-            var assemble = new AssembleModel();
-            PluginHost.SetInput(assemble, "Elements", Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)), Beam(new Point3(L, 0, 0), new Point3(2 * L, 0, 0)));
-            PluginHost.Connect(load, "TL", assemble, "Loads");
-            PluginHost.Solve(assemble);
+            GH_Component assemble = Assemble(new[] { Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)), Beam(new Point3(L, 0, 0), new Point3(2 * L, 0, 0)) },
+                new object[0], Outputs(load));
 
-            Assert.Contains(Messages(assemble, GH_RuntimeMessageLevel.Warning), m => m.Contains("OffsetStart + OffsetEnd (2500) exceeds element length (2000)"));
+            Assert.Contains(assemble.RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("OffsetStart + OffsetEnd (2500) exceeds element length (2000)"));
             Assert.Equal(1, ((ElementLoad)Assert.Single(PluginHost.Values<Model>(assemble, "Model").Single().Loads)).ElementId);
         }
 
@@ -148,8 +117,8 @@ namespace FEMur.Tests
             var deEl = new C.DeconstructElementLoad();
             PluginHost.Connect(global, "EL", deEl, "EL");
             PluginHost.Solve(deEl);
-            Assert.Equal(new Vector3d(0, 0, -2), Out<Vector3d>(deEl, 1).Single());
-            Assert.False(Out<bool>(deEl, 3).Single());
+            Assert.Equal(new Vector3d(0, 0, -2), PluginHost.Values<Vector3d>(deEl, "q").Single());
+            Assert.False(PluginHost.Values<bool>(deEl, "Local").Single());
             Assert.Empty(PluginHost.Problems(deEl));
 
             var trap = Run(new C.TrapezoidalLoadOffset(), ("E|ID", beam), ("qS", new Vector3d(0, 0, -1)), ("qE", new Vector3d(0, 0, -3)),
@@ -157,26 +126,26 @@ namespace FEMur.Tests
             var deTl = new C.DeconstructTrapezoidalLoad();
             PluginHost.Connect(trap, "TL", deTl, "TL");
             PluginHost.Solve(deTl);
-            Assert.Equal(new Vector3d(0, 0, -1), Out<Vector3d>(deTl, 1).Single());
-            Assert.Equal(new Vector3d(0, 0, -3), Out<Vector3d>(deTl, 2).Single());
-            Assert.Equal(new[] { 100.0, 200.0 }, new[] { Out<double>(deTl, 6).Single(), Out<double>(deTl, 7).Single() });
+            Assert.Equal(new Vector3d(0, 0, -1), PluginHost.Values<Vector3d>(deTl, "qS").Single());
+            Assert.Equal(new Vector3d(0, 0, -3), PluginHost.Values<Vector3d>(deTl, "qE").Single());
+            Assert.Equal(new[] { 100.0, 200.0 }, new[] { PluginHost.Values<double>(deTl, "oS").Single(), PluginHost.Values<double>(deTl, "oE").Single() });
             // The element load deconstructor shows the start of a trapezoid and says so.
             var deElTrap = new C.DeconstructElementLoad();
             PluginHost.Connect(trap, "TL", deElTrap, "EL");
             PluginHost.Solve(deElTrap);
-            Assert.Single(Messages(deElTrap, GH_RuntimeMessageLevel.Warning));
+            Assert.Single(deElTrap.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
 
             var point = Run(new C.PointLoad(), ("P|ID", new GH_Integer(5)), ("F", new Vector3d(1, 2, 3)), ("M", new Vector3d(4, 5, 6)));
             var dePl = new C.DeconstructPointLoad();
             PluginHost.Connect(point, "PL", dePl, "PL");
             PluginHost.Solve(dePl);
-            Assert.Equal(5, Out<int>(dePl, 1).Single());
-            Assert.Equal(new Vector3d(4, 5, 6), Out<Vector3d>(dePl, 3).Single());
+            Assert.Equal(5, PluginHost.Values<int>(dePl, "NID").Single());
+            Assert.Equal(new Vector3d(4, 5, 6), PluginHost.Values<Vector3d>(dePl, "M").Single());
             // A load of another kind is an error.
             var wrong = new C.DeconstructPointLoad();
             PluginHost.Connect(global, "EL", wrong, "PL");
             PluginHost.Solve(wrong);
-            Assert.Contains("Input is not a PointLoad. Got: ElementLoad", Messages(wrong, GH_RuntimeMessageLevel.Error));
+            Assert.Contains("Input is not a PointLoad. Got: ElementLoad", wrong.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
@@ -195,8 +164,8 @@ namespace FEMur.Tests
 
             var negative = Run(new C.NodalMass(), ("P|ID", new object[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0) }),
                 ("M", new[] { new Vector3d(1, 1, 1), new Vector3d(-1, 0, 0) }));
-            Assert.Single(Out<NodalMass>(negative, 0));
-            Assert.Contains("1 item(s) have a negative mass or inertia component and were skipped.", Messages(negative, GH_RuntimeMessageLevel.Error));
+            Assert.Single(PluginHost.Values<NodalMass>(negative, "NM"));
+            Assert.Contains("1 item(s) have a negative mass or inertia component and were skipped.", negative.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
@@ -205,20 +174,11 @@ namespace FEMur.Tests
             var weight = Run(new C.PointLoad(), ("P|ID", new Point3d(L, 0, 0)), ("F", new Vector3d(0, 0, -9806)));
             var toMass = new C.LoadToMass();
             toMass.CreateAttributes();
-            using (var bitmap = new Bitmap(300, 300))
-            using (var graphics = Graphics.FromImage(bitmap))
-            {
-                graphics.Clear(Color.White);
-                var canvas = new GH_Canvas { Graphics = graphics };
-                toMass.Attributes.Pivot = new PointF(20, 20);
-                toMass.Attributes.ExpireLayout();
-                toMass.Attributes.RenderToCanvas(canvas, GH_CanvasChannel.Wires);
-                var box = (RectangleF)toMass.Attributes.GetType().GetField("checkX", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(toMass.Attributes);
-                // The filled dot of the ticked box is drawn.
-                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel((int)(box.X + box.Width / 2), (int)(box.Y + box.Height / 2)).ToArgb());
-                var click = new GH_CanvasMouseEvent(canvas.Viewport, new MouseEventArgs(MouseButtons.Left, 1, (int)(box.X + box.Width / 2), (int)(box.Y + box.Height / 2), 0));
-                Assert.Equal(GH_ObjectResponse.Handled, toMass.Attributes.RespondToMouseDown(canvas, click));
-            }
+            GH_Canvas canvas = Render(toMass, out Bitmap bitmap);
+            var box = (RectangleF)Field(toMass.Attributes, "checkX");
+            // The filled dot of the ticked box is drawn.
+            Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel((int)(box.X + box.Width / 2), (int)(box.Y + box.Height / 2)).ToArgb());
+            Assert.Equal(GH_ObjectResponse.Handled, Click(toMass, canvas, box));
             Assert.False(toMass.ApplyX);
             var chunk = new GH_Chunk("Component");
             toMass.Write(chunk);
@@ -236,7 +196,7 @@ namespace FEMur.Tests
             Assert.Equal(half + 1000, table.MassKgByDof[2][tip], 6);
 
             var mismatch = Run(new C.LoadToMass(), ("LC", new[] { "DL", "LL", "SL" }), ("F", new[] { 1.0, 0.5 }));
-            Assert.Contains("Factors count (2) must be 0, 1, or equal to LoadCases count (3).", Messages(mismatch, GH_RuntimeMessageLevel.Error));
+            Assert.Contains("Factors count (2) must be 0, 1, or equal to LoadCases count (3).", mismatch.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
@@ -250,13 +210,13 @@ namespace FEMur.Tests
             combination.VariableParameterMaintenance();
             Assert.Equal("C3", combination.Params.Input[2].NickName);
             Run(combination, ("C1", "DL"), ("C2", "LL"), ("C3", " DL "));
-            Assert.Contains("Duplicate load case names were merged.", Messages(combination, GH_RuntimeMessageLevel.Warning));
+            Assert.Contains("Duplicate load case names were merged.", combination.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
 
             Model model = Cantilever(dead, live, combination);
             Assert.Equal(1500, Root(model, "DL+LL").Fz, 6);
 
             var single = Run(new C.LoadCombination(), ("C1", "DL"), ("C2", "DL"));
-            Assert.Contains("At least 2 distinct load case names are required.", Messages(single, GH_RuntimeMessageLevel.Error));
+            Assert.Contains("At least 2 distinct load case names are required.", single.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
@@ -275,7 +235,7 @@ namespace FEMur.Tests
 
             Assert.Empty(PluginHost.Problems(sort));
             for (int i = 0; i < 10; i++)
-                Assert.Same(loads[i], Out<Load>(sort, i).Single());
+                Assert.Same(loads[i], PluginHost.Values<Load>(sort, sort.Params.Output[i].Name).Single());
         }
 
         /// <summary>A 1 m square of 2×2 shells in the XY plane.</summary>
@@ -295,16 +255,16 @@ namespace FEMur.Tests
             var plate = Plate();
             var pressure = Run(new C.SurfaceLoad(), ("SE", plate), ("P", 0.001));
             var springs = Run(new S.SurfaceSpringSupport(), ("SE", plate), ("K", new Vector3d(0.01, 0.01, 0.01)));
-            Assert.Equal(4, Out<SurfaceSpring>(springs, 0).Count);
+            Assert.Equal(4, PluginHost.Values<SurfaceSpring>(springs, "S").Count);
 
-            Model model = Analyse(plate, springs.Params.Output[0].VolatileData.AllData(true), pressure);
+            Model model = Analyse(plate, PluginHost.Output(springs, "S"), Outputs(pressure));
 
             // Uniform pressure on a uniform Winkler bed: a rigid settlement of p / k.
             Assert.All(model.Nodes, n => Assert.Equal(-0.1, model.Results["DL"].GetDisplacement(n.Id).Uz, 6));
 
             var beams = Run(new C.SurfaceLoad(), ("SE", Beam(new Point3(0, 0, 0), new Point3(1, 0, 0))), ("P", 1.0));
-            Assert.Contains("No surface loads were created.", Messages(beams, GH_RuntimeMessageLevel.Error));
-            Assert.Single(Messages(beams, GH_RuntimeMessageLevel.Warning));
+            Assert.Contains("No surface loads were created.", beams.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Single(beams.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
         }
 
         [Fact]
@@ -318,19 +278,19 @@ namespace FEMur.Tests
             Run(floor, ("P", 0.001));
             Assert.Empty(PluginHost.Problems(floor));
 
-            Model model = Analyse(beams, corners.Select(Fixed), floor);
+            Model model = Analyse(beams, corners.Select(Fixed), Outputs(floor));
             Assert.Equal(0.001 * L * L, model.Results["DL"].ReactionForces.Sum(r => r.Fz), 6);
 
             var deconstruct = new C.DeconstructFloorLoad();
             PluginHost.Connect(floor, "FL", deconstruct, "FL");
             PluginHost.Solve(deconstruct);
-            var box = Out<Brep>(deconstruct, 0).Single().GetBoundingBox(true);
+            var box = PluginHost.Values<Brep>(deconstruct, "S").Single().GetBoundingBox(true);
             Assert.Equal(new Point3d(L, L, 0), box.Max);
-            Assert.Equal(0.001, Out<double>(deconstruct, 1).Single());
-            Assert.Equal(new Vector3d(0, 0, -1), Out<Vector3d>(deconstruct, 3).Single());
+            Assert.Equal(0.001, PluginHost.Values<double>(deconstruct, "P").Single());
+            Assert.Equal(new Vector3d(0, 0, -1), PluginHost.Values<Vector3d>(deconstruct, "D").Single());
 
-            var badMode = Run(new C.FloorLoadComponent(), ("S", region.Params.Output[0].VolatileData.AllData(true).First()), ("P", 0.001), ("M", 3));
-            Assert.Contains("Unknown mode '3'. Use 0 = TwoWay, 1 = OneWayX, or 2 = OneWayY.", Messages(badMode, GH_RuntimeMessageLevel.Error));
+            var badMode = Run(new C.FloorLoadComponent(), ("S", PluginHost.Output(region, "S").First()), ("P", 0.001), ("M", 3));
+            Assert.Contains("Unknown mode '3'. Use 0 = TwoWay, 1 = OneWayX, or 2 = OneWayY.", badMode.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
@@ -341,8 +301,8 @@ namespace FEMur.Tests
             Assert.Equal(-10, model.Results["DL"].GetDisplacement(NodeAt(model, new Point3(L, 0, 0))).Uz, 9);
 
             var zero = Run(new C.PointDisplacement(), ("P|ID", new GH_Integer(1)));
-            Assert.Single(Messages(zero, GH_RuntimeMessageLevel.Warning));
-            Assert.Single(Out<PointDisplacement>(zero, 0));
+            Assert.Single(zero.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Single(PluginHost.Values<PointDisplacement>(zero, "PD"));
         }
 
         [Fact]
@@ -354,18 +314,18 @@ namespace FEMur.Tests
             var push = Run(new C.PointLoad(), ("P|ID", new Point3d(L, 0, 0)), ("F", new Vector3d(F, 0, 0)));
 
             Model model = Analyse(new[] { Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)) },
-                new object[] { Fixed(new Point3(0, 0, 0)) }.Concat(spring.Params.Output[0].VolatileData.AllData(true)), push);
+                new object[] { Fixed(new Point3(0, 0, 0)) }.Concat(PluginHost.Output(spring, "Supports")), Outputs(push));
             Assert.Equal(F / (2 * axial), model.Results["DL"].GetDisplacement(NodeAt(model, new Point3(L, 0, 0))).Ux, 9);
 
             var deconstruct = new S.DeconstructSupport();
             PluginHost.Connect(spring, "Supports", deconstruct, "S");
             PluginHost.Solve(deconstruct);
-            Assert.Equal(new[] { "DX:Spring", "DY:Free", "DZ:Free", "RX:Free", "RY:Free", "RZ:Free" }, Out<string>(deconstruct, 2));
-            Assert.Equal(new Vector3d(axial, 0, 0), Out<Vector3d>(deconstruct, 3).Single());
+            Assert.Equal(new[] { "DX:Spring", "DY:Free", "DZ:Free", "RX:Free", "RY:Free", "RZ:Free" }, PluginHost.Values<string>(deconstruct, "T"));
+            Assert.Equal(new Vector3d(axial, 0, 0), PluginHost.Values<Vector3d>(deconstruct, "TK").Single());
 
             var surface = Run(new S.DeconstructSupport(), ("S", new SurfaceSpring(0, new Vector3(0, 0, 1))));
-            Assert.Single(Messages(surface, GH_RuntimeMessageLevel.Warning));
-            Assert.Empty(surface.Params.Output[0].VolatileData.AllData(true));
+            Assert.Single(surface.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Empty(PluginHost.Output(surface, "NID"));
         }
 
         [Fact]
@@ -373,8 +333,8 @@ namespace FEMur.Tests
         {
             // 1 gal steps: 10 mm/s² at the samples after the first.
             var function = Run(new C.TimeFunctionComponent(), ("dt", 0.01), ("V", new[] { 0.0, 1, 1, 1, 1 }), ("U", 2));
-            Assert.Equal(0.04, Out<double>(function, 1).Single(), 12);
-            Assert.Equal(10, Out<double>(function, 2).Single(), 12);
+            Assert.Equal(0.04, PluginHost.Values<double>(function, "D").Single(), 12);
+            Assert.Equal(10, PluginHost.Values<double>(function, "Pk").Single(), 12);
 
             var ground = new C.GroundMotionComponent();
             var pattern = new C.TimeHistoryLoadComponent();
@@ -386,21 +346,16 @@ namespace FEMur.Tests
             var damping = Run(new C.DampingComponent(), ("f1", 1.0), ("h1", 0.02), ("f2", 10.0), ("h2", 0.02));
             // Equal ratios h at ω1, ω2: α = 2h·ω1·ω2 / (ω1 + ω2), β = 2h / (ω1 + ω2).
             double w1 = 2 * System.Math.PI, w2 = 20 * System.Math.PI;
-            Assert.Equal(0.04 * w1 * w2 / (w1 + w2), Out<double>(damping, 1).Single(), 12);
-            Assert.Equal(0.04 / (w1 + w2), Out<double>(damping, 2).Single(), 12);
+            Assert.Equal(0.04 * w1 * w2 / (w1 + w2), PluginHost.Values<double>(damping, "a").Single(), 12);
+            Assert.Equal(0.04 / (w1 + w2), PluginHost.Values<double>(damping, "b").Single(), 12);
             var dead = Run(new C.PointLoad(), ("P|ID", new Point3d(L, 0, 0)), ("F", new Vector3d(0, 0, -1000)));
 
-            var assemble = new AssembleModel();
-            PluginHost.SetInput(assemble, "Elements", Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)));
-            PluginHost.SetInput(assemble, "Supports", Fixed(new Point3(0, 0, 0)));
-            foreach (var c in new GH_Component[] { ground, pattern, point, damping, dead }) PluginHost.Connect(c, c.Params.Output[0].Name, assemble, "Loads");
-            PluginHost.Solve(assemble);
-            var history = Run(new RunTimeHistory(), ("Run", true));
-            PluginHost.Connect(assemble, "Model", history, "Model");
-            PluginHost.Solve(history);
+            GH_Component assemble = Assemble(new[] { Beam(new Point3(0, 0, 0), new Point3(L, 0, 0)) }, new[] { Fixed(new Point3(0, 0, 0)) },
+                Outputs(ground, pattern, point, damping, dead));
+            var history = Run(new RunTimeHistory(), ("Model", PluginHost.Output(assemble, "Model")), ("Run", true));
 
             Assert.Empty(PluginHost.Problems(history));
-            Assert.Equal(new[] { "GM", "THL", "THP" }, Out<string>(history, 1).OrderBy(s => s));
+            Assert.Equal(new[] { "GM", "THL", "THP" }, PluginHost.Values<string>(history, "LC").OrderBy(s => s));
             Model model = PluginHost.Values<Model>(history, "AnalyzedModel").Single();
             var results = model.TimeHistoryResults;
             Assert.Equal(new Vector3(0, 20, 0), results["GM"].GetGroundAcceleration(results["GM"].Times.Count - 1));
@@ -410,9 +365,9 @@ namespace FEMur.Tests
                 Assert.True(Enumerable.Range(0, results[loadCase].Times.Count).Min(s => results[loadCase].GetDisplacement(s, tip).Uz) < 0);
 
             var modal = Run(new C.DampingComponent(), ("T", 2), ("R", new[] { 0.05 }));
-            Assert.Equal(0.0, Out<double>(modal, 1).Single());
+            Assert.Equal(0.0, PluginHost.Values<double>(modal, "a").Single());
             var missing = Run(new C.DampingComponent(), ("f1", 1.0));
-            Assert.Equal(2, Messages(missing, GH_RuntimeMessageLevel.Warning).Count);
+            Assert.Equal(2, missing.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Count);
         }
     }
 }

@@ -7,10 +7,7 @@
  * and the material preset survive Write and Read.
  */
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using CrossSection = FEMur.CrossSections.CrossSection;
 using CrossSection_Beam = FEMur.CrossSections.CrossSection_Beam;
 using FEMur.Example;
@@ -25,32 +22,21 @@ using FEMurGH.Components.Results;
 using FEMurGH.Components.Solver;
 using FEMurGH.Components.Supports;
 using GH_IO.Serialization;
-using Grasshopper.GUI;
-using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Xunit;
+using static FEMur.Tests.TestHost;
 using CoreTruss = FEMur.Elements.TrussElement;
 
 namespace FEMur.Tests
 {
     public class ComponentPartsTests
     {
-        /// <summary>Sets each named input to its values, then solves as the host does.</summary>
-        private static T Run<T>(T component, params (string Input, object[] Values)[] inputs) where T : GH_Component
-        {
-            foreach (var (input, values) in inputs) PluginHost.SetInput(component, input, values);
-            PluginHost.Solve(component);
-            return component;
-        }
-
         /// <summary>The goo of an output, to be wired into another component's input.</summary>
         private static object[] Wire(GH_Component component, string output) => PluginHost.Output(component, output).ToArray<object>();
 
         private static object[] Items(params object[] items) => items;
-
-        private static List<string> Messages(GH_Component c, GH_RuntimeMessageLevel level) => c.RuntimeMessages(level).ToList();
 
         /// <summary>E = 200000 N/mm², ν = 0.3 from the Steel preset.</summary>
         private static OneDMaterial Steel() => Run(new OneDMaterial(), ("E", Items(200000.0)));
@@ -72,36 +58,15 @@ namespace FEMur.Tests
         private static List<Vector3d> Displacements(object[] elements, object[] supports, object[] loads, object[] joints,
             Point3d[] at, out GH_Component analysis)
         {
-            var model = Run(new AssembleModel(), ("Elements", elements), ("Supports", supports), ("Loads", loads), ("Joints", joints ?? new object[0]));
-            Assert.Empty(Messages(model, GH_RuntimeMessageLevel.Error));
-            analysis = Run(new RunAnalysis(), ("Model", Wire(model, "Model")), ("Run", Items(true)));
+            var model = Assemble(elements, supports, loads, joints);
+            Assert.Empty(model.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            analysis = Analyse(Wire(model, "Model"));
             var nodal = Run(new NodalDisplacements(), ("AM", Wire(analysis, "AM")), ("P|ID", at.Cast<object>().ToArray()));
             return PluginHost.Values<Vector3d>(nodal, "D");
         }
 
         private static object[] PointLoad(Point3d at, Vector3d force) =>
             Wire(Run(new FEMurGH.Components.Loads.PointLoad(), ("P|ID", Items(at)), ("F", Items(force))), "PointLoads");
-
-        /// <summary>Renders the face in <paramref name="channel"/>, checks the control is drawn, then left-clicks its middle.</summary>
-        private static void RenderAndClick(GH_Component component, GH_CanvasChannel channel, params string[] controlFields)
-        {
-            using var bitmap = new Bitmap(400, 400);
-            using var graphics = Graphics.FromImage(bitmap);
-            graphics.Clear(Color.White);
-            var canvas = new GH_Canvas { Graphics = graphics };
-            component.Attributes.Pivot = new PointF(20, 20);
-            component.Attributes.ExpireLayout();
-            component.Attributes.RenderToCanvas(canvas, channel);
-            foreach (string field in controlFields)
-            {
-                var control = (RectangleF)component.Attributes.GetType()
-                    .GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(component.Attributes);
-                Assert.NotEqual(Color.White.ToArgb(), bitmap.GetPixel((int)control.Left, (int)(control.Top + control.Height / 2)).ToArgb());
-                var click = new GH_CanvasMouseEvent(canvas.Viewport, new MouseEventArgs(MouseButtons.Left, 1,
-                    (int)(control.Left + control.Width / 2), (int)(control.Top + control.Height / 2), 0));
-                Assert.Equal(GH_ObjectResponse.Handled, component.Attributes.RespondToMouseDown(canvas, click));
-            }
-        }
 
         public static IEnumerable<object[]> Creators() => new[]
         {
@@ -123,7 +88,7 @@ namespace FEMur.Tests
             CrossSection_Beam expected, string name)
         {
             var section = (CrossSection_Beam)PluginHost.Values<CrossSection>(
-                Run(creator, inputs.Select(i => (i.Item1, Items(i.Item2))).ToArray()), "CS").Single();
+                Run(creator, inputs.Select(i => (i.Item1, (object)i.Item2)).ToArray()), "CS").Single();
 
             Assert.Equal(expected.GetType(), section.GetType());
             Assert.Equal(name, section.Name);
@@ -150,18 +115,21 @@ namespace FEMur.Tests
         }
 
         [Fact]
-        public void SectionChecks_RejectAClosedPipeAZeroShellAndAShellInTheBeamDeconstructor()
+        public void SectionChecks_RejectAClosedPipeAZeroShellAZeroAreaAndAShellInTheBeamDeconstructor()
         {
             var pipe = Run(new CrossSection_Pipe(), ("D", Items(100.0)), ("t", Items(50.0)));
-            Assert.Single(Messages(pipe, GH_RuntimeMessageLevel.Error));
+            Assert.Single(pipe.RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Empty(PluginHost.Output(pipe, "CS"));
 
-            Assert.Contains("Thickness must be positive.", Messages(Run(new CrossSection_Shell(), ("t", Items(0.0))), GH_RuntimeMessageLevel.Error));
+            Assert.Contains("Thickness must be positive.", Run(new CrossSection_Shell(), ("t", Items(0.0))).RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            var custom = Run(new CrossSection_Custom(), ("A", Items(0.0)), ("Iyy", Items(1e6)), ("Izz", Items(1e6)), ("J", Items(1e6)));
+            Assert.Contains("A must be greater than 0.", custom.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Empty(PluginHost.Output(custom, "CS"));
 
             var shell = Run(new CrossSection_Shell(), ("t", Items(12.0)));
             Assert.Equal("PL-12", PluginHost.Values<CrossSection>(shell, "CS").Single().Name);
             var parts = Run(new DeconstructCrossSection(), ("CS", Wire(shell, "CS")));
-            Assert.Contains("Input is not a beam cross-section. Got: CrossSection_Shell", Messages(parts, GH_RuntimeMessageLevel.Error));
+            Assert.Contains("Input is not a beam cross-section. Got: CrossSection_Shell", parts.RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Empty(PluginHost.Output(parts, "A"));
         }
 
@@ -187,8 +155,8 @@ namespace FEMur.Tests
             // ν = E / 2G − 1 = 1000 / 800 − 1, with a warning and a remark.
             parts = Run(new Deconstruct1DMaterial(), ("Mat", Items(new Material_Orthotropic("O", "Timber", 5e-7, 1000, 500, 500, 400, 300, 300, 0.3, 0.3, 0.3))));
             Assert.Equal(0.25, Number("ν"), 12);
-            Assert.Single(Messages(parts, GH_RuntimeMessageLevel.Warning));
-            Assert.Single(Messages(parts, GH_RuntimeMessageLevel.Remark));
+            Assert.Single(parts.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Single(parts.RuntimeMessages(GH_RuntimeMessageLevel.Remark));
         }
 
         [Fact]
@@ -199,7 +167,7 @@ namespace FEMur.Tests
             var truss = Run(new TrussElement(), ("PL", Items(polyline)), ("M", Wire(Steel(), "Mat")), ("CS", Wire(Section(), "CS")));
             Assert.Equal(2, PluginHost.Values<CoreTruss>(truss, "TE").Count);
             Assert.Equal(3, PluginHost.Output(truss, "P").Count());
-            Assert.Single(Messages(truss, GH_RuntimeMessageLevel.Warning));
+            Assert.Single(truss.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
 
             var ends = new[] { new Point3d(1000, 0, 0), new Point3d(2000, 0, 0) };
             var u = Displacements(Wire(truss, "TE"), Supports(new[] { new Point3d(0, 0, 0) }).Concat(Supports(ends, "DX")).ToArray(),
@@ -214,7 +182,7 @@ namespace FEMur.Tests
         public void TrussElement_CanvasRadioPicksTheKind_TheModeSurvivesWriteAndRead_AndPulledCompressionBarsAreRegularized()
         {
             var truss = new TrussElement();
-            RenderAndClick(truss, GH_CanvasChannel.Wires, "compressionRadio");
+            RenderAndClick(truss, "compressionRadio");
             Assert.Equal(TrussMode.CompressionOnly, truss.Mode);
             var chunk = new GH_Chunk("Component");
             truss.Write(chunk);
@@ -228,7 +196,7 @@ namespace FEMur.Tests
             var tip = new Point3d(1000, 0, 0);
             Displacements(Wire(reread, "TE"), Supports(new[] { new Point3d(0, 0, 0) }).Concat(Supports(new[] { tip }, "DX")).ToArray(),
                 PointLoad(tip, new Vector3d(1000, 0, 0)), null, new[] { tip }, out GH_Component analysis);
-            Assert.Empty(Messages(analysis, GH_RuntimeMessageLevel.Error));
+            Assert.Empty(analysis.RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Contains(PluginHost.Values<string>(analysis, "W"), w => w.Contains("automatic regularization"));
         }
 
@@ -247,9 +215,9 @@ namespace FEMur.Tests
             Assert.Equal("Custom", PluginHost.Values<CrossSection>(trussParts, "CS").Single().Name);
 
             Assert.Contains("Input is not a TrussElement. Got: BeamElement",
-                Messages(Run(new DeconstructTrussElement(), ("TE", Wire(beam, "BeamElements"))), GH_RuntimeMessageLevel.Error));
+                Run(new DeconstructTrussElement(), ("TE", Wire(beam, "BeamElements"))).RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Contains("Input is not a BeamElement. Got: TrussElement",
-                Messages(Run(new DeconstructBeamElement(), ("BE", Wire(truss, "TE"))), GH_RuntimeMessageLevel.Error));
+                Run(new DeconstructBeamElement(), ("BE", Wire(truss, "TE"))).RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Equal(1000, PluginHost.Values<Line>(Run(new DeconstructBeamElement(), ("BE", Wire(beam, "BeamElements"))), "L").Single().Length, 9);
         }
 
@@ -299,7 +267,7 @@ namespace FEMur.Tests
             Assert.Equal(new[] { 10.0, 10.0 }, PluginHost.Values<double>(parts, "t"));
             Assert.All(PluginHost.Values<Vector3d>(parts, "Z"), z => Assert.Equal(new Vector3d(0, 0, 1), z));
             Assert.All(PluginHost.Values<Vector3d>(parts, "X"), x => Assert.Equal(new Vector3d(1, 0, 0), x));
-            Assert.Contains("Skipped 1 element(s) that are not ShellElements.", Messages(parts, GH_RuntimeMessageLevel.Warning));
+            Assert.Contains("Skipped 1 element(s) that are not ShellElements.", parts.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
 
             var sorted = Run(new SortElement(), ("E", Wire(shells, "SE").Concat(Wire(truss, "TE")).ToArray()));
             Assert.Empty(PluginHost.Output(sorted, "BE"));
@@ -325,7 +293,7 @@ namespace FEMur.Tests
         {
             var beams = TwoBeams();
             var joint = new JointComponent();
-            RenderAndClick(joint, GH_CanvasChannel.Objects, "startRxCheckBox", "startRyCheckBox", "startRzCheckBox");
+            RenderAndClick(joint, "startRxCheckBox", "startRyCheckBox", "startRzCheckBox");
             Run(joint, ("E|ID", Wire(beams, "BeamElements").Skip(1).ToArray()));
             var made = PluginHost.Values<FEMur.Joints.Joint>(joint, "J").Single();
             Assert.Equal("Pin-Rigid", made.Name);
@@ -355,7 +323,7 @@ namespace FEMur.Tests
             Assert.Equal(new[] { 3, 4, 5 }, joints.Select(j => j.ElementId));
             Assert.All(joints, j => Assert.Equal("Partial-Rigid", j.Name));
             Assert.All(joints, j => Assert.False(j.IsFixed[4]));
-            Assert.Equal(3, Messages(reread, GH_RuntimeMessageLevel.Warning).Count);
+            Assert.Equal(3, reread.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Count);
         }
 
         [Fact]
@@ -364,7 +332,7 @@ namespace FEMur.Tests
             var beams = TwoBeams();
             var property = Run(new JointProperty(), ("E|ID", Wire(beams, "BeamElements").Take(1).Concat(Items(new GH_String("x"))).ToArray()),
                 ("SR", Items(new Vector3d(-1, 5e6, 0))));
-            Assert.Single(Messages(property, GH_RuntimeMessageLevel.Warning));
+            Assert.Single(property.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
 
             var parts = Run(new DeconstructJoint(), ("J", Wire(property, "J")));
             Assert.Equal(new[] { true, false, true }, PluginHost.Values<bool>(parts, "iRF"));

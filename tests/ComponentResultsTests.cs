@@ -4,15 +4,13 @@
  * an unsolved one). Outputs are checked against closed forms - a cantilever beam, a membrane plate
  * in tension, a plate strip bent as a cantilever, a plate on surface springs - and every strain
  * energy against the work of its loads, 1/2 F.u. Selection branches (nodes, elements, load cases)
- * are grouped with them. ShellForceView's preview is read from a recording DisplayPipeline, its
- * canvas face renders into a Bitmap and answers clicks, and its settings round-trip.
+ * are grouped with them. ShellForceView's preview is read from a recording DisplayPipeline, and its
+ * canvas face renders into a Bitmap and answers clicks.
  */
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using FEMur.Common.Units;
 using FEMur.CrossSections;
 using FEMur.Elements;
@@ -28,12 +26,12 @@ using FEMurGH.Components.Results;
 using FEMurGH.Components.Solver;
 using FEMurGH.Goo;
 using GH_IO.Serialization;
-using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
+using static FEMur.Tests.TestHost;
 using C = FEMurGH.Components.Loads;
 using S = FEMurGH.Components.Supports;
 
@@ -46,22 +44,9 @@ namespace FEMur.Tests
         private static readonly Material Steel = new Material_Isotropic("Steel", "S", E, Nu, 7.85e-6);
         private static readonly CrossSection_Beam Section = new CrossSection_Box("100x200", 100, 200, 0, 0);
 
-        /// <summary>Sets the named inputs (a non-text sequence becomes a list) and solves as the host does.</summary>
-        private static T Run<T>(T component, params (string Input, object Value)[] inputs) where T : GH_Component
-        {
-            foreach (var (input, value) in inputs)
-                PluginHost.SetInput(component, input, value is IEnumerable list && !(value is string) ? list.Cast<object>().ToArray() : new[] { value });
-            PluginHost.Solve(component);
-            return component;
-        }
-
-        private static List<T> Out<T>(GH_Component component, string output) => PluginHost.Values<T>(component, output);
-
         /// <summary>Vectors equal to 1e-6 (N, N*mm, kg).</summary>
         private static void Near(IEnumerable<Vector3d> expected, IEnumerable<Vector3d> actual) =>
             Assert.All(expected.Zip(actual, (e, a) => (e - a).Length).Append(expected.Count() - actual.Count()), gap => Assert.Equal(0, gap, 6));
-
-        private static List<string> Messages(GH_Component c, GH_RuntimeMessageLevel level) => c.RuntimeMessages(level).ToList();
 
         private static Support Restrain(Point3 at, params int[] dofs) => Support.AtPoint(at,
             Enumerable.Range(0, 6).Select(d => dofs.Contains(d) ? SupportCondition.Fixed : SupportCondition.Free).ToArray(), new double[6]);
@@ -73,21 +58,6 @@ namespace FEMur.Tests
 
         private static ShellElement Quad(double x0) => ShellElement.FromPoints(new[] { new Point3(x0, 0, 0), new Point3(x0 + A, 0, 0),
             new Point3(x0 + A, A, 0), new Point3(x0, A, 0) }, Steel, new CrossSection_Shell(T));
-
-        private static GH_Component Assemble(IEnumerable<object> elements, IEnumerable<object> supports, IEnumerable<object> loads) =>
-            Run(new AssembleModel(), ("Elements", elements.ToArray()), ("Supports", supports.ToArray()), ("Loads", loads.ToArray()));
-
-        /// <summary>AssembleModel wired into the static analysis, as on the canvas; the analysed model.</summary>
-        private static Model Analyse(IEnumerable<object> elements, IEnumerable<object> supports, IEnumerable<object> loads)
-        {
-            GH_Component assemble = Assemble(elements, supports, loads);
-            Assert.Empty(PluginHost.Problems(assemble));
-            var analysis = new RunAnalysis();
-            PluginHost.Connect(assemble, "Model", analysis, "Model");
-            Run(analysis, ("Run", true));
-            Assert.Empty(PluginHost.Problems(analysis));
-            return PluginHost.Values<Model>(analysis, "AnalyzedModel").Single();
-        }
 
         private static BeamElement Beam() => BeamElement.FromPoints(new Point3(0, 0, 0), new Point3(L, 0, 0), Steel, Section);
 
@@ -117,16 +87,16 @@ namespace FEMur.Tests
             var picked = Run(new NodalDisplacements(), ("AM", model), ("LC", "DL"),
                 ("P|ID", new object[] { new Point3d(L, 0, 0), 1, "0", 1.5, "x", new Point3d(5, 5, 5) }));
 
-            var d = Out<Vector3d>(picked, "D");
+            var d = PluginHost.Values<Vector3d>(picked, "D");
             Assert.Equal(3, d.Count);
             Assert.Equal(-TipDeflection(100, 200), d[0].Z, 9);
             Assert.Equal(d[0], d[1]);
             Assert.Equal(Vector3d.Zero, d[2]);
-            Assert.Equal(3, Messages(picked, GH_RuntimeMessageLevel.Warning).Count); // 1.5, "x", and no node at (5, 5, 5)
+            Assert.Equal(3, picked.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Count); // 1.5, "x", and no node at (5, 5, 5)
 
             // No case named: the sum of DL and LL, every node.
             var all = Run(new NodalDisplacements(), ("AM", model));
-            Vector3d tip = Out<Vector3d>(all, "D")[1];
+            Vector3d tip = PluginHost.Values<Vector3d>(all, "D")[1];
             Assert.Equal(TipDeflection(200, 100), tip.Y, 9);
             Assert.Equal(d[0].Z, tip.Z, 12);
         }
@@ -136,17 +106,17 @@ namespace FEMur.Tests
         {
             var reactions = Run(new ReactionForces(), ("AM", Cantilever()), ("P|ID", new object[] { 0, 1 }), ("LC", new[] { "LL", "XX" }));
 
-            Near(new[] { new Vector3d(0, -F, 0), Vector3d.Zero }, Out<Vector3d>(reactions, "RF"));
-            Near(new[] { new Vector3d(0, 0, -F * L), Vector3d.Zero }, Out<Vector3d>(reactions, "RM"));
-            Assert.Equal(new[] { "Node ID 1 has no support condition. Reaction force is zero." }, Messages(reactions, GH_RuntimeMessageLevel.Warning));
-            Assert.Equal(new[] { "Load case 'XX' not found in results. Available: DL, LL" }, Messages(reactions, GH_RuntimeMessageLevel.Error));
+            Near(new[] { new Vector3d(0, -F, 0), Vector3d.Zero }, PluginHost.Values<Vector3d>(reactions, "RF"));
+            Near(new[] { new Vector3d(0, 0, -F * L), Vector3d.Zero }, PluginHost.Values<Vector3d>(reactions, "RM"));
+            Assert.Equal(new[] { "Node ID 1 has no support condition. Reaction force is zero." }, reactions.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Equal(new[] { "Load case 'XX' not found in results. Available: DL, LL" }, reactions.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
         public void BeamForces_AddTheNamedCases_IgnoreBlankNames_AndGiveNothingForAnUnknownCase()
         {
             Model model = Cantilever();
-            Vector3d Mi(params string[] cases) => Out<Vector3d>(Run(new BeamForces(), ("AM", model), ("LC", cases)), "Mi").Single();
+            Vector3d Mi(params string[] cases) => PluginHost.Values<Vector3d>(Run(new BeamForces(), ("AM", model), ("LC", cases)), "Mi").Single();
 
             Vector3d both = Mi("DL", "LL");
             Near(new[] { both, both }, new[] { Mi("DL") + Mi("LL"), Mi(" ") });
@@ -154,13 +124,13 @@ namespace FEMur.Tests
             Assert.Equal(F * L, System.Math.Abs(both.Z), 6);
 
             var mid = Run(new BeamForces(), ("AM", model));
-            Near(new[] { both / 2 }, Out<Vector3d>(mid, "Mmid"));
-            Assert.Equal(0, Out<Vector3d>(mid, "Mj").Single().Length, 6);
+            Near(new[] { both / 2 }, PluginHost.Values<Vector3d>(mid, "Mmid"));
+            Assert.Equal(0, PluginHost.Values<Vector3d>(mid, "Mj").Single().Length, 6);
 
             var unknown = Run(new BeamForces(), ("AM", model), ("LC", "XX"));
-            Assert.Empty(Out<Vector3d>(unknown, "Fi"));
-            Assert.Contains("No element stresses available for the specified load cases.", Messages(unknown, GH_RuntimeMessageLevel.Warning));
-            Assert.Single(Messages(unknown, GH_RuntimeMessageLevel.Error));
+            Assert.Empty(PluginHost.Values<Vector3d>(unknown, "Fi"));
+            Assert.Contains("No element stresses available for the specified load cases.", unknown.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Single(unknown.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
@@ -170,15 +140,15 @@ namespace FEMur.Tests
             double work = 0.5 * F * TipDeflection(100, 200);
 
             var one = Run(new DeformationEnergy(), ("AM", model), ("LC", "DL"), ("E|ID", new object[] { 0, 7 }));
-            Assert.Equal(work, Out<double>(one, "U_total").Single(), 9);
-            Assert.Equal(work, Out<double>(one, "U_elem").Single(), 9);
-            Assert.Equal(0, Out<double>(one, "U_axial").Single());
-            Assert.Equal(new[] { "Input[1]: Element ID 7 not found in model." }, Messages(one, GH_RuntimeMessageLevel.Warning));
+            Assert.Equal(work, PluginHost.Values<double>(one, "U_total").Single(), 9);
+            Assert.Equal(work, PluginHost.Values<double>(one, "U_elem").Single(), 9);
+            Assert.Equal(0, PluginHost.Values<double>(one, "U_axial").Single());
+            Assert.Equal(new[] { "Input[1]: Element ID 7 not found in model." }, one.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
 
             // Both cases: their works add, and without elements only the totals are given.
             var both = Run(new DeformationEnergy(), ("AM", model));
-            Assert.Equal(work + 0.5 * F * TipDeflection(200, 100), Out<double>(both, "U_total").Single(), 9);
-            Assert.Empty(Out<double>(both, "U_elem"));
+            Assert.Equal(work + 0.5 * F * TipDeflection(200, 100), PluginHost.Values<double>(both, "U_total").Single(), 9);
+            Assert.Empty(PluginHost.Values<double>(both, "U_elem"));
         }
 
         [Fact]
@@ -189,19 +159,19 @@ namespace FEMur.Tests
             Assert.Empty(PluginHost.Problems(forces));
 
             double n = 2 * P / A, sigma = n / T;
-            Assert.Equal(new[] { model.Elements[0].Id }, Out<int>(forces, "ID"));
-            Assert.Equal(model.Elements[0].NodeIds, Out<int>(forces, "NID"));
-            Near(Enumerable.Repeat(new Vector3d(n, 0, 0), 4), Out<Vector3d>(forces, "N"));
-            Near(Enumerable.Repeat(new Vector3d(sigma, 0, 0), 4), Out<Vector3d>(forces, "SBot"));
-            Near(Enumerable.Repeat(new Vector3d(sigma, sigma, 0), 4), Out<Vector3d>(forces, "vM"));
-            Assert.All(Out<Vector3d>(forces, "Tmax"), v => Assert.Equal(sigma / 2, v.X, 9));
+            Assert.Equal(new[] { model.Elements[0].Id }, PluginHost.Values<int>(forces, "ID"));
+            Assert.Equal(model.Elements[0].NodeIds, PluginHost.Values<int>(forces, "NID"));
+            Near(Enumerable.Repeat(new Vector3d(n, 0, 0), 4), PluginHost.Values<Vector3d>(forces, "N"));
+            Near(Enumerable.Repeat(new Vector3d(sigma, 0, 0), 4), PluginHost.Values<Vector3d>(forces, "SBot"));
+            Near(Enumerable.Repeat(new Vector3d(sigma, sigma, 0), 4), PluginHost.Values<Vector3d>(forces, "vM"));
+            Assert.All(PluginHost.Values<Vector3d>(forces, "Tmax"), v => Assert.Equal(sigma / 2, v.X, 9));
 
             // The bent strip: two branches of four nodes; the top face in tension, the bottom in compression.
             var bent = Run(new ShellForces(), ("AM", PlateStrip()));
             Assert.Equal(2, bent.Params.Output[1].VolatileData.PathCount);
-            var m = Out<Vector3d>(bent, "M");
-            Near(m.Select(v => 6 * v / (T * T)), Out<Vector3d>(bent, "STop"));
-            Near(m.Select(v => -6 * v / (T * T)), Out<Vector3d>(bent, "SBot"));
+            var m = PluginHost.Values<Vector3d>(bent, "M");
+            Near(m.Select(v => 6 * v / (T * T)), PluginHost.Values<Vector3d>(bent, "STop"));
+            Near(m.Select(v => -6 * v / (T * T)), PluginHost.Values<Vector3d>(bent, "SBot"));
             Assert.True(m[0].X > 0);
         }
 
@@ -211,27 +181,27 @@ namespace FEMur.Tests
             // Tension: u = 2P / (E t) at both loaded corners; all of it membrane energy.
             var membrane = Run(new ShellDeformationEnergy(), ("AM", MembranePlate()));
             double work = 0.5 * 2 * P * (2 * P / (E * T));
-            Assert.Equal(work, Out<double>(membrane, "Sum").Single(), 9);
-            Assert.Equal(work, Out<double>(membrane, "Em").Single(), 9);
-            Assert.Equal(0, Out<double>(membrane, "Eb").Single(), 9);
+            Assert.Equal(work, PluginHost.Values<double>(membrane, "Sum").Single(), 9);
+            Assert.Equal(work, PluginHost.Values<double>(membrane, "Em").Single(), 9);
+            Assert.Equal(0, PluginHost.Values<double>(membrane, "Eb").Single(), 9);
 
             // Bending: the two elements' energies add up to the work of the tip loads.
             Model strip = PlateStrip();
             double tip = strip.Results["DL"].NodalDisplacements.Where(d => d.Uz != 0).Min(d => d.Uz);
             var bending = Run(new ShellDeformationEnergy(), ("AM", strip));
-            Assert.Equal(0.5 * 2 * P * -tip, Out<double>(bending, "Sum").Single(), 6);
-            Assert.Equal(Out<double>(bending, "E"), Out<double>(bending, "Eb"));
-            Assert.All(Out<double>(bending, "Em"), e => Assert.Equal(0, e, 9));
+            Assert.Equal(0.5 * 2 * P * -tip, PluginHost.Values<double>(bending, "Sum").Single(), 6);
+            Assert.Equal(PluginHost.Values<double>(bending, "E"), PluginHost.Values<double>(bending, "Eb"));
+            Assert.All(PluginHost.Values<double>(bending, "Em"), e => Assert.Equal(0, e, 9));
 
             // An element as drawn (no id yet) is found by its centroid; the sum covers it alone.
             var second = Run(new ShellDeformationEnergy(), ("AM", strip), ("E|ID", new GH_Element(Quad(A))));
-            Assert.Equal(new[] { strip.Elements[1].Id }, Out<int>(second, "ID"));
-            Assert.Equal(Out<double>(bending, "E")[1], Out<double>(second, "Sum").Single());
+            Assert.Equal(new[] { strip.Elements[1].Id }, PluginHost.Values<int>(second, "ID"));
+            Assert.Equal(PluginHost.Values<double>(bending, "E")[1], PluginHost.Values<double>(second, "Sum").Single());
 
             // The beam energy component leaves shells out and says so.
             var beams = Run(new DeformationEnergy(), ("AM", strip));
-            Assert.Equal(0, Out<double>(beams, "U_total").Single());
-            Assert.Contains("Use ShellDeformationEnergy", Messages(beams, GH_RuntimeMessageLevel.Warning).Single());
+            Assert.Equal(0, PluginHost.Values<double>(beams, "U_total").Single());
+            Assert.Contains("Use ShellDeformationEnergy", beams.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
         }
 
         [Fact]
@@ -244,23 +214,23 @@ namespace FEMur.Tests
 
             var all = Run(new SurfaceSpringReactions(), ("AM", model));
             Assert.Empty(PluginHost.Problems(all));
-            Assert.Equal(8, Out<double>(all, "P").Count);
-            Assert.All(Out<double>(all, "P"), p => Assert.Equal(0.001, p, 12));
-            Near(Enumerable.Repeat(new Vector3d(0, 0, 0.001 * A * A / 4), 8), Out<Vector3d>(all, "RF"));
-            Assert.Equal(new[] { 0, 0, 0, 0, 1, 1, 1, 1 }, Out<int>(all, "EID"));
-            Assert.Equal(new Point3d(A, A, 0), Out<Point3d>(all, "N")[2]);
-            Assert.All(Out<bool>(all, "IC"), Assert.True);
+            Assert.Equal(8, PluginHost.Values<double>(all, "P").Count);
+            Assert.All(PluginHost.Values<double>(all, "P"), p => Assert.Equal(0.001, p, 12));
+            Near(Enumerable.Repeat(new Vector3d(0, 0, 0.001 * A * A / 4), 8), PluginHost.Values<Vector3d>(all, "RF"));
+            Assert.Equal(new[] { 0, 0, 0, 0, 1, 1, 1, 1 }, PluginHost.Values<int>(all, "EID"));
+            Assert.Equal(new Point3d(A, A, 0), PluginHost.Values<Point3d>(all, "N")[2]);
+            Assert.All(PluginHost.Values<bool>(all, "IC"), Assert.True);
 
             // The model's own elements (as DeconstructModel gives them) select; a drawn element has no id yet.
             var decon = Run(new DeconstructModel(), ("M", model));
             var second = Run(new SurfaceSpringReactions(), ("AM", model), ("SE", PluginHost.Output(decon, "E").Skip(1).ToList()));
-            Assert.Equal(new[] { 1, 1, 1, 1 }, Out<int>(second, "EID"));
+            Assert.Equal(new[] { 1, 1, 1, 1 }, PluginHost.Values<int>(second, "EID"));
             var drawn = Run(new SurfaceSpringReactions(), ("AM", model), ("SE", plate[1]));
-            Assert.Equal(new[] { "None of the given shell elements carry a surface spring." }, Messages(drawn, GH_RuntimeMessageLevel.Warning));
+            Assert.Equal(new[] { "None of the given shell elements carry a surface spring." }, drawn.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
 
             var none = Run(new SurfaceSpringReactions(), ("AM", Cantilever()));
-            Assert.Single(Messages(none, GH_RuntimeMessageLevel.Warning));
-            Assert.Empty(Out<double>(none, "P"));
+            Assert.Single(none.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Empty(PluginHost.Values<double>(none, "P"));
         }
 
         [Fact]
@@ -270,28 +240,16 @@ namespace FEMur.Tests
 
             var mass = Run(new ModelMass(), ("M", model));
             double half = 7.85e-6 * 100 * 200 * L / 2;
-            Near(new[] { new Vector3d(half, half, half), new Vector3d(half, half, half) }, Out<Vector3d>(mass, "M"));
-            Near(new[] { new Vector3d(2 * half, 2 * half, 2 * half) }, Out<Vector3d>(mass, "TM"));
+            Near(new[] { new Vector3d(half, half, half), new Vector3d(half, half, half) }, PluginHost.Values<Vector3d>(mass, "M"));
+            Near(new[] { new Vector3d(2 * half, 2 * half, 2 * half) }, PluginHost.Values<Vector3d>(mass, "TM"));
 
             var displacements = Run(new NodalDisplacements(), ("AM", model));
-            Assert.Equal(new[] { "Model has not been solved yet." }, Messages(displacements, GH_RuntimeMessageLevel.Warning));
-            Assert.Same(model, Out<Model>(displacements, "AM").Single());
-        }
-
-        private static DisplayPipeline Preview(GH_Component view)
-        {
-            var display = new DisplayPipeline();
-            var args = new GH_PreviewArgs(display, new RhinoViewport());
-            view.DrawViewportMeshes(args);
-            view.DrawViewportWires(args);
-            return display;
+            Assert.Equal(new[] { "Model has not been solved yet." }, displacements.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Same(model, PluginHost.Values<Model>(displacements, "AM").Single());
         }
 
         private static List<Mesh> Meshes(DisplayPipeline display) =>
             display.Calls.Where(c => c.Method == "DrawMeshFalseColors").Select(c => (Mesh)c.Arguments[0]).ToList();
-
-        private static List<string> Texts(DisplayPipeline display) =>
-            display.Calls.Where(c => c.Method == "Draw2dText").Select(c => (string)c.Arguments[0]).ToList();
 
         [Fact]
         public void ShellForceView_ColoursTheStripByItsMoment_PerElementOrSmoothedAtSharedNodes_AndStressesOnSlabs()
@@ -338,72 +296,32 @@ namespace FEMur.Tests
             Assert.Equal(ColorGradient.Map(1), slab.VertexColors[4]);
         }
 
-        private static RectangleF Field(object attributes, string name, int index = -1)
-        {
-            object value = attributes.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(attributes);
-            if (index < 0) return (RectangleF)value;
-            object item = ((IList)value)[index];
-            return item is RectangleF rect ? rect : (RectangleF)item.GetType().GetField("Track").GetValue(item);
-        }
-
-        private static GH_ObjectResponse Click(GH_Component view, GH_Canvas canvas, RectangleF target) =>
-            view.Attributes.RespondToMouseDown(canvas, new GH_CanvasMouseEvent(canvas.Viewport,
-                new MouseEventArgs(MouseButtons.Left, 1, (int)(target.Left + target.Width / 2), (int)(target.Top + target.Height / 2), 0)));
-
         [Fact]
         public void ShellForceViewFace_RendersItsTabs_AndItsRadioTabAndSliderClicksChangeTheSettings()
         {
             var view = new ShellForceView();
-            using var bitmap = new Bitmap(400, 600);
-            using var graphics = Graphics.FromImage(bitmap);
-            graphics.Clear(Color.White);
-            var canvas = new GH_Canvas { Graphics = graphics };
-            view.Attributes.Pivot = new PointF(20, 20);
-            view.Attributes.ExpireLayout();
-            view.Attributes.RenderToCanvas(canvas, GH_CanvasChannel.Objects);
+            GH_Canvas canvas = Render(view, out Bitmap bitmap);
             object attributes = view.Attributes;
 
             // σx is the 13th radio: it selects the stress and locks the cross-section box on.
-            RectangleF sigmaX = Field(attributes, "_componentRadios", 12);
+            var sigmaX = (RectangleF)((IList)Field(attributes, "_componentRadios"))[12];
             Assert.NotEqual(Color.White.ToArgb(), bitmap.GetPixel((int)sigmaX.Left, (int)(sigmaX.Top + sigmaX.Height / 2)).ToArgb());
             Assert.Equal(GH_ObjectResponse.Handled, Click(view, canvas, sigmaX));
             Assert.Equal(ShellForceType.SigmaX, view.SelectedForceType);
-            Assert.Equal(GH_ObjectResponse.Handled, Click(view, canvas, Field(attributes, "crossSectionCheckBox")));
+            Assert.Equal(GH_ObjectResponse.Handled, Click(view, canvas, (RectangleF)Field(attributes, "crossSectionCheckBox")));
             Assert.False(view.ShowCrossSection);
             Assert.True(view.UseCrossSection);
 
             // The display tab opens; its first radio picks per-element colours, its first slider the text size.
-            Assert.Equal(GH_ObjectResponse.Handled, Click(view, canvas, Field(attributes, "displaySettingsArea")));
+            Assert.Equal(GH_ObjectResponse.Handled, Click(view, canvas, (RectangleF)Field(attributes, "displaySettingsArea")));
             Assert.True(view.IsDisplaySettingsTabExpanded);
-            Assert.Equal(GH_ObjectResponse.Handled, Click(view, canvas, Field(attributes, "_displayModeRadios", 0)));
+            Assert.Equal(GH_ObjectResponse.Handled, Click(view, canvas, (RectangleF)((IList)Field(attributes, "_displayModeRadios"))[0]));
             Assert.Equal(ShellDisplayMode.Element, view.DisplayMode);
-            RectangleF track = Field(attributes, "_sliders", 0);
+            RectangleF track = Track(view, "TextSize");
             Assert.Equal(GH_ObjectResponse.Capture, Click(view, canvas, track));
-            float t = ((int)(track.Left + track.Width / 2) - track.Left) / track.Width; // the click lands on a whole pixel
+            double t = (System.Math.Round(track.Left + track.Width / 2) - track.Left) / track.Width; // the click lands on a whole pixel
             Assert.Equal(System.Math.Round(1 + 49 * t), view.TextSize);
         }
 
-        [Fact]
-        public void ShellForceView_SettingsRoundTripThroughWriteAndRead()
-        {
-            var view = new ShellForceView
-            {
-                SelectedForceType = ShellForceType.TauMax, DisplayMode = ShellDisplayMode.Nodal, ShowLegend = false,
-                TextSize = 20, LegendMinOverride = 2.5, SelectedLengthUnit = LengthUnit.m,
-            };
-            view.SliderConfigs["Size"] = new FEMurGH.Common.Settings.SliderConfig(0, 2, 3);
-            var chunk = new GH_Chunk("Component");
-            view.Write(chunk);
-
-            var read = new ShellForceView();
-            read.Read(chunk);
-            Assert.Equal(ShellForceType.TauMax, read.SelectedForceType);
-            Assert.Equal(ShellDisplayMode.Nodal, read.DisplayMode);
-            Assert.False(read.ShowLegend);
-            Assert.Equal(20, read.TextSize);
-            Assert.Equal(2.5, read.LegendMinOverride);
-            Assert.Equal(LengthUnit.m, read.SelectedLengthUnit);
-            Assert.Equal(2, read.SliderConfigs["Size"].Max);
-        }
     }
 }

@@ -22,30 +22,20 @@ using FEMurGH.Common.UI;
 using FEMurGH.Components.CrossSections;
 using FEMurGH.Components.Export;
 using FEMurGH.Components.Loads;
-using FEMurGH.Components.Materials;
 using FEMurGH.Components.Models;
 using FEMurGH.Components.Solver;
-using FEMurGH.Components.Supports;
 using GH_IO.Serialization;
-using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Xunit;
-using BeamComponent = FEMurGH.Components.Elements.BeamElement;
+using static FEMur.Tests.TestHost;
 
 namespace FEMur.Tests
 {
     public class ComponentSolverTests
     {
-        private const double L = 4000, E = 200000, Density = 7.85e-6, Side = 100;
+        private const double L = 4000, E = Frames.E, Density = 7.85e-6, Side = 100;
         private static readonly Point3d Tip = new Point3d(L, 0, 0);
-
-        private static T Solved<T>(T component, Action<T> wire) where T : GH_Component
-        {
-            wire(component);
-            PluginHost.Solve(component);
-            return component;
-        }
 
         /// <summary>Replaces what the input <paramref name="input"/> holds, as rewiring it on the canvas does.</summary>
         private static void Reset(GH_Component component, string input, params object[] values)
@@ -56,52 +46,29 @@ namespace FEMur.Tests
 
         /// <summary>
         /// A steel cantilever of <paramref name="segments"/> beams along X, 100x100 solid, fixed at the
-        /// origin, built through the creators and AssembleModel; <paramref name="loads"/> feeds its Loads.
+        /// origin, built with the example's beams and supports (the Steel preset's density) and
+        /// AssembleModel; <paramref name="loads"/> feeds its Loads.
         /// </summary>
         private static Model Cantilever(int segments, GH_Component loads = null)
         {
-            var material = Solved(new OneDMaterial(), c =>
-            {
-                PluginHost.SetInput(c, "ρ", Density);
-                PluginHost.SetInput(c, "E", E);
-                PluginHost.SetInput(c, "ν", 0.3);
-            });
-            var section = Solved(new CrossSection_Rectangle(), c =>
-            {
-                PluginHost.SetInput(c, "B", Side);
-                PluginHost.SetInput(c, "H", Side);
-            });
-            var beams = Solved(new BeamComponent(), c =>
-            {
-                PluginHost.SetInput(c, "PL", new PolylineCurve(Enumerable.Range(0, segments + 1).Select(i => new Point3d(L * i / segments, 0, 0))));
-                PluginHost.Connect(material, "Material", c, "M");
-                PluginHost.Connect(section, "CrossSection", c, "CS");
-            });
-            var support = Solved(new Support(), c => PluginHost.SetInput(c, "P|ID", new Point3d(0, 0, 0)));
-            var assemble = Solved(new AssembleModel(), c =>
-            {
-                PluginHost.Connect(beams, "BeamElements", c, "Elements");
-                PluginHost.Connect(support, "Supports", c, "Supports");
-                if (loads != null) PluginHost.Connect(loads, "Loads", c, "Loads");
-            });
-            Assert.Empty(PluginHost.Problems(assemble));
+            var host = PluginHost.Load(PluginHost.DefaultPluginPath);
+            var frame = new FrameResult();
+            var section = Run(new CrossSection_Rectangle(), ("B", Side), ("H", Side));
+            var beams = Frames.Beams(host, frame, section,
+                new PolylineCurve(Enumerable.Range(0, segments + 1).Select(i => new Point3d(L * i / segments, 0, 0))));
+            var support = Frames.Supports(host, frame, new Point3d(0, 0, 0));
+            var assemble = Assemble(PluginHost.Output(beams, "BeamElements"), PluginHost.Output(support, "Supports"),
+                loads == null ? Enumerable.Empty<object>() : PluginHost.Output(loads, "Loads"));
+            Assert.Empty(frame.Problems.Concat(PluginHost.Problems(assemble)));
             return PluginHost.Values<Model>(assemble, "Model").Single();
         }
 
         /// <summary>The cantilever with a 1 kN downward step load at its tip in load case "TH", from the load creators.</summary>
         private static Model SteppedCantilever(int segments)
         {
-            var step = Solved(new TimeFunctionComponent(), c =>
-            {
-                PluginHost.SetInput(c, "T", 0.0, 1.0);
-                PluginHost.SetInput(c, "V", 1.0, 1.0);
-            });
-            var load = Solved(new TimeHistoryPointLoadComponent(), c =>
-            {
-                PluginHost.SetInput(c, "P|ID", Tip);
-                PluginHost.SetInput(c, "F", new Vector3d(0, 0, -1000));
-                PluginHost.Connect(step, "Function", c, "Fn");
-            });
+            var step = Run(new TimeFunctionComponent(), ("T", new[] { 0.0, 1.0 }), ("V", new[] { 1.0, 1.0 }));
+            var load = Run(new TimeHistoryPointLoadComponent(), ("P|ID", Tip), ("F", new Vector3d(0, 0, -1000)),
+                ("Fn", PluginHost.Output(step, "Function")));
             return Cantilever(segments, load);
         }
 
@@ -245,13 +212,8 @@ namespace FEMur.Tests
 
         private static Color BarColour(GH_Component component)
         {
-            using var bitmap = new Bitmap(300, 200);
-            using var graphics = Graphics.FromImage(bitmap);
-            graphics.Clear(Color.White);
-            component.Attributes.Pivot = new PointF(20, 20);
-            component.Attributes.ExpireLayout();
-            component.Attributes.RenderToCanvas(new GH_Canvas { Graphics = graphics }, GH_CanvasChannel.Objects);
-            var bar = (RectangleF)component.Attributes.GetType().GetField("barArea", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(component.Attributes);
+            Render(component, out Bitmap bitmap);
+            var bar = (RectangleF)Field(component.Attributes, "barArea");
             Assert.True(component.Attributes.Bounds.Contains(bar));
             return bitmap.GetPixel((int)(bar.Left + bar.Width / 2), (int)(bar.Top + bar.Height / 2));
         }
@@ -264,29 +226,15 @@ namespace FEMur.Tests
         {
             // A floor over the two column tops at z = 3000, not reaching the third at x = 9000; a beam crossing the first column.
             Brep floor = Rectangle(new Point3d(-10, -10, 3000), new Point3d(6010, -10, 3000), new Point3d(6010, 10, 3000), new Point3d(-10, 10, 3000));
-            var diaphragm = Solved(new RigidDiaphragm(), c => PluginHost.SetInput(c, "Srf", floor));
-            var settings = Solved(new AssembleModelSettings(), c =>
-            {
-                PluginHost.SetInput(c, "Tol", -1.0);
-                PluginHost.Connect(diaphragm, "RD", c, "RD");
-                PluginHost.SetInput(c, "IE", true);
-            });
+            var diaphragm = Run(new RigidDiaphragm(), ("Srf", floor));
+            var settings = Run(new AssembleModelSettings(), ("Tol", -1.0), ("RD", PluginHost.Output(diaphragm, "RD")), ("IE", true));
             Assert.Contains("Node Tolerance must be non-negative. Using default value.", settings.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
 
-            var material = Solved(new OneDMaterial(), c => PluginHost.SetInput(c, "E", E));
-            var section = Solved(new CrossSection_Rectangle(), c => { PluginHost.SetInput(c, "B", Side); PluginHost.SetInput(c, "H", Side); });
-            var columns = Solved(new BeamComponent(), c =>
-            {
-                PluginHost.SetInput(c, "PL", new[] { 0.0, 6000, 9000 }.Select(x => new LineCurve(new Point3d(x, 0, 0), new Point3d(x, 0, 3000)))
-                    .Append(new LineCurve(new Point3d(0, -500, 1500), new Point3d(0, 500, 1500))).ToArray<object>());
-                PluginHost.Connect(material, "Material", c, "M");
-                PluginHost.Connect(section, "CrossSection", c, "CS");
-            });
-            var assemble = Solved(new AssembleModel(), c =>
-            {
-                PluginHost.Connect(columns, "BeamElements", c, "Elements");
-                PluginHost.Connect(settings, "Settings", c, "Settings");
-            });
+            var section = Run(new CrossSection_Rectangle(), ("B", Side), ("H", Side));
+            var columns = Frames.Beams(PluginHost.Load(PluginHost.DefaultPluginPath), new FrameResult(), section,
+                new[] { 0.0, 6000, 9000 }.Select(x => (Curve)new LineCurve(new Point3d(x, 0, 0), new Point3d(x, 0, 3000)))
+                    .Append(new LineCurve(new Point3d(0, -500, 1500), new Point3d(0, 500, 1500))).ToArray());
+            var assemble = Run(new AssembleModel(), ("Elements", PluginHost.Output(columns, "BeamElements")), ("Settings", PluginHost.Output(settings, "Settings")));
             Model model = PluginHost.Values<Model>(assemble, "Model").Single();
             Assert.Equal(0.001, model.NodeTolerance);
             // The cross beam at mid-height cuts the first column: both are split at a new node.
@@ -295,7 +243,7 @@ namespace FEMur.Tests
                          model.RigidDiaphragms.Single().NodeIds.OrderBy(id => id));
 
             Brep wall = Rectangle(new Point3d(0, 0, 0), new Point3d(1000, 0, 0), new Point3d(1000, 0, 1000), new Point3d(0, 0, 1000));
-            var refused = Solved(new RigidDiaphragm(), c => PluginHost.SetInput(c, "Srf", wall));
+            var refused = Run(new RigidDiaphragm(), ("Srf", wall));
             Assert.Contains(refused.RuntimeMessages(GH_RuntimeMessageLevel.Error), m => m.StartsWith("Surface must be horizontal"));
             Assert.Empty(PluginHost.Output(refused, "RD"));
         }
@@ -304,7 +252,7 @@ namespace FEMur.Tests
         public void DeconstructModel_GivesBackTheAssembledParts()
         {
             Model model = SteppedCantilever(2);
-            var deconstruct = Solved(new DeconstructModel(), c => PluginHost.SetInput(c, "M", model));
+            var deconstruct = Run(new DeconstructModel(), ("M", model));
 
             Assert.Equal(model.Elements, PluginHost.Values<FEMur.Elements.ElementBase>(deconstruct, "E"));
             Assert.Equal(model.Supports, PluginHost.Values<FEMur.Supports.SupportBase>(deconstruct, "S"));
@@ -321,19 +269,19 @@ namespace FEMur.Tests
             {
                 Model model = Cantilever(2);
                 string stem = Path.Combine(dir, "cantilever");
-                var idle = Solved(new ExportMgt(), c => { PluginHost.SetInput(c, "M", model); PluginHost.SetInput(c, "FP", stem); });
+                var idle = Run(new ExportMgt(), ("M", model), ("FP", stem));
                 Assert.Equal((stem, false), (PluginHost.Values<string>(idle, "FP").Single(), PluginHost.Values<bool>(idle, "S").Single()));
                 Assert.Empty(Directory.GetFiles(dir));
 
-                var export = Solved(new ExportMgt(), c => { PluginHost.SetInput(c, "M", model); PluginHost.SetInput(c, "FP", stem); PluginHost.SetInput(c, "E", true); });
+                var export = Run(new ExportMgt(), ("M", model), ("FP", stem), ("E", true));
                 Assert.Equal((stem + ".mgt", true), (PluginHost.Values<string>(export, "FP").Single(), PluginHost.Values<bool>(export, "S").Single()));
                 Assert.True(File.Exists(stem + ".mgt"));
 
-                var notYet = Solved(new ImportMgt(), c => PluginHost.SetInput(c, "FP", stem + ".mgt"));
+                var notYet = Run(new ImportMgt(), ("FP", stem + ".mgt"));
                 Assert.False(PluginHost.Values<bool>(notYet, "S").Single());
                 Assert.Empty(PluginHost.Output(notYet, "M"));
 
-                var missing = Solved(new ImportMgt(), c => { PluginHost.SetInput(c, "FP", stem); PluginHost.SetInput(c, "I", true); });
+                var missing = Run(new ImportMgt(), ("FP", stem), ("I", true));
                 Assert.Contains(missing.RuntimeMessages(GH_RuntimeMessageLevel.Error), m => m.StartsWith("Import failed: "));
                 Assert.False(PluginHost.Values<bool>(missing, "S").Single());
             }

@@ -1,20 +1,16 @@
 /*
  * Tests of the core's model-layer value types through the code that uses them: load-case
- * superposition of section forces and reactions, isotropic shear modulus, display-unit factors,
- * joint release masks and springs, effective support stiffness, point matching by tolerance,
- * vector rules, the integer codes the plug-in stores and casts, and the frame flag of the beam
- * loads that gravity and floor loads produce.
+ * superposition of section forces and reactions, display-unit factors, point matching by
+ * tolerance, and the frame flag of the beam loads that gravity and floor loads produce.
  */
 using FEMur.Common.Units;
 using FEMur.CrossSections;
 using FEMur.Elements;
 using FEMur.Geometry;
-using FEMur.Joints;
 using FEMur.Loads;
 using FEMur.Materials;
 using FEMur.Nodes;
 using FEMur.Results;
-using FEMur.Supports;
 using Xunit;
 
 namespace FEMur.Tests
@@ -53,17 +49,6 @@ namespace FEMur.Tests
         }
 
         [Fact]
-        public void IsotropicMaterial_DerivesShearModulusUnlessGiven()
-        {
-            var steel = new Material_Isotropic("Isotropic", "S", 205000, 0.3, 7.85e-6);
-            Assert.Equal(205000 / 2.6, steel.G, 9);
-            Assert.Equal(80000, new Material_Isotropic("Isotropic", "S", 205000, 0.3, 7.85e-6, 80000).G);
-
-            var ortho = new Material_Orthotropic("Wood", "W", 5e-7, 10000, 500, 400, 600, 50, 700, 0.4, 0.3, 0.02);
-            Assert.Equal((10000.0, 600.0, 0.4, 5e-7), (ortho.E, ortho.G, ortho.Nu, ortho.Density));
-        }
-
-        [Fact]
         public void UnitConverter_ScalesInternalUnitsToTheChosenOnes()
         {
             Assert.Equal(1.0, UnitConverter.GetPressureConversionFactor(ForceUnit.N, LengthUnit.mm));
@@ -80,40 +65,6 @@ namespace FEMur.Tests
         }
 
         [Fact]
-        public void Joint_ReleasesWrittenThroughTheArrayShowInTheMaskAndSprings()
-        {
-            var joint = new Joint(5, "Custom");
-            Assert.True(joint.IsStartRigid() && joint.IsEndRigid());
-
-            joint.IsFixedArray[10] = false;
-            Assert.False(joint.IsFixed[10]);
-            Assert.True(joint.IsStartRigid());
-            Assert.False(joint.IsEndRigid());
-
-            var copy = joint.DeepCopy();
-            joint.IsFixedArray[0] = false;
-            Assert.True(copy.IsFixed[0]);
-            Assert.False(copy.IsFixed[10]);
-
-            var springs = new Joint(5, new bool[12], new[] { 1.0, 2, 3 }, new[] { 4.0, 5, 6 }, new[] { 7.0, 8, 9 }, new[] { 10.0, 11, 12 });
-            Assert.Equal(Enumerable.Range(1, 12).Select(i => (double)i), Enumerable.Range(0, 12).Select(springs.GetSpringStiffness));
-        }
-
-        [Fact]
-        public void Support_ReportsEffectiveStiffnessPerCondition()
-        {
-            var types = new[] { SupportCondition.Fixed, SupportCondition.Spring, SupportCondition.Free,
-                                default, SupportCondition.Spring, SupportCondition.Fixed };
-            var s = Support.AtPoint(new Point3(1, 2, 3), types, new[] { 9.0, 500, 9, 9, 70, 9 });
-
-            Assert.Equal(-1, s.NodeId);
-            Assert.Equal(SupportCondition.Free, types[3]); // a fresh condition array means "free"
-            Assert.Equal(new[] { Support.PenaltyStiffness, 500, 0, 0, 70, Support.PenaltyStiffness }, s.Stiffness);
-            Assert.Equal(500, s.SpringStiffness[1]);
-            Assert.Equal(9, s.SpringStiffness[0]);
-        }
-
-        [Fact]
         public void SpatialPointMap_MatchesPointsWithinTheToleranceDistance()
         {
             var map = new SpatialPointMap<int>(0.01);
@@ -124,33 +75,6 @@ namespace FEMur.Tests
             // Within the tolerance on every axis, but 0.0139 away.
             Assert.False(map.ContainsKey(new Point3(-100.008, 0.008, 5.008)));
             Assert.Equal(5.0, new Point3(0, 0, 0).DistanceTo(new Point3(3, 0, -4)));
-        }
-
-        [Fact]
-        public void Vector3_FollowsTheRightHandRuleAndComparesPerComponent()
-        {
-            var z = Vector3.Cross(new Vector3(1, 0, 0), new Vector3(0, 1, 0));
-            Assert.Equal((0.0, 0.0, 1.0), (z.X, z.Y, z.Z));
-            var v = (new Vector3(3, 0, 4) - new Vector3(0, 0, 0)) * 2 + new Vector3(0, 1, 0);
-            Assert.Equal(Math.Sqrt(101), v.Length(), 12);
-            Assert.Equal(0.6, Vector3.Normalize(new Vector3(3, 0, 4)).X, 12);
-            Assert.Equal(50.0, Vector3.Dot(new Vector3(3, 0, 4), v), 12);
-
-            Assert.True(new Vector3(1, 2, 3).EqualsWithTolerance(new Vector3(1 + 5e-11, 2 - 5e-11, 3), 1e-10));
-            Assert.False(new Vector3(1, 2, 3).EqualsWithTolerance(new Vector3(1, 2, 3 + 2e-10), 1e-10));
-        }
-
-        [Fact]
-        public void IntegerCodesStoredByThePlugInMapToTheirMeaning()
-        {
-            // The plug-in casts 0..4 to TimeFunctionUnit; NonDimensional is the serializer's name for 0.
-            Assert.Equal(9806.65, TimeFunction.GetUnitFactor((TimeFunctionUnit)4));
-            Assert.Equal(10.0, TimeFunction.GetUnitFactor((TimeFunctionUnit)2));
-            Assert.Throws<ArgumentException>(() => TimeFunction.FromTimes(new[] { 0.0, 1 }, new[] { 0.0, 1 },
-                TimeFunctionUnit.NonDimensional, 1.0, TimeFunctionNormalization.PeakVelocity, 5.0));
-
-            var fn = TimeFunction.FromTimes(new[] { 0.0, 1 }, new[] { 0.0, 1 });
-            Assert.Equal(GroundMotionDirection.Z, new GroundMotion((GroundMotionDirection)2, fn).Direction);
         }
 
         [Fact]

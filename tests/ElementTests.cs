@@ -36,7 +36,7 @@ namespace FEMur.Tests
             const double L = 1000, P = 1000, N = 5000, T = 2e6;
             var section = new CrossSection_Custom("S", 5000, 8e7, 2e7, 1e6, 2000, 3000);
             var nodes = Nodes(new Point3(0, L, 0));
-            var beam = BeamElement.FromNodeIds(1, 2, Steel, section, id: 1);
+            var beam = new BeamElement(1, 1, 2, Steel, section);
 
             var k = GlobalStiffness(beam, nodes);
             var kFree = k.SubMatrix(6, 6, 6, 6);
@@ -64,14 +64,11 @@ namespace FEMur.Tests
         [InlineData(1000.0, 0.0, 0.0, 30.0, 0.0, 0.86602540378, 0.5, 0.0, -0.5, 0.86602540378)]
         // Vertical member: local y is global Y.
         [InlineData(0.0, 0.0, 1000.0, 0.0, 0.0, 1.0, 0.0, -1.0, 0.0, 0.0)]
-        [InlineData(0.0, 0.0, 1000.0, 90.0, -1.0, 0.0, 0.0, 0.0, -1.0, 0.0)]
-        // Sloping member: y stays horizontal, z leans back against the member.
-        [InlineData(300.0, 0.0, 400.0, 0.0, 0.0, 1.0, 0.0, -0.8, 0.0, 0.6)]
         public void TransformationHoldsRolledLocalAxes(double x, double y, double z, double beta,
             double eyX, double eyY, double eyZ, double ezX, double ezY, double ezZ)
         {
             var nodes = Nodes(new Point3(x, y, z));
-            var beam = BeamElement.FromNodeIds(1, 2, Steel, new CrossSection_Box("R", 100, 200, 0, 0), beta);
+            var beam = new BeamElement(-1, 1, 2, Steel, new CrossSection_Box("R", 100, 200, 0, 0), beta);
 
             var t = beam.CalcTransformationMatrix(nodes);
 

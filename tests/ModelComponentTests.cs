@@ -2,9 +2,9 @@
  * Tests of the components that join the creators' parts into a model and analyse it, driven
  * through the host's part as the example does it (volatile data in, CollectData/ComputeData,
  * output volatile data and runtime messages out): AssembleModel (shared nodes, unmatched parts,
- * settings, preview), the static analysis (solve, pass-through, missing model, failing solve), and
- * the example's frames: the cantilever's tip deflection against the Timoshenko closed form and the
- * portal's reactions against its loads.
+ * settings, preview), the static analysis (solve, pass-through, a saved and reread model, missing
+ * model, failing solve), and the example's frames: the cantilever's tip deflection against the
+ * Timoshenko closed form and the portal's reactions against its loads.
  */
 using FEMur.CrossSections;
 using FEMur.Elements;
@@ -24,6 +24,7 @@ using Grasshopper.Kernel;
 using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
+using static FEMur.Tests.TestHost;
 
 namespace FEMur.Tests;
 
@@ -37,24 +38,8 @@ public class ModelComponentTests
     private static Support Fixed(Point3 at) =>
         Support.AtPoint(at, Enumerable.Repeat(SupportCondition.Fixed, 6).ToArray(), new double[6]);
 
-    private static Model AssembledModel(params object[] loads)
-    {
-        var assemble = new AssembleModel();
-        PluginHost.SetInput(assemble, "Elements", Beam(new Point3(0, 0, 0), new Point3(2000, 0, 0)));
-        PluginHost.SetInput(assemble, "Supports", Fixed(new Point3(0, 0, 0)));
-        PluginHost.SetInput(assemble, "Loads", loads);
-        PluginHost.Solve(assemble);
-        return PluginHost.Values<Model>(assemble, "Model").Single();
-    }
-
-    private static GH_Component Analyse(object model, bool run = true)
-    {
-        var analysis = new RunAnalysis();
-        PluginHost.SetInput(analysis, "Model", new[] { model });
-        PluginHost.SetInput(analysis, "Run", run);
-        PluginHost.Solve(analysis);
-        return analysis;
-    }
+    private static Model AssembledModel(params object[] loads) => PluginHost.Values<Model>(
+        Assemble(new[] { Beam(new Point3(0, 0, 0), new Point3(2000, 0, 0)) }, new[] { Fixed(new Point3(0, 0, 0)) }, loads), "Model").Single();
 
     [Fact]
     public void AssembleModel_SharesNodesTiesPartsAndWarnsOfPartsThatMatchNothing()
@@ -65,12 +50,9 @@ public class ModelComponentTests
             StartPoint = corner,
             EndPoint = new Point3(1000, 1000, 0),
         };
-        var assemble = new AssembleModel();
-        PluginHost.SetInput(assemble, "Elements", Beam(new Point3(0, 0, 0), corner), Beam(corner, new Point3(1000, 1000, 0)));
-        PluginHost.SetInput(assemble, "Supports", Fixed(new Point3(0, 0, 0)), Fixed(new Point3(5000, 0, 0)));
-        PluginHost.SetInput(assemble, "Loads", new PointLoad(new Point3(1000, 1000, 0), new Vector3(0, 0, -1000), new Vector3(0, 0, 0)));
-        PluginHost.SetInput(assemble, "Joints", hinge);
-        PluginHost.Solve(assemble);
+        GH_Component assemble = Assemble(new[] { Beam(new Point3(0, 0, 0), corner), Beam(corner, new Point3(1000, 1000, 0)) },
+            new[] { Fixed(new Point3(0, 0, 0)), Fixed(new Point3(5000, 0, 0)) },
+            new[] { new PointLoad(new Point3(1000, 1000, 0), new Vector3(0, 0, -1000), new Vector3(0, 0, 0)) }, new[] { hinge });
 
         Model model = PluginHost.Values<Model>(assemble, "Model").Single();
         Assert.Equal(3, model.Nodes.Count);
@@ -81,17 +63,14 @@ public class ModelComponentTests
         Assert.Contains(assemble.RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("no node lies within"));
 
         // Preview: three local-axis arrows per element, and the released end rotations of the hinge.
-        var display = new DisplayPipeline();
-        assemble.DrawViewportWires(new GH_PreviewArgs(display, new RhinoViewport()));
+        DisplayPipeline display = Preview(assemble);
         List<DrawCall> arrows = display.Calls.Where(c => c.Method == "DrawArrow").ToList();
         Assert.Equal(6, arrows.Count);
         Assert.Equal(new Line(new Point3d(500, 0, 0), new Point3d(700, 0, 0)), arrows[0].Arguments[0]);
         Assert.Equal(3, display.Calls.Count(c => c.Method == "DrawCircle"));
 
         // No element: the required input's error, and no model.
-        var empty = new AssembleModel();
-        PluginHost.SetInput(empty, "Elements", new object[] { null });
-        PluginHost.Solve(empty);
+        var empty = Run(new AssembleModel(), ("Elements", null));
         Assert.Contains("Elements are required", empty.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         Assert.Empty(PluginHost.Output(empty, "Model"));
     }
@@ -110,13 +89,12 @@ public class ModelComponentTests
             SplitElementsAtNodes = true,
         };
 
-        var assemble = new AssembleModel();
-        PluginHost.SetInput(assemble, "Elements",
+        var assemble = Run(new AssembleModel(), ("Elements", new[]
+        {
             Beam(new Point3(0, 0, 0), new Point3(0, 0, 3000)),
             Beam(new Point3(0, 0, 3002), new Point3(6000, 0, 3000)),
-            Beam(new Point3(3000, 0, 3000), new Point3(3000, 0, 0)));
-        PluginHost.SetInput(assemble, "Settings", settings);
-        PluginHost.Solve(assemble);
+            Beam(new Point3(3000, 0, 3000), new Point3(3000, 0, 0)),
+        }), ("Settings", settings));
 
         Model model = PluginHost.Values<Model>(assemble, "Model").Single();
         // 3002 lies within the 5 mm tolerance of 3000; the beam is split at the second column's top.

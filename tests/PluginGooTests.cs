@@ -71,7 +71,7 @@ namespace FEMur.Tests
         {
             var steel = new Material_Isotropic("Steel", "SS400", 205000, 0.3, 7.85e-6, 79000);
             var box = new CrossSection_Box("□-200x300x9", 200, 300, 9, 18);
-            var beam = BeamElement.FromNodeIds(0, 1, steel, box, betaAngle: 30, id: 4);
+            var beam = new BeamElement(4, 0, 1, steel, box, 30);
             var shell = ShellElement.FromPoints(
                 new[] { new Point3(0, 0, 0), new Point3(1000, 0, 0), new Point3(1000, 800, 0), new Point3(0, 800, 0) },
                 steel, new CrossSection_Shell(12) { Name = "PL-12" }, new Vector3(0, 1, 0), 15);

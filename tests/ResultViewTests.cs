@@ -5,10 +5,7 @@
  * and answer a click on a check box; the beam view's settings survive Write and Read.
  */
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using FEMur.Common.Units;
 using FEMur.CrossSections;
 using FEMur.Elements;
@@ -20,14 +17,11 @@ using FEMur.Solver;
 using FEMur.Supports;
 using FEMurGH.Components.Results;
 using GH_IO.Serialization;
-using Grasshopper.GUI;
-using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
-using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
+using static FEMur.Tests.TestHost;
 
 namespace FEMur.Tests
 {
@@ -49,46 +43,6 @@ namespace FEMur.Tests
             return model.WithResults(new LinearStaticSolver().Solve(model));
         }
 
-        private static T Run<T>(T view, Model model) where T : GH_Component
-        {
-            view.Params.Input[0].AddVolatileData(new GH_Path(0), 0, model);
-            view.CollectData();
-            view.ComputeData();
-            return view;
-        }
-
-        private static DisplayPipeline Preview(GH_Component view)
-        {
-            var display = new DisplayPipeline();
-            var args = new GH_PreviewArgs(display, new RhinoViewport());
-            view.DrawViewportMeshes(args);
-            view.DrawViewportWires(args);
-            return display;
-        }
-
-        private static List<string> Texts(DisplayPipeline display) =>
-            display.Calls.Where(c => c.Method == "Draw2dText").Select(c => (string)c.Arguments[0]).ToList();
-
-        /// <summary>Renders the canvas face into a bitmap, checks that its added area is drawn, then left-clicks the middle of the named control.</summary>
-        private static void RenderAndClick(GH_Component view, string controlField)
-        {
-            using var bitmap = new Bitmap(400, 500);
-            using var graphics = Graphics.FromImage(bitmap);
-            graphics.Clear(Color.White);
-            var canvas = new GH_Canvas { Graphics = graphics };
-            view.Attributes.Pivot = new PointF(20, 20);
-            view.Attributes.ExpireLayout();
-            view.Attributes.RenderToCanvas(canvas, GH_CanvasChannel.Objects);
-
-            var control = (RectangleF)view.Attributes.GetType()
-                .GetField(controlField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view.Attributes);
-            Assert.NotEqual(Color.White.ToArgb(), bitmap.GetPixel((int)control.Left, (int)(control.Top + control.Height / 2)).ToArgb());
-
-            var location = new Point((int)(control.Left + control.Width / 2), (int)(control.Top + control.Height / 2));
-            var click = new GH_CanvasMouseEvent(canvas.Viewport, new MouseEventArgs(MouseButtons.Left, 1, location.X, location.Y, 0));
-            Assert.Equal(GH_ObjectResponse.Handled, view.Attributes.RespondToMouseDown(canvas, click));
-        }
-
         [Fact]
         public void BeamForceView_DrawsTheAutoScaledMomentDiagramWithEndLabels_AndItsFilledBoxToggles()
         {
@@ -98,7 +52,7 @@ namespace FEMur.Tests
                 SelectedForceUnit = ForceUnit.kN,
                 SelectedLengthUnit = LengthUnit.m,
             };
-            Run(view, SolvedCantilever());
+            Run(view, ("AM", SolvedCantilever()));
             Assert.Empty(view.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 
             var display = Preview(view);
@@ -154,7 +108,7 @@ namespace FEMur.Tests
         [Fact]
         public void ReactionForceView_DrawsTheSupportForceArrow_AndItsMyToggleAddsTheMomentArc()
         {
-            var view = Run(new ReactionForceView { SelectedForceUnit = ForceUnit.kN, SelectedLengthUnit = LengthUnit.m }, SolvedCantilever());
+            var view = Run(new ReactionForceView { SelectedForceUnit = ForceUnit.kN, SelectedLengthUnit = LengthUnit.m }, ("AM", SolvedCantilever()));
 
             // Only Fz is non-zero: one arrow pushing the support node upwards, a tenth of the diagonal long.
             var display = Preview(view);
@@ -175,9 +129,7 @@ namespace FEMur.Tests
         {
             Model model = SolvedCantilever();
             double tipUz = model.Result.NodalDisplacements.Single(d => d.NodeId == model.Nodes.Single(n => n.Position.X == L).Id).Uz;
-            var view = new FEMurGH.Components.Results.DeformationView.DeformationView();
-            view.Params.Input[2].AddVolatileData(new GH_Path(0), 0, 20.0);
-            Run(view, model);
+            var view = Run(new FEMurGH.Components.Results.DeformationView.DeformationView(), ("AM", model), ("S", 20.0));
 
             var curve = Assert.IsType<GH_Curve>(Assert.Single(view.Params.Output[1].VolatileData.AllData(true))).Value;
             Assert.Equal(20 * tipUz, curve.PointAtEnd.Z, 6);

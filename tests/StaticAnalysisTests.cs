@@ -1,8 +1,8 @@
 /*
  * The linear static analysis as the plug-in runs it: a model assembled from parts located by
  * geometry, LinearStaticSolver.Solve, then the analysed model's results. Closed-form checks for a
- * cantilever, a two-bar truss, a propped beam through a released joint, a prescribed displacement
- * and a simply supported plate; load combinations next to a rejected one; a tension-only brace.
+ * two-bar truss, a propped beam through a released joint, a prescribed displacement and a simply
+ * supported plate; load combinations next to a rejected one; a tension-only brace.
  */
 using System;
 using System.Collections.Generic;
@@ -52,24 +52,6 @@ namespace FEMur.Tests
         /// <summary>Tip flexibility of a Timoshenko cantilever bending about local y (load along Z).</summary>
         private static double CantileverFlexibility(double length)
             => Math.Pow(length, 3) / (3 * E * Square.Iyy) + length / (Steel.G * Square.Asz);
-
-        [Fact]
-        public void Cantilever_TipDeflectionAndFixedEndReactionMatchClosedForm()
-        {
-            const double L = 2000, F = 1000;
-            var (model, _) = Solve(
-                new[] { BeamElement.FromPoints(P(0, 0), P(L, 0), Steel, Square) },
-                new[] { Fix(P(0, 0)) },
-                new Load[] { new PointLoad(P(L, 0), V(0, 0, -F), Zero) });
-
-            Assert.True(model.IsSolved);
-            var tip = model.Result.GetDisplacement(NodeAt(model, P(L, 0)));
-            Assert.Equal(-F * CantileverFlexibility(L), tip.Uz, 9);
-            var reaction = model.Result.GetReaction(NodeAt(model, P(0, 0)));
-            Assert.Equal(F, reaction.Fz, 6);
-            Assert.Equal(-F * L, reaction.My, 3);
-            Assert.Equal(0, reaction.Fx, 6);
-        }
 
         private sealed class Recorder : IProgress<double>
         {

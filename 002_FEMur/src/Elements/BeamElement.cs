@@ -33,12 +33,6 @@ public class BeamElement : LineElement
     {
     }
 
-    /// <summary>Construct from node references.</summary>
-    public BeamElement(int id, Node node1, Node node2, Material? material, CrossSection_Beam? crossSection, double betaAngle = 0.0)
-        : base(id, node1.Id, node2.Id, material, crossSection, betaAngle)
-    {
-    }
-
     /// <summary>Construct from points.</summary>
     public BeamElement(int id, Point3 point1, Point3 point2, Material? material, CrossSection_Beam? crossSection, double betaAngle = 0.0)
         : base(id, point1, point2, material, crossSection, betaAngle)
@@ -51,18 +45,6 @@ public class BeamElement : LineElement
     }
 
     // ----- factory methods -----
-
-    /// <summary>Construct from explicit node IDs.</summary>
-    public static BeamElement FromNodeIds(int node1Id, int node2Id, Material? material, CrossSection_Beam? crossSection, double betaAngle = 0.0, int id = -1)
-    {
-        return new BeamElement(id, node1Id, node2Id, material, crossSection, betaAngle);
-    }
-
-    /// <summary>Construct from node references.</summary>
-    public static BeamElement FromNodes(Node node1, Node node2, Material? material, CrossSection_Beam? crossSection, double betaAngle = 0.0, int id = -1)
-    {
-        return new BeamElement(id, node1, node2, material, crossSection, betaAngle);
-    }
 
     /// <summary>Construct from points.</summary>
     public static BeamElement FromPoints(Point3 point1, Point3 point2, Material? material, CrossSection_Beam? crossSection, double betaAngle = 0.0, int id = -1)
