@@ -19,7 +19,6 @@ namespace GH_IO.Serialization
         /// <summary>Creates an empty chunk.</summary>
         public GH_Chunk(string name) { Name = name; }
 
-        /// <inheritdoc/>
         public string Name { get; }
 
         /// <summary>Number of items stored in this chunk (child chunks not counted).</summary>
@@ -28,7 +27,6 @@ namespace GH_IO.Serialization
         /// <summary>The child chunks in the order they were created.</summary>
         public IReadOnlyList<GH_Chunk> Chunks => _chunks;
 
-        /// <inheritdoc/>
         public GH_IWriter CreateChunk(string name)
         {
             var chunk = new GH_Chunk(name);
@@ -36,47 +34,28 @@ namespace GH_IO.Serialization
             return chunk;
         }
 
-        /// <inheritdoc/>
         public GH_IReader FindChunk(string name) => _chunks.Find(c => c.Name == name);
 
-        /// <inheritdoc/>
         public bool ItemExists(string itemName) => _items.ContainsKey((itemName, -1));
 
-        /// <inheritdoc/>
         public void SetBoolean(string itemName, bool itemValue) => _items[(itemName, -1)] = itemValue;
-        /// <inheritdoc/>
         public void SetBoolean(string itemName, int itemIndex, bool itemValue) => _items[(itemName, itemIndex)] = itemValue;
-        /// <inheritdoc/>
         public void SetInt32(string itemName, int itemValue) => _items[(itemName, -1)] = itemValue;
-        /// <inheritdoc/>
         public void SetInt32(string itemName, int itemIndex, int itemValue) => _items[(itemName, itemIndex)] = itemValue;
-        /// <inheritdoc/>
         public void SetDouble(string itemName, double itemValue) => _items[(itemName, -1)] = itemValue;
-        /// <inheritdoc/>
         public void SetDouble(string itemName, int itemIndex, double itemValue) => _items[(itemName, itemIndex)] = itemValue;
-        /// <inheritdoc/>
         public void SetString(string itemName, string itemValue) => _items[(itemName, -1)] = itemValue;
-        /// <inheritdoc/>
         public void SetString(string itemName, int itemIndex, string itemValue) => _items[(itemName, itemIndex)] = itemValue;
 
-        /// <inheritdoc/>
         public bool GetBoolean(string itemName) => Get<bool>(itemName, -1);
-        /// <inheritdoc/>
         public bool GetBoolean(string itemName, int itemIndex) => Get<bool>(itemName, itemIndex);
-        /// <inheritdoc/>
         public int GetInt32(string itemName) => Get<int>(itemName, -1);
-        /// <inheritdoc/>
         public int GetInt32(string itemName, int itemIndex) => Get<int>(itemName, itemIndex);
-        /// <inheritdoc/>
         public double GetDouble(string itemName) => Get<double>(itemName, -1);
-        /// <inheritdoc/>
         public double GetDouble(string itemName, int itemIndex) => Get<double>(itemName, itemIndex);
-        /// <inheritdoc/>
         public string GetString(string itemName) => Get<string>(itemName, -1);
-        /// <inheritdoc/>
         public string GetString(string itemName, int itemIndex) => Get<string>(itemName, itemIndex);
 
-        /// <inheritdoc/>
         public bool TryGetString(string itemName, ref string value)
         {
             if (!_items.TryGetValue((itemName, -1), out object stored) || !(stored is string s)) return false;

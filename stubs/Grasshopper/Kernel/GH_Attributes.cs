@@ -23,29 +23,22 @@ namespace Grasshopper.Kernel
         /// <summary>The object drawn.</summary>
         public T Owner { get; }
 
-        /// <inheritdoc/>
         public IGH_DocumentObject DocObject => Owner;
 
-        /// <inheritdoc/>
         public virtual RectangleF Bounds { get; set; }
 
-        /// <inheritdoc/>
         public virtual PointF Pivot { get; set; }
 
-        /// <inheritdoc/>
         public bool Selected { get; set; }
 
-        /// <inheritdoc/>
         public void ExpireLayout() => _layoutExpired = true;
 
-        /// <inheritdoc/>
         public void PerformLayout()
         {
             Layout();
             _layoutExpired = false;
         }
 
-        /// <inheritdoc/>
         public void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel)
         {
             if (_layoutExpired) PerformLayout();
@@ -58,16 +51,12 @@ namespace Grasshopper.Kernel
         /// <summary>Draws one channel.</summary>
         protected virtual void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel) { }
 
-        /// <inheritdoc/>
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
 
-        /// <inheritdoc/>
         public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
 
-        /// <inheritdoc/>
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
 
-        /// <inheritdoc/>
         public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
     }
 }

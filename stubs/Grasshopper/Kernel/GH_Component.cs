@@ -31,13 +31,10 @@ namespace Grasshopper.Kernel
             RegisterOutputParams(new GH_OutputParamManager(this));
         }
 
-        /// <inheritdoc/>
         public GH_ComponentParamServer Params { get; }
 
-        /// <inheritdoc/>
         public string Message { get; set; }
 
-        /// <inheritdoc/>
         public bool Hidden { get; set; }
 
         /// <summary>Number of SolveInstance calls of the last solution.</summary>
@@ -52,7 +49,6 @@ namespace Grasshopper.Kernel
         /// <summary>Computes one iteration.</summary>
         protected abstract void SolveInstance(IGH_DataAccess DA);
 
-        /// <inheritdoc/>
         public override void CreateAttributes() => m_attributes = new GH_ComponentAttributes(this);
 
         /// <summary>Adds the component's items, then those of <see cref="AppendAdditionalComponentMenuItems"/>.</summary>
@@ -61,16 +57,12 @@ namespace Grasshopper.Kernel
         /// <summary>Adds a component's own context-menu items.</summary>
         protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
 
-        /// <inheritdoc/>
         public virtual bool IsPreviewCapable => false;
 
-        /// <inheritdoc/>
         public virtual BoundingBox ClippingBox => BoundingBox.Empty;
 
-        /// <inheritdoc/>
         public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
 
-        /// <inheritdoc/>
         public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
 
         /// <summary>Writes the names and the preview flag.</summary>
@@ -95,13 +87,11 @@ namespace Grasshopper.Kernel
             foreach (IGH_Param p in Params.Output) p.ClearData();
         }
 
-        /// <inheritdoc/>
         public override void CollectData()
         {
             foreach (IGH_Param p in Params.Input) p.CollectData();
         }
 
-        /// <inheritdoc/>
         public override void ComputeData()
         {
             ClearRuntimeMessages();

@@ -26,17 +26,11 @@ namespace Grasshopper.Kernel
             SubCategory = subCategory;
         }
 
-        /// <inheritdoc/>
         public string Name { get; set; }
-        /// <inheritdoc/>
         public string NickName { get; set; }
-        /// <inheritdoc/>
         public string Description { get; set; }
-        /// <inheritdoc/>
         public string Category { get; set; }
-        /// <inheritdoc/>
         public string SubCategory { get; set; }
-        /// <inheritdoc/>
         public abstract Guid ComponentGuid { get; }
     }
 
@@ -50,7 +44,6 @@ namespace Grasshopper.Kernel
         protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory) { }
 
-        /// <inheritdoc/>
         public IGH_Attributes Attributes
         {
             get
@@ -145,10 +138,8 @@ namespace Grasshopper.Kernel
         protected GH_ActiveObject(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory) { }
 
-        /// <inheritdoc/>
         public bool Locked { get; set; }
 
-        /// <inheritdoc/>
         public GH_RuntimeMessageLevel RuntimeMessageLevel
         {
             get
@@ -160,24 +151,19 @@ namespace Grasshopper.Kernel
             }
         }
 
-        /// <inheritdoc/>
         public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text)
         {
             var message = new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text);
             if (!_messages.Contains(message)) _messages.Add(message);
         }
 
-        /// <inheritdoc/>
         public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) =>
             _messages.FindAll(m => m.Key == level).ConvertAll(m => m.Value);
 
-        /// <inheritdoc/>
         public void ClearRuntimeMessages() => _messages.Clear();
 
-        /// <inheritdoc/>
         public virtual void CollectData() { }
 
-        /// <inheritdoc/>
         public virtual void ComputeData() { }
     }
 }

@@ -83,10 +83,8 @@ namespace Grasshopper.Kernel
             Viewport = viewport;
         }
 
-        /// <inheritdoc/>
         public DisplayPipeline Display { get; }
 
-        /// <inheritdoc/>
         public RhinoViewport Viewport { get; }
     }
 }

@@ -40,13 +40,10 @@ namespace Grasshopper.Kernel
             Access = access;
         }
 
-        /// <inheritdoc/>
         public bool Optional { get; set; }
 
-        /// <inheritdoc/>
         public GH_ParamAccess Access { get; set; }
 
-        /// <inheritdoc/>
         public Type Type => typeof(T);
 
         /// <summary>The data of the current solution.</summary>
@@ -54,10 +51,8 @@ namespace Grasshopper.Kernel
 
         IGH_Structure IGH_Param.VolatileData => m_data;
 
-        /// <inheritdoc/>
         public int VolatileDataCount => m_data.DataCount;
 
-        /// <inheritdoc/>
         public void AddVolatileData(GH_Path path, int index, object data)
         {
             DropPersistentCopy();
@@ -66,7 +61,6 @@ namespace Grasshopper.Kernel
             branch[index] = Convert(data, this);
         }
 
-        /// <inheritdoc/>
         public void AddVolatileDataList(GH_Path path, IEnumerable list)
         {
             DropPersistentCopy();
@@ -74,7 +68,6 @@ namespace Grasshopper.Kernel
             foreach (object data in list) branch.Add(Convert(data, this));
         }
 
-        /// <inheritdoc/>
         public void ClearData()
         {
             m_data.Clear();

@@ -25,10 +25,8 @@ namespace Grasshopper.Kernel
             Iteration = iteration;
         }
 
-        /// <inheritdoc/>
         public int Iteration { get; }
 
-        /// <inheritdoc/>
         public bool GetData<T>(int index, ref T destination)
         {
             List<IGH_Goo> items = _component.Params.Input[index].VolatileData.AllData(false).ToList();
@@ -40,7 +38,6 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        /// <inheritdoc/>
         public bool GetDataList<T>(int index, List<T> list)
         {
             List<IGH_Goo> items = _component.Params.Input[index].VolatileData.AllData(false).ToList();
@@ -57,11 +54,9 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        /// <inheritdoc/>
         public bool SetData(int paramIndex, object data) =>
             Output(paramIndex).AppendData(PathOf(paramIndex), data, _component);
 
-        /// <inheritdoc/>
         public bool SetDataList(int paramIndex, IEnumerable data)
         {
             if (data == null) return false;
@@ -73,7 +68,6 @@ namespace Grasshopper.Kernel
             return ok;
         }
 
-        /// <inheritdoc/>
         public bool SetDataTree(int paramIndex, IGH_Structure tree)
         {
             if (tree == null) return false;

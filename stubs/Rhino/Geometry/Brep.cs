@@ -53,10 +53,8 @@ namespace Rhino.Geometry
         /// <summary>The faces (one).</summary>
         public BrepFaceList Faces { get; }
 
-        /// <inheritdoc/>
         public override BoundingBox GetBoundingBox(bool accurate) => BoundingBox.Of(Faces[0].OuterPoints);
 
-        /// <inheritdoc/>
         public override GeometryBase Duplicate()
         {
             var face = Faces[0];
@@ -194,7 +192,6 @@ namespace Rhino.Geometry
         /// <summary>False: the face normal is the surface normal.</summary>
         public bool OrientationIsReversed => false;
 
-        /// <inheritdoc/>
         public override Interval Domain(int direction)
         {
             var values = OuterPoints.Select(p =>
@@ -205,27 +202,22 @@ namespace Rhino.Geometry
             return new Interval(values.Min(), values.Max());
         }
 
-        /// <inheritdoc/>
         public override Vector3d NormalAt(double u, double v) => Plane.ZAxis;
 
-        /// <inheritdoc/>
         public override bool IsPlanar(double tolerance) => true;
 
-        /// <inheritdoc/>
         public override bool TryGetPlane(out Plane plane)
         {
             plane = Plane;
             return true;
         }
 
-        /// <inheritdoc/>
         public override bool ClosestPoint(Point3d point, out double u, out double v)
         {
             Plane.ClosestParameter(point, out u, out v);
             return true;
         }
 
-        /// <inheritdoc/>
         public override Point3d PointAt(double u, double v) => Plane.PointAt(u, v);
 
         /// <summary>Tests (u, v) against the outer loop and the holes (even-odd rule).</summary>
@@ -255,10 +247,8 @@ namespace Rhino.Geometry
             return inside ? PointFaceRelation.Interior : PointFaceRelation.Exterior;
         }
 
-        /// <inheritdoc/>
         public override BoundingBox GetBoundingBox(bool accurate) => BoundingBox.Of(OuterPoints);
 
-        /// <inheritdoc/>
         public override GeometryBase Duplicate() => ((Brep)_brep.Duplicate()).Faces[0];
     }
 

@@ -39,14 +39,11 @@ namespace Rhino.Geometry
             return copy;
         }
 
-        /// <inheritdoc/>
         public override GeometryBase Duplicate() => DuplicateCurve();
 
-        /// <inheritdoc/>
         public override bool IsValid => SamplePoints().All(p => RhinoMath.IsValidDouble(p.X) &&
             RhinoMath.IsValidDouble(p.Y) && RhinoMath.IsValidDouble(p.Z));
 
-        /// <inheritdoc/>
         public override BoundingBox GetBoundingBox(bool accurate) => BoundingBox.Of(SamplePoints());
 
         /// <summary>True when the curve is a polyline (lines, polylines, degree-1 NURBS and joins of them);

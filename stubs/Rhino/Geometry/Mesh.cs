@@ -46,11 +46,9 @@ namespace Rhino.Geometry
             (VertexColors.Count == 0 || VertexColors.Count == Vertices.Count) &&
             (Normals.Count == 0 || Normals.Count == Vertices.Count);
 
-        /// <inheritdoc/>
         public override BoundingBox GetBoundingBox(bool accurate) =>
             BoundingBox.Of(Vertices.Items.Select(p => (Point3d)p));
 
-        /// <inheritdoc/>
         public override GeometryBase Duplicate() => DuplicateMesh();
 
         /// <summary>A deep copy.</summary>

@@ -30,7 +30,6 @@ namespace Grasshopper.Kernel.Attributes
         /// <summary>Attributes of <paramref name="component"/>.</summary>
         public GH_ComponentAttributes(IGH_Component component) : base(component) { }
 
-        /// <inheritdoc/>
         protected override void Layout()
         {
             List<IGH_Param> inputs = Owner.Params.Input, outputs = Owner.Params.Output;
@@ -45,7 +44,6 @@ namespace Grasshopper.Kernel.Attributes
             Bounds = _face;
         }
 
-        /// <inheritdoc/>
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             if (channel != GH_CanvasChannel.Objects) return;

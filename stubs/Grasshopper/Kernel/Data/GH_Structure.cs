@@ -30,7 +30,6 @@ namespace Grasshopper.Kernel.Data
         /// <summary>This path with one more element at the end.</summary>
         public GH_Path AppendElement(int element) => new GH_Path(_indices.Concat(new[] { element }).ToArray());
 
-        /// <inheritdoc/>
         public int CompareTo(GH_Path other)
         {
             for (int i = 0; i < Math.Min(_indices.Length, other._indices.Length); i++)
@@ -38,13 +37,10 @@ namespace Grasshopper.Kernel.Data
             return _indices.Length.CompareTo(other._indices.Length);
         }
 
-        /// <inheritdoc/>
         public bool Equals(GH_Path other) => other != null && CompareTo(other) == 0;
 
-        /// <inheritdoc/>
         public override bool Equals(object obj) => Equals(obj as GH_Path);
 
-        /// <inheritdoc/>
         public override int GetHashCode() => _indices.Aggregate(17, (h, i) => h * 31 + i);
 
         /// <summary>"{0;1}".</summary>
@@ -78,13 +74,10 @@ namespace Grasshopper.Kernel.Data
         /// <summary>An empty tree.</summary>
         public GH_Structure() { }
 
-        /// <inheritdoc/>
         public int DataCount => _branches.Values.Sum(b => b.Count);
 
-        /// <inheritdoc/>
         public int PathCount => _branches.Count;
 
-        /// <inheritdoc/>
         public IList<GH_Path> Paths => _branches.Keys;
 
         /// <summary>The branches in path order.</summary>
@@ -112,7 +105,6 @@ namespace Grasshopper.Kernel.Data
         /// <summary>All items in one list, branch by branch.</summary>
         public List<T> FlattenData() => _branches.Values.SelectMany(b => b).ToList();
 
-        /// <inheritdoc/>
         public IEnumerable<IGH_Goo> AllData(bool skipNulls) =>
             _branches.Values.SelectMany(b => b).Where(g => !skipNulls || g != null).Cast<IGH_Goo>();
 

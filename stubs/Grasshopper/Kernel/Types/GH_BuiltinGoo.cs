@@ -52,24 +52,17 @@ namespace Grasshopper.Kernel.Types
         public GH_Number() { }
         /// <summary>The number <paramref name="n"/>.</summary>
         public GH_Number(double n) : base(n) { }
-        /// <inheritdoc/>
         public override bool IsValid => !double.IsNaN(Value) && !double.IsInfinity(Value);
-        /// <inheritdoc/>
         public override string TypeName => "Number";
-        /// <inheritdoc/>
         public override string TypeDescription => "A double precision floating point number";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Number(Value);
-        /// <inheritdoc/>
         public override string ToString() => GooCast.Text(Value);
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             if (!GooCast.TryNumber(source, out double d)) return false;
             Value = d;
             return true;
         }
-        /// <inheritdoc/>
         public override bool CastTo<Q>(ref Q target)
         {
             int rounded = (int)Math.Round(Value, MidpointRounding.AwayFromZero);
@@ -86,24 +79,17 @@ namespace Grasshopper.Kernel.Types
         public GH_Integer() { }
         /// <summary>The integer <paramref name="i"/>.</summary>
         public GH_Integer(int i) : base(i) { }
-        /// <inheritdoc/>
         public override bool IsValid => true;
-        /// <inheritdoc/>
         public override string TypeName => "Integer";
-        /// <inheritdoc/>
         public override string TypeDescription => "A 32-bit signed integer";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Integer(Value);
-        /// <inheritdoc/>
         public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             if (!GooCast.TryNumber(source, out double d) || double.IsNaN(d) || Math.Abs(d) > int.MaxValue) return false;
             Value = (int)Math.Round(d, MidpointRounding.AwayFromZero);
             return true;
         }
-        /// <inheritdoc/>
         public override bool CastTo<Q>(ref Q target) =>
             GooCast.Set((double)Value, ref target) || GooCast.Set(new GH_Number(Value), ref target)
             || GooCast.Set(ToString(), ref target) || GooCast.Set(new GH_String(ToString()), ref target)
@@ -117,17 +103,11 @@ namespace Grasshopper.Kernel.Types
         public GH_Boolean() { }
         /// <summary>The boolean <paramref name="b"/>.</summary>
         public GH_Boolean(bool b) : base(b) { }
-        /// <inheritdoc/>
         public override bool IsValid => true;
-        /// <inheritdoc/>
         public override string TypeName => "Boolean";
-        /// <inheritdoc/>
         public override string TypeDescription => "A boolean (true or false)";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Boolean(Value);
-        /// <inheritdoc/>
         public override string ToString() => Value ? "True" : "False";
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             string text = source is GH_String s ? s.Value : source as string;
@@ -140,7 +120,6 @@ namespace Grasshopper.Kernel.Types
             Value = d != 0;
             return true;
         }
-        /// <inheritdoc/>
         public override bool CastTo<Q>(ref Q target) =>
             GooCast.Set(Value ? 1 : 0, ref target) || GooCast.Set(Value ? 1.0 : 0.0, ref target)
             || GooCast.Set(ToString(), ref target) || base.CastTo(ref target);
@@ -153,17 +132,11 @@ namespace Grasshopper.Kernel.Types
         public GH_String() { }
         /// <summary>The text <paramref name="s"/>.</summary>
         public GH_String(string s) : base(s) { }
-        /// <inheritdoc/>
         public override bool IsValid => Value != null;
-        /// <inheritdoc/>
         public override string TypeName => "Text";
-        /// <inheritdoc/>
         public override string TypeDescription => "A line of text";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_String(Value);
-        /// <inheritdoc/>
         public override string ToString() => Value ?? "";
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             switch (source)
@@ -180,7 +153,6 @@ namespace Grasshopper.Kernel.Types
                 default: return false;
             }
         }
-        /// <inheritdoc/>
         public override bool CastTo<Q>(ref Q target)
         {
             if (base.CastTo(ref target)) return true;
@@ -197,17 +169,11 @@ namespace Grasshopper.Kernel.Types
         public GH_Point() { }
         /// <summary>The point <paramref name="p"/>.</summary>
         public GH_Point(Point3d p) : base(p) { }
-        /// <inheritdoc/>
         public override bool IsValid => GooCast.Valid(Value);
-        /// <inheritdoc/>
         public override string TypeName => "Point";
-        /// <inheritdoc/>
         public override string TypeDescription => "A 3D point";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Point(Value);
-        /// <inheritdoc/>
         public override string ToString() => Value.ToString();
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             switch (source)
@@ -226,17 +192,11 @@ namespace Grasshopper.Kernel.Types
         public GH_Vector() { }
         /// <summary>The vector <paramref name="v"/>.</summary>
         public GH_Vector(Vector3d v) : base(v) { }
-        /// <inheritdoc/>
         public override bool IsValid => Value.IsValid;
-        /// <inheritdoc/>
         public override string TypeName => "Vector";
-        /// <inheritdoc/>
         public override string TypeDescription => "A 3D vector";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Vector(Value);
-        /// <inheritdoc/>
         public override string ToString() => Value.ToString();
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             switch (source)
@@ -257,17 +217,11 @@ namespace Grasshopper.Kernel.Types
         public GH_Line() { }
         /// <summary>The line <paramref name="line"/>.</summary>
         public GH_Line(Line line) : base(line) { }
-        /// <inheritdoc/>
         public override bool IsValid => GooCast.Valid(Value.From) && GooCast.Valid(Value.To) && Value.Length > 0;
-        /// <inheritdoc/>
         public override string TypeName => "Line";
-        /// <inheritdoc/>
         public override string TypeDescription => "A line segment";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Line(Value);
-        /// <inheritdoc/>
         public override string ToString() => Value.ToString();
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             switch (source)
@@ -277,7 +231,6 @@ namespace Grasshopper.Kernel.Types
                 default: return false;
             }
         }
-        /// <inheritdoc/>
         public override bool CastTo<Q>(ref Q target) =>
             base.CastTo(ref target) || GooCast.Set<Q, Curve>(new LineCurve(Value), ref target)
             || GooCast.Set(new GH_Curve(new LineCurve(Value)), ref target);
@@ -290,17 +243,11 @@ namespace Grasshopper.Kernel.Types
         public GH_Curve() { }
         /// <summary>The curve <paramref name="curve"/>.</summary>
         public GH_Curve(Curve curve) : base(curve) { }
-        /// <inheritdoc/>
         public override bool IsValid => Value != null && Value.IsValid;
-        /// <inheritdoc/>
         public override string TypeName => "Curve";
-        /// <inheritdoc/>
         public override string TypeDescription => "A curve";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Curve(Value?.DuplicateCurve());
-        /// <inheritdoc/>
         public override string ToString() => Value == null ? "Null Curve" : Value.GetType().Name;
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             switch (source)
@@ -321,17 +268,11 @@ namespace Grasshopper.Kernel.Types
         public GH_Surface() { }
         /// <summary>The surface <paramref name="surface"/>.</summary>
         public GH_Surface(Surface surface) : base(surface) { }
-        /// <inheritdoc/>
         public override bool IsValid => Value != null && Value.IsValid;
-        /// <inheritdoc/>
         public override string TypeName => "Surface";
-        /// <inheritdoc/>
         public override string TypeDescription => "A surface";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Surface((Surface)Value?.Duplicate());
-        /// <inheritdoc/>
         public override string ToString() => Value == null ? "Null Surface" : "Surface";
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             switch (source)
@@ -352,17 +293,11 @@ namespace Grasshopper.Kernel.Types
         public GH_Brep() { }
         /// <summary>The brep <paramref name="brep"/>.</summary>
         public GH_Brep(Brep brep) : base(brep) { }
-        /// <inheritdoc/>
         public override bool IsValid => Value != null && Value.IsValid;
-        /// <inheritdoc/>
         public override string TypeName => "Brep";
-        /// <inheritdoc/>
         public override string TypeDescription => "A boundary representation";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Brep((Brep)Value?.Duplicate());
-        /// <inheritdoc/>
         public override string ToString() => Value == null ? "Null Brep" : "Brep";
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             switch (source)
@@ -381,17 +316,11 @@ namespace Grasshopper.Kernel.Types
         public GH_Mesh() { }
         /// <summary>The mesh <paramref name="mesh"/>.</summary>
         public GH_Mesh(Mesh mesh) : base(mesh) { }
-        /// <inheritdoc/>
         public override bool IsValid => Value != null && Value.IsValid;
-        /// <inheritdoc/>
         public override string TypeName => "Mesh";
-        /// <inheritdoc/>
         public override string TypeDescription => "A polygon mesh";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_Mesh(Value?.DuplicateMesh());
-        /// <inheritdoc/>
         public override string ToString() => Value == null ? "Null Mesh" : "Mesh";
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             switch (source)
@@ -410,17 +339,11 @@ namespace Grasshopper.Kernel.Types
         public GH_ObjectWrapper() { }
         /// <summary>A wrapper around <paramref name="value"/>.</summary>
         public GH_ObjectWrapper(object value) : base(value) { }
-        /// <inheritdoc/>
         public override bool IsValid => Value != null;
-        /// <inheritdoc/>
         public override string TypeName => Value == null ? "Null" : Value.GetType().Name;
-        /// <inheritdoc/>
         public override string TypeDescription => "A wrapped object";
-        /// <inheritdoc/>
         public override IGH_Goo Duplicate() => new GH_ObjectWrapper(Value);
-        /// <inheritdoc/>
         public override string ToString() => Value == null ? "Null" : Value.ToString();
-        /// <inheritdoc/>
         public override bool CastFrom(object source)
         {
             if (source == null) return false;

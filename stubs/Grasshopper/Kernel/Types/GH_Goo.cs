@@ -45,21 +45,15 @@ namespace Grasshopper.Kernel.Types
             set => m_value = value;
         }
 
-        /// <inheritdoc/>
         public abstract bool IsValid { get; }
-        /// <inheritdoc/>
         public abstract string TypeName { get; }
-        /// <inheritdoc/>
         public abstract string TypeDescription { get; }
-        /// <inheritdoc/>
         public abstract IGH_Goo Duplicate();
         /// <summary>Text form of the value.</summary>
         public abstract override string ToString();
 
-        /// <inheritdoc/>
         public virtual bool CastFrom(object source) => false;
 
-        /// <inheritdoc/>
         public virtual bool CastTo<Q>(ref Q target)
         {
             if (m_value is Q q)
@@ -70,13 +64,10 @@ namespace Grasshopper.Kernel.Types
             return false;
         }
 
-        /// <inheritdoc/>
         public virtual object ScriptVariable() => Value;
 
-        /// <inheritdoc/>
         public virtual bool Write(GH_IWriter writer) => true;
 
-        /// <inheritdoc/>
         public virtual bool Read(GH_IReader reader) => true;
     }
 }
