@@ -12,9 +12,6 @@ namespace Rhino
         /// <summary>The value that marks an unset coordinate.</summary>
         internal const double UnsetValue = -1.23432101234321e+308;
 
-        /// <summary>Zero tolerance used where the host decides "is zero" without a caller tolerance.</summary>
-        internal const double ZeroTolerance = 1e-12;
-
         /// <summary>True for a finite number that is not the unset sentinel.</summary>
         internal static bool IsValidDouble(double x) => x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x);
     }

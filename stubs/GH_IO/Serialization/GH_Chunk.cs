@@ -1,9 +1,8 @@
 /*
  * Stand-in for the host (GH_IO): an in-memory archive. A GH_Chunk holds named items (each optionally
  * indexed, as arrays are written) and child chunks, and is both the writer and the reader, so what is
- * written reads back unchanged. GH_Archive holds a root chunk and writes/reads whole objects into named
- * top-level chunks, the way a document is saved and reopened. Reading an absent item throws, as reading a
- * key that was never written is a fault; ItemExists and TryGetString are the tolerant calls.
+ * written reads back unchanged. Reading an absent item throws, as reading a key that was never written is a
+ * fault; ItemExists and TryGetString are the tolerant calls.
  */
 using System;
 using System.Collections.Generic;
@@ -20,12 +19,6 @@ namespace GH_IO.Serialization
         public GH_Chunk(string name) { Name = name; }
 
         public string Name { get; }
-
-        /// <summary>Number of items stored in this chunk (child chunks not counted).</summary>
-        public int ItemCount => _items.Count;
-
-        /// <summary>The child chunks in the order they were created.</summary>
-        public IReadOnlyList<GH_Chunk> Chunks => _chunks;
 
         public GH_IWriter CreateChunk(string name)
         {
@@ -73,31 +66,6 @@ namespace GH_IO.Serialization
             if (stored == null && default(T) == null) return default;
             throw new InvalidCastException("Item '" + label + "' in chunk '" + Name + "' is a " +
                 stored.GetType().Name + ", not a " + typeof(T).Name + ".");
-        }
-    }
-
-    /// <summary>An archive: a root chunk whose top-level chunks hold whole objects.</summary>
-    public class GH_Archive
-    {
-        private GH_Chunk _root = new GH_Chunk("Archive");
-
-        /// <summary>The root chunk.</summary>
-        public GH_Chunk GetRootNode => _root;
-
-        /// <summary>Starts a new, empty archive.</summary>
-        public void Clear() => _root = new GH_Chunk("Archive");
-
-        /// <summary>Adds a top-level chunk and returns it for writing.</summary>
-        public GH_IWriter CreateTopLevelNode(string name) => _root.CreateChunk(name);
-
-        /// <summary>Writes <paramref name="obj"/> into a new top-level chunk called <paramref name="name"/>.</summary>
-        public bool AppendObject(GH_ISerializable obj, string name) => obj.Write(CreateTopLevelNode(name));
-
-        /// <summary>Reads <paramref name="obj"/> back from the top-level chunk called <paramref name="name"/>; false when absent.</summary>
-        public bool ExtractObject(GH_ISerializable obj, string name)
-        {
-            GH_IReader chunk = _root.FindChunk(name);
-            return chunk != null && obj.Read(chunk);
         }
     }
 }

@@ -1,26 +1,13 @@
 /*
  * Stand-in for the host (GH_IO, Grasshopper's archive library): the writer and reader interfaces through
- * which document objects and goo save and restore their state, and the interface of objects that do so.
+ * which document objects and goo save and restore their state.
  * Only the members that the plug-in, the example and the tests call.
  */
 namespace GH_IO.Serialization
 {
-    /// <summary>An object that writes itself into an archive chunk and reads itself back.</summary>
-    public interface GH_ISerializable
-    {
-        /// <summary>Writes the object's state into <paramref name="writer"/>.</summary>
-        bool Write(GH_IWriter writer);
-
-        /// <summary>Restores the object's state from <paramref name="reader"/>.</summary>
-        bool Read(GH_IReader reader);
-    }
-
     /// <summary>Write access to one chunk of an archive: named (optionally indexed) items and child chunks.</summary>
     public interface GH_IWriter
     {
-        /// <summary>Name of the chunk.</summary>
-        string Name { get; }
-
         /// <summary>Adds a child chunk and returns it for writing.</summary>
         GH_IWriter CreateChunk(string name);
 
@@ -52,9 +39,6 @@ namespace GH_IO.Serialization
     /// <summary>Read access to one chunk of an archive.</summary>
     public interface GH_IReader
     {
-        /// <summary>Name of the chunk.</summary>
-        string Name { get; }
-
         /// <summary>The first child chunk of that name, or null when there is none.</summary>
         GH_IReader FindChunk(string name);
 

@@ -34,8 +34,6 @@ namespace Grasshopper.Kernel
     {
         /// <summary>Left: inputs.</summary>
         Input = 0,
-        /// <summary>Right: outputs.</summary>
-        Output = 1,
     }
 
     /// <summary>Where an object shows up in the toolbar panels.</summary>
@@ -55,8 +53,6 @@ namespace Grasshopper.Kernel
     /// <summary>Result of prompting the user for a parameter's persistent data.</summary>
     public enum GH_GetterResult
     {
-        /// <summary>The user supplied data.</summary>
-        success = 0,
         /// <summary>The prompt was cancelled; the data stays unchanged.</summary>
         cancel = 1,
     }
@@ -66,26 +62,16 @@ namespace Grasshopper.Kernel
     {
         /// <summary>Go on loading the plug-in.</summary>
         Proceed = 0,
-        /// <summary>Stop loading the plug-in.</summary>
-        Abort = 1,
     }
 
     /// <summary>Changes of a document's context that objects are told about.</summary>
     public enum GH_DocumentContext
     {
-        /// <summary>Unknown change.</summary>
-        Unknown = 0,
-        /// <summary>The document was opened.</summary>
-        Open = 1,
         /// <summary>The document was closed.</summary>
         Close = 2,
-        /// <summary>The document became the active one.</summary>
-        Loaded = 3,
         /// <summary>The document stopped being the active one.</summary>
         Unloaded = 4,
         /// <summary>The document was locked.</summary>
         Lock = 5,
-        /// <summary>The document was unlocked.</summary>
-        Unlock = 6,
     }
 }

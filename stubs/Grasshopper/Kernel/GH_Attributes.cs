@@ -23,8 +23,6 @@ namespace Grasshopper.Kernel
         /// <summary>The object drawn.</summary>
         public T Owner { get; }
 
-        public IGH_DocumentObject DocObject => Owner;
-
         public virtual RectangleF Bounds { get; set; }
 
         public virtual PointF Pivot { get; set; }

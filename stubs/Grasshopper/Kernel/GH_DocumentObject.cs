@@ -31,7 +31,7 @@ namespace Grasshopper.Kernel
         public string Description { get; set; }
         public string Category { get; set; }
         public string SubCategory { get; set; }
-        public abstract Guid ComponentGuid { get; }
+        public virtual Guid ComponentGuid => Guid.Empty;
     }
 
     /// <summary>Base of every object that can sit on the canvas.</summary>

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the host (Grasshopper): the small kernel services the plug-in reaches: the canvas fonts, the
- * component server (tab names, symbols and icons, kept so they can be read back), the document (holding the
+ * component server (tab names, symbols and icons; names and symbols can be read back), the document (holding the
  * objects added to it), the assembly priority base, and the preview arguments handed to
  * DrawViewportWires/DrawViewportMeshes.
  */
@@ -38,9 +38,6 @@ namespace Grasshopper.Kernel
 
         /// <summary>Sets the one-letter symbol of a tab.</summary>
         public void AddCategorySymbolName(string name, char symbol) => _symbols[name] = symbol;
-
-        /// <summary>The icon of a tab, or null.</summary>
-        public Bitmap GetCategoryIcon(string name) => _icons.TryGetValue(name, out Bitmap b) ? b : null;
 
         /// <summary>The short name of a tab, or the name itself.</summary>
         public string GetCategoryShortName(string name) => _shortNames.TryGetValue(name, out string s) ? s : name;

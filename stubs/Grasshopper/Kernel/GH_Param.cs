@@ -44,11 +44,6 @@ namespace Grasshopper.Kernel
 
         public GH_ParamAccess Access { get; set; }
 
-        public Type Type => typeof(T);
-
-        /// <summary>The data of the current solution.</summary>
-        public GH_Structure<T> VolatileData => m_data;
-
         IGH_Structure IGH_Param.VolatileData => m_data;
 
         public int VolatileDataCount => m_data.DataCount;
@@ -73,9 +68,6 @@ namespace Grasshopper.Kernel
             m_data.Clear();
             m_dataIsPersistent = false;
         }
-
-        /// <summary>Floating parameters get no attributes of their own in the stand-in.</summary>
-        public override void CreateAttributes() { }
 
         bool IGH_ParamData.AppendData(GH_Path path, object data, IGH_ActiveObject reporter)
         {
@@ -140,10 +132,10 @@ namespace Grasshopper.Kernel
             m_dataIsPersistent = true;
         }
 
-        /// <summary>Asks the user for one value.</summary>
-        protected abstract GH_GetterResult Prompt_Singular(ref T value);
+        /// <summary>Asks the user for one value (the stand-in has no prompts: it cancels).</summary>
+        protected virtual GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
 
-        /// <summary>Asks the user for several values.</summary>
-        protected abstract GH_GetterResult Prompt_Plural(ref List<T> values);
+        /// <summary>Asks the user for several values (the stand-in has no prompts: it cancels).</summary>
+        protected virtual GH_GetterResult Prompt_Plural(ref List<T> values) => GH_GetterResult.cancel;
     }
 }

@@ -1,18 +1,15 @@
 /*
  * Stand-in for the host (Grasshopper): the kernel interfaces. Besides the members the plug-in uses, they carry
  * the host's part that the example and the tests drive under Grasshopper's names: runtime messages,
- * CollectData/ComputeData, a parameter's volatile data, layout/render/mouse calls of attributes.
+ * CollectData, a parameter's volatile data, layout/render/mouse calls of attributes.
  */
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using GH_IO.Serialization;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel.Data;
 using Rhino.Display;
-using Rhino.Geometry;
 
 namespace Grasshopper.Kernel
 {
@@ -25,21 +22,11 @@ namespace Grasshopper.Kernel
         string NickName { get; set; }
         /// <summary>Description.</summary>
         string Description { get; set; }
-        /// <summary>Toolbar tab.</summary>
-        string Category { get; set; }
-        /// <summary>Toolbar panel.</summary>
-        string SubCategory { get; set; }
-        /// <summary>Identity of the object's type.</summary>
-        Guid ComponentGuid { get; }
     }
 
     /// <summary>An object that can live in a document.</summary>
-    public interface IGH_DocumentObject : IGH_InstanceDescription, GH_ISerializable
+    public interface IGH_DocumentObject : IGH_InstanceDescription
     {
-        /// <summary>The canvas attributes (created on first use).</summary>
-        IGH_Attributes Attributes { get; set; }
-        /// <summary>Replaces the attributes with a new default set.</summary>
-        void CreateAttributes();
     }
 
     /// <summary>A document object that takes part in solutions.</summary>
@@ -51,14 +38,8 @@ namespace Grasshopper.Kernel
         GH_RuntimeMessageLevel RuntimeMessageLevel { get; }
         /// <summary>Adds a runtime message (an identical message is kept once).</summary>
         void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text);
-        /// <summary>The runtime messages of one level, in the order they were added.</summary>
-        IList<string> RuntimeMessages(GH_RuntimeMessageLevel level);
-        /// <summary>Removes all runtime messages.</summary>
-        void ClearRuntimeMessages();
         /// <summary>Gathers the input data for a solution.</summary>
         void CollectData();
-        /// <summary>Computes the solution from the collected data.</summary>
-        void ComputeData();
     }
 
     /// <summary>A component: an active object with input and output parameters.</summary>
@@ -77,8 +58,6 @@ namespace Grasshopper.Kernel
         bool Optional { get; set; }
         /// <summary>How SolveInstance receives the data.</summary>
         GH_ParamAccess Access { get; set; }
-        /// <summary>The goo type the parameter holds.</summary>
-        Type Type { get; }
         /// <summary>The data of the current solution.</summary>
         IGH_Structure VolatileData { get; }
         /// <summary>Number of items (nulls included) in <see cref="VolatileData"/>.</summary>
@@ -94,26 +73,18 @@ namespace Grasshopper.Kernel
     /// <summary>The canvas face of a document object.</summary>
     public interface IGH_Attributes
     {
-        /// <summary>The object these attributes draw.</summary>
-        IGH_DocumentObject DocObject { get; }
         /// <summary>Canvas rectangle occupied by the object.</summary>
         RectangleF Bounds { get; set; }
         /// <summary>Canvas point the layout starts from (top left).</summary>
         PointF Pivot { get; set; }
-        /// <summary>True when the object is selected.</summary>
-        bool Selected { get; set; }
         /// <summary>Marks the layout stale; the next render lays out again.</summary>
         void ExpireLayout();
-        /// <summary>Computes <see cref="Bounds"/> and the inner rectangles.</summary>
-        void PerformLayout();
         /// <summary>Draws one channel on <see cref="GH_Canvas.Graphics"/>.</summary>
         void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
         /// <summary>Mouse button pressed on the canvas.</summary>
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
         /// <summary>Mouse button released.</summary>
         GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e);
-        /// <summary>Mouse moved.</summary>
-        GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e);
         /// <summary>Mouse double-clicked.</summary>
         GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e);
     }
@@ -140,14 +111,6 @@ namespace Grasshopper.Kernel
     {
         /// <summary>True when the preview is switched off.</summary>
         bool Hidden { get; set; }
-        /// <summary>True when the object has anything to preview.</summary>
-        bool IsPreviewCapable { get; }
-        /// <summary>Box enclosing everything the preview draws.</summary>
-        BoundingBox ClippingBox { get; }
-        /// <summary>Draws curves, points and text.</summary>
-        void DrawViewportWires(IGH_PreviewArgs args);
-        /// <summary>Draws shaded meshes.</summary>
-        void DrawViewportMeshes(IGH_PreviewArgs args);
     }
 
     /// <summary>The arguments of a preview draw.</summary>
@@ -162,15 +125,5 @@ namespace Grasshopper.Kernel
     /// <summary>A component whose parameters the user can add and remove.</summary>
     public interface IGH_VariableParameterComponent
     {
-        /// <summary>True when a parameter may be inserted at <paramref name="index"/>.</summary>
-        bool CanInsertParameter(GH_ParameterSide side, int index);
-        /// <summary>True when the parameter at <paramref name="index"/> may be removed.</summary>
-        bool CanRemoveParameter(GH_ParameterSide side, int index);
-        /// <summary>Creates the parameter to insert at <paramref name="index"/>.</summary>
-        IGH_Param CreateParameter(GH_ParameterSide side, int index);
-        /// <summary>Called before the parameter at <paramref name="index"/> is removed.</summary>
-        bool DestroyParameter(GH_ParameterSide side, int index);
-        /// <summary>Brings names and settings of the parameters up to date after a change.</summary>
-        void VariableParameterMaintenance();
     }
 }

@@ -25,9 +25,6 @@ namespace Rhino.Display
 
         /// <summary>The arguments in the order of the method's parameters (geometry copied where mutable).</summary>
         public IReadOnlyList<object> Arguments { get; }
-
-        /// <summary>"Method(arg, arg, ...)".</summary>
-        public override string ToString() => Method + "(" + string.Join(", ", Arguments) + ")";
     }
 
     /// <summary>A display pipeline that records its draw calls instead of drawing.</summary>

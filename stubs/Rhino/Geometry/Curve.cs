@@ -41,9 +41,6 @@ namespace Rhino.Geometry
 
         public override GeometryBase Duplicate() => DuplicateCurve();
 
-        public override bool IsValid => SamplePoints().All(p => RhinoMath.IsValidDouble(p.X) &&
-            RhinoMath.IsValidDouble(p.Y) && RhinoMath.IsValidDouble(p.Z));
-
         public override BoundingBox GetBoundingBox(bool accurate) => BoundingBox.Of(SamplePoints());
 
         /// <summary>True when the curve is a polyline (lines, polylines, degree-1 NURBS and joins of them);

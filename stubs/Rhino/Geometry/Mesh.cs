@@ -114,9 +114,6 @@ namespace Rhino.Geometry
 
         /// <summary>True for a quad.</summary>
         public bool IsQuad => C != D;
-
-        /// <summary>True for a triangle.</summary>
-        public bool IsTriangle => C == D;
     }
 
     /// <summary>A vector in single precision (mesh normals).</summary>
@@ -226,9 +223,6 @@ namespace Rhino.Geometry
 
         /// <summary>Number of normals.</summary>
         public int Count => Items.Count;
-
-        /// <summary>Normal <paramref name="index"/>.</summary>
-        public Vector3f this[int index] => Items[index];
 
         /// <summary>Replaces the normals by the unit area-weighted average of the normals of the faces around each
         /// vertex (quads by the cross product of their diagonals); false when the mesh has no faces.</summary>

@@ -11,7 +11,7 @@ using Grasshopper.Kernel.Types;
 namespace Grasshopper.Kernel.Data
 {
     /// <summary>The address of a branch in a data tree.</summary>
-    public sealed class GH_Path : IComparable<GH_Path>, IEquatable<GH_Path>
+    public sealed class GH_Path : IComparable<GH_Path>
     {
         private readonly int[] _indices;
 
@@ -21,38 +21,17 @@ namespace Grasshopper.Kernel.Data
         /// <summary>A path of several elements.</summary>
         public GH_Path(params int[] indices) { _indices = (int[])indices.Clone(); }
 
-        /// <summary>The elements of the path.</summary>
-        public int[] Indices => (int[])_indices.Clone();
-
-        /// <summary>Number of elements.</summary>
-        public int Length => _indices.Length;
-
-        /// <summary>This path with one more element at the end.</summary>
-        public GH_Path AppendElement(int element) => new GH_Path(_indices.Concat(new[] { element }).ToArray());
-
         public int CompareTo(GH_Path other)
         {
             for (int i = 0; i < Math.Min(_indices.Length, other._indices.Length); i++)
                 if (_indices[i] != other._indices[i]) return _indices[i].CompareTo(other._indices[i]);
             return _indices.Length.CompareTo(other._indices.Length);
         }
-
-        public bool Equals(GH_Path other) => other != null && CompareTo(other) == 0;
-
-        public override bool Equals(object obj) => Equals(obj as GH_Path);
-
-        public override int GetHashCode() => _indices.Aggregate(17, (h, i) => h * 31 + i);
-
-        /// <summary>"{0;1}".</summary>
-        public override string ToString() => "{" + string.Join(";", _indices) + "}";
     }
 
     /// <summary>A data tree of unknown goo type.</summary>
     public interface IGH_Structure
     {
-        /// <summary>Number of items in all branches (nulls included).</summary>
-        int DataCount { get; }
-
         /// <summary>Number of branches.</summary>
         int PathCount { get; }
 
@@ -80,9 +59,6 @@ namespace Grasshopper.Kernel.Data
 
         public IList<GH_Path> Paths => _branches.Keys;
 
-        /// <summary>The branches in path order.</summary>
-        public IList<List<T>> Branches => _branches.Values;
-
         /// <summary>The branch at <paramref name="path"/>, or null.</summary>
         public List<T> this[GH_Path path] => _branches.TryGetValue(path, out List<T> b) ? b : null;
 
@@ -101,9 +77,6 @@ namespace Grasshopper.Kernel.Data
             }
             return branch;
         }
-
-        /// <summary>All items in one list, branch by branch.</summary>
-        public List<T> FlattenData() => _branches.Values.SelectMany(b => b).ToList();
 
         public IEnumerable<IGH_Goo> AllData(bool skipNulls) =>
             _branches.Values.SelectMany(b => b).Where(g => !skipNulls || g != null).Cast<IGH_Goo>();

@@ -38,10 +38,6 @@ namespace Grasshopper.Kernel.Types
             return true;
         }
 
-        /// <summary>True when every coordinate is a finite, set number.</summary>
-        internal static bool Valid(Point3d p) =>
-            Rhino.RhinoMath.IsValidDouble(p.X) && Rhino.RhinoMath.IsValidDouble(p.Y) && Rhino.RhinoMath.IsValidDouble(p.Z);
-
         internal static string Text(double d) => d.ToString(CultureInfo.InvariantCulture);
     }
 
@@ -52,9 +48,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Number() { }
         /// <summary>The number <paramref name="n"/>.</summary>
         public GH_Number(double n) : base(n) { }
-        public override bool IsValid => !double.IsNaN(Value) && !double.IsInfinity(Value);
         public override string TypeName => "Number";
-        public override string TypeDescription => "A double precision floating point number";
         public override IGH_Goo Duplicate() => new GH_Number(Value);
         public override string ToString() => GooCast.Text(Value);
         public override bool CastFrom(object source)
@@ -79,9 +73,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Integer() { }
         /// <summary>The integer <paramref name="i"/>.</summary>
         public GH_Integer(int i) : base(i) { }
-        public override bool IsValid => true;
         public override string TypeName => "Integer";
-        public override string TypeDescription => "A 32-bit signed integer";
         public override IGH_Goo Duplicate() => new GH_Integer(Value);
         public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
         public override bool CastFrom(object source)
@@ -103,9 +95,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Boolean() { }
         /// <summary>The boolean <paramref name="b"/>.</summary>
         public GH_Boolean(bool b) : base(b) { }
-        public override bool IsValid => true;
         public override string TypeName => "Boolean";
-        public override string TypeDescription => "A boolean (true or false)";
         public override IGH_Goo Duplicate() => new GH_Boolean(Value);
         public override string ToString() => Value ? "True" : "False";
         public override bool CastFrom(object source)
@@ -132,9 +122,7 @@ namespace Grasshopper.Kernel.Types
         public GH_String() { }
         /// <summary>The text <paramref name="s"/>.</summary>
         public GH_String(string s) : base(s) { }
-        public override bool IsValid => Value != null;
         public override string TypeName => "Text";
-        public override string TypeDescription => "A line of text";
         public override IGH_Goo Duplicate() => new GH_String(Value);
         public override string ToString() => Value ?? "";
         public override bool CastFrom(object source)
@@ -169,9 +157,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Point() { }
         /// <summary>The point <paramref name="p"/>.</summary>
         public GH_Point(Point3d p) : base(p) { }
-        public override bool IsValid => GooCast.Valid(Value);
         public override string TypeName => "Point";
-        public override string TypeDescription => "A 3D point";
         public override IGH_Goo Duplicate() => new GH_Point(Value);
         public override string ToString() => Value.ToString();
         public override bool CastFrom(object source)
@@ -192,9 +178,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Vector() { }
         /// <summary>The vector <paramref name="v"/>.</summary>
         public GH_Vector(Vector3d v) : base(v) { }
-        public override bool IsValid => Value.IsValid;
         public override string TypeName => "Vector";
-        public override string TypeDescription => "A 3D vector";
         public override IGH_Goo Duplicate() => new GH_Vector(Value);
         public override string ToString() => Value.ToString();
         public override bool CastFrom(object source)
@@ -217,9 +201,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Line() { }
         /// <summary>The line <paramref name="line"/>.</summary>
         public GH_Line(Line line) : base(line) { }
-        public override bool IsValid => GooCast.Valid(Value.From) && GooCast.Valid(Value.To) && Value.Length > 0;
         public override string TypeName => "Line";
-        public override string TypeDescription => "A line segment";
         public override IGH_Goo Duplicate() => new GH_Line(Value);
         public override string ToString() => Value.ToString();
         public override bool CastFrom(object source)
@@ -243,9 +225,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Curve() { }
         /// <summary>The curve <paramref name="curve"/>.</summary>
         public GH_Curve(Curve curve) : base(curve) { }
-        public override bool IsValid => Value != null && Value.IsValid;
         public override string TypeName => "Curve";
-        public override string TypeDescription => "A curve";
         public override IGH_Goo Duplicate() => new GH_Curve(Value?.DuplicateCurve());
         public override string ToString() => Value == null ? "Null Curve" : Value.GetType().Name;
         public override bool CastFrom(object source)
@@ -268,9 +248,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Surface() { }
         /// <summary>The surface <paramref name="surface"/>.</summary>
         public GH_Surface(Surface surface) : base(surface) { }
-        public override bool IsValid => Value != null && Value.IsValid;
         public override string TypeName => "Surface";
-        public override string TypeDescription => "A surface";
         public override IGH_Goo Duplicate() => new GH_Surface((Surface)Value?.Duplicate());
         public override string ToString() => Value == null ? "Null Surface" : "Surface";
         public override bool CastFrom(object source)
@@ -293,9 +271,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Brep() { }
         /// <summary>The brep <paramref name="brep"/>.</summary>
         public GH_Brep(Brep brep) : base(brep) { }
-        public override bool IsValid => Value != null && Value.IsValid;
         public override string TypeName => "Brep";
-        public override string TypeDescription => "A boundary representation";
         public override IGH_Goo Duplicate() => new GH_Brep((Brep)Value?.Duplicate());
         public override string ToString() => Value == null ? "Null Brep" : "Brep";
         public override bool CastFrom(object source)
@@ -316,9 +292,7 @@ namespace Grasshopper.Kernel.Types
         public GH_Mesh() { }
         /// <summary>The mesh <paramref name="mesh"/>.</summary>
         public GH_Mesh(Mesh mesh) : base(mesh) { }
-        public override bool IsValid => Value != null && Value.IsValid;
         public override string TypeName => "Mesh";
-        public override string TypeDescription => "A polygon mesh";
         public override IGH_Goo Duplicate() => new GH_Mesh(Value?.DuplicateMesh());
         public override string ToString() => Value == null ? "Null Mesh" : "Mesh";
         public override bool CastFrom(object source)
@@ -335,13 +309,9 @@ namespace Grasshopper.Kernel.Types
     /// <summary>Any object that has no goo type of its own.</summary>
     public class GH_ObjectWrapper : GH_Goo<object>
     {
-        /// <summary>An empty wrapper.</summary>
-        public GH_ObjectWrapper() { }
         /// <summary>A wrapper around <paramref name="value"/>.</summary>
         public GH_ObjectWrapper(object value) : base(value) { }
-        public override bool IsValid => Value != null;
         public override string TypeName => Value == null ? "Null" : Value.GetType().Name;
-        public override string TypeDescription => "A wrapped object";
         public override IGH_Goo Duplicate() => new GH_ObjectWrapper(Value);
         public override string ToString() => Value == null ? "Null" : Value.ToString();
         public override bool CastFrom(object source)

@@ -8,14 +8,10 @@ using GH_IO.Serialization;
 namespace Grasshopper.Kernel.Types
 {
     /// <summary>A value travelling through parameters.</summary>
-    public interface IGH_Goo : GH_ISerializable
+    public interface IGH_Goo
     {
-        /// <summary>True when the value is usable.</summary>
-        bool IsValid { get; }
         /// <summary>Name of the data type.</summary>
         string TypeName { get; }
-        /// <summary>Description of the data type.</summary>
-        string TypeDescription { get; }
         /// <summary>A copy of the goo.</summary>
         IGH_Goo Duplicate();
         /// <summary>Takes its value from <paramref name="source"/>; false when it cannot.</summary>
@@ -45,9 +41,11 @@ namespace Grasshopper.Kernel.Types
             set => m_value = value;
         }
 
-        public abstract bool IsValid { get; }
+        /// <summary>True when the value is usable.</summary>
+        public virtual bool IsValid => true;
         public abstract string TypeName { get; }
-        public abstract string TypeDescription { get; }
+        /// <summary>Description of the data type.</summary>
+        public virtual string TypeDescription => TypeName;
         public abstract IGH_Goo Duplicate();
         /// <summary>Text form of the value.</summary>
         public abstract override string ToString();
