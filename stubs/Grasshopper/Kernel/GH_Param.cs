@@ -48,14 +48,6 @@ namespace Grasshopper.Kernel
 
         public int VolatileDataCount => m_data.DataCount;
 
-        public void AddVolatileData(GH_Path path, int index, object data)
-        {
-            DropPersistentCopy();
-            List<T> branch = m_data.EnsurePath(path);
-            while (branch.Count <= index) branch.Add(null);
-            branch[index] = Convert(data, this);
-        }
-
         public void AddVolatileDataList(GH_Path path, IEnumerable list)
         {
             DropPersistentCopy();

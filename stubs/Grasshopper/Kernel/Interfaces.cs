@@ -62,8 +62,6 @@ namespace Grasshopper.Kernel
         IGH_Structure VolatileData { get; }
         /// <summary>Number of items (nulls included) in <see cref="VolatileData"/>.</summary>
         int VolatileDataCount { get; }
-        /// <summary>Adds one value (converted to the parameter's goo type) to a branch.</summary>
-        void AddVolatileData(GH_Path path, int index, object data);
         /// <summary>Appends values (each converted to the parameter's goo type) to a branch.</summary>
         void AddVolatileDataList(GH_Path path, IEnumerable list);
         /// <summary>Removes all volatile data.</summary>
