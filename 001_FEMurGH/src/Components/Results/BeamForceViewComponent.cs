@@ -200,13 +200,9 @@ namespace FEMurGH.Components.Results
             type == SectionForceType.Mx || type == SectionForceType.My || type == SectionForceType.Mz;
 
         /// <summary>Multiplier from N (forces) or N·mm (moments) to the selected display units.</summary>
-        private double ConversionFactor(bool isMoment)
-        {
-            double force = UnitConverter.GetForceConversionFactor(SelectedForceUnit);
-            // N/mm → N/unit multiplies by the number of mm in one length unit.
-            double millimetresPerUnit = UnitConverter.GetDistributedLoadConversionFactor(ForceUnit.N, SelectedLengthUnit);
-            return isMoment ? force / millimetresPerUnit : force;
-        }
+        private double ConversionFactor(bool isMoment) => isMoment
+            ? UnitConverter.GetMomentConversionFactor(SelectedForceUnit, SelectedLengthUnit)
+            : UnitConverter.GetForceConversionFactor(SelectedForceUnit);
 
         /// <summary>Converts a section force (N) or moment (N·mm) to the selected display units.</summary>
         public double ConvertSectionForceValue(double value, bool isMoment) => value * ConversionFactor(isMoment);

@@ -199,13 +199,9 @@ namespace FEMurGH.Components.Results
         }
 
         /// <summary>Multiplier from N (forces) or N·mm (moments) to the selected display units.</summary>
-        private double ConversionFactor(bool isMoment)
-        {
-            double force = UnitConverter.GetForceConversionFactor(SelectedForceUnit);
-            // N/mm → N/unit multiplies by the number of mm in one length unit.
-            double millimetresPerUnit = UnitConverter.GetDistributedLoadConversionFactor(ForceUnit.N, SelectedLengthUnit);
-            return isMoment ? force / millimetresPerUnit : force;
-        }
+        private double ConversionFactor(bool isMoment) => isMoment
+            ? UnitConverter.GetMomentConversionFactor(SelectedForceUnit, SelectedLengthUnit)
+            : UnitConverter.GetForceConversionFactor(SelectedForceUnit);
 
         /// <summary>Value text of a reaction component (N or N·mm) in the selected units, e.g. "12.500 kN".</summary>
         private string FormatValue(double value, bool isMoment)

@@ -33,6 +33,10 @@ namespace FEMur.Common.Units
         public static double GetForceConversionFactor(ForceUnit forceUnit)
             => 1.0 / Newtons(forceUnit);
 
+        /// <summary>Multiplier from N·mm to force unit times length unit.</summary>
+        public static double GetMomentConversionFactor(ForceUnit forceUnit, LengthUnit lengthUnit)
+            => 1.0 / (Newtons(forceUnit) * Millimetres(lengthUnit));
+
         /// <summary>Multiplier from N/mm² to force unit per length unit squared.</summary>
         public static double GetPressureConversionFactor(ForceUnit forceUnit, LengthUnit lengthUnit)
         {
