@@ -46,7 +46,7 @@ namespace FEMurGH.Common.Drawing
             int estWidth = (int)((subtitle != null
                 ? Math.Max(title.Length, subtitle.Length)
                 : title.Length) * effTextHeight * 0.6);
-            int textX = Math.Max(5, Math.Min(legendX, vw - estWidth - 5));
+            int textX = Math.Max(5, Math.Min(legendX, vw - estWidth - 75));
 
             // 제목은 범례 바 위, 부제는 제목 아래
             int titleY = subtitle != null
