@@ -57,7 +57,7 @@ namespace FEMurGH.Common.UI
         {
             if (rect.IsEmpty) return;
             string text = "x" + speed.ToString("0.0");
-            StringFormat format = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center };
+            using (StringFormat format = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center })
             using (SolidBrush brush = new SolidBrush(textColor))
                 graphics.DrawString(text, GH_FontServer.Small, brush, rect, format);
         }
@@ -87,9 +87,14 @@ namespace FEMurGH.Common.UI
                 if (e.KeyCode == Keys.Enter) { commit(); menu.Close(); return; }
                 if (e.KeyCode == Keys.Escape) { committed = true; menu.Close(); }
             };
-            menu.Closed += (s, e) => commit();
+            menu.Closed += (s, e) =>
+            {
+                commit();
+                menu.BeginInvoke((Action)menu.Dispose);
+            };
             menu.Items.Add(textBox);
             ShowMenuAt(menu, anchor);
+            if (!menu.Visible) { menu.Dispose(); return; }
             textBox.Focus();
             textBox.SelectAll();
         }
