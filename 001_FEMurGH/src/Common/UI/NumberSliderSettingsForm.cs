@@ -81,7 +81,7 @@ namespace FEMurGH.Common.UI
         private static bool TryParse(string s, out double v)
         {
             s = s?.Trim();
-            return double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out v)
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v)
                 || double.TryParse(s, NumberStyles.Any, CultureInfo.CurrentCulture, out v);
         }
     }
