@@ -92,9 +92,9 @@ public class TrussElementAttributes : GH_ComponentAttributes
     {
         base.Render(canvas, graphics, channel);
 
-        // The extra UI is drawn only during the Wires pass, so it is painted once per redraw
+        // The extra UI is drawn only during the Objects pass, so it is painted once per redraw
         // rather than once for every channel.
-        if (channel != GH_CanvasChannel.Wires)
+        if (channel != GH_CanvasChannel.Objects)
             return;
 
         RenderUI(graphics);
