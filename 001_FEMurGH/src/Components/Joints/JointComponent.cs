@@ -586,7 +586,7 @@ namespace FEMurGH.Components.Joints
 
             using (SolidBrush textBrush = new SolidBrush(Color.Black))
             {
-                StringFormat format = new StringFormat
+                using StringFormat format = new StringFormat
                 {
                     Alignment = StringAlignment.Center,
                     LineAlignment = StringAlignment.Center
