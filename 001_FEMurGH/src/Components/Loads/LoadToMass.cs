@@ -176,7 +176,7 @@ namespace FEMurGH.Components.Loads
         {
             base.Render(canvas, graphics, channel);
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 RenderUI(graphics);
             }
