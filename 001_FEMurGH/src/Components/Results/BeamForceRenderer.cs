@@ -97,6 +97,11 @@ namespace FEMurGH.Components.Results
             }
 
             // 実際の値域
+            if (firstForce)
+            {
+                globalMinForce = 0.0;
+                globalMaxForce = 0.0;
+            }
             preview.ActualMinValue = globalMinForce;
             preview.ActualMaxValue = globalMaxForce;
 
@@ -184,7 +189,7 @@ namespace FEMurGH.Components.Results
                         double v2 = component.ConvertSectionForceValue(dispValues[divisions], isMoment);
                         string label2 = component.FormatDisplayValue(v2);
                         double textScale = 6.0;
-                        double textWidth = label2.Length * textScale;
+                        double textWidth = System.Math.Min(label2.Length * textScale, offsetDist);
                         var txtPt2 = geomPtsOffset[divisions] - elemVec * (offsetDist + textWidth) - normal * 0.03;
                         preview.Labels.Add(new LabelDot { Location = txtPt2, Text = label2, TextColor = D.Color.Black, BgColor = D.Color.Transparent });
                     }
