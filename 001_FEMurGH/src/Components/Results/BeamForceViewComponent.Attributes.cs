@@ -307,7 +307,7 @@ public class BeamForceViewAttributes : GH_ComponentAttributes
         tabCapsule.Render(graphics, Selected, Cmp.Locked, false);
         tabCapsule.Dispose();
 
-        var sf = new StringFormat
+        using var sf = new StringFormat
         {
             Alignment = StringAlignment.Center,
             LineAlignment = StringAlignment.Center
@@ -751,6 +751,7 @@ public class BeamForceViewAttributes : GH_ComponentAttributes
         PointF viewportPoint = canvas.Viewport.ProjectPoint(canvasPoint);
         Point screenPoint = canvas.PointToScreen(Point.Round(viewportPoint));
 
+        menu.Closed += (s, e) => menu.BeginInvoke(new MethodInvoker(menu.Dispose));
         menu.Show(screenPoint);
     }
 
