@@ -372,7 +372,7 @@ namespace FEMurGH.Components.Results
         {
             base.Render(canvas, graphics, channel);
 
-            if (channel != GH_CanvasChannel.Wires)
+            if (channel != GH_CanvasChannel.Objects)
             {
                 return;
             }
@@ -402,7 +402,7 @@ namespace FEMurGH.Components.Results
             capsule.Render(graphics, Selected, Cmp!.Locked, false);
             capsule.Dispose();
 
-            StringFormat format = new StringFormat()
+            using StringFormat format = new StringFormat()
             {
                 Alignment = StringAlignment.Center,
                 LineAlignment = StringAlignment.Center
@@ -541,7 +541,7 @@ namespace FEMurGH.Components.Results
             float handleX = track.Left + (float)ratio * track.Width;
 
             string valueText = FormatSliderValue(s.Get(), s.Decimals);
-            StringFormat format = new StringFormat()
+            using StringFormat format = new StringFormat()
             {
                 Alignment = StringAlignment.Center,
                 LineAlignment = StringAlignment.Center
