@@ -339,7 +339,7 @@ public class ReactionForceViewAttributes : GH_ComponentAttributes
         float handleX = track.Left + (float)t * track.Width;
 
         string label = FormatSliderValue(s.Get(), s.Decimals);
-        var centerFormat = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+        using var centerFormat = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
 
         using (var textBrush = new SolidBrush(SLIDER_TEXT_COLOR))
             graphics.DrawString(label, SLIDER_VALUE_FONT, textBrush, track, centerFormat);
@@ -597,6 +597,7 @@ public class ReactionForceViewAttributes : GH_ComponentAttributes
         PointF pt = new PointF(anchor.Left, anchor.Bottom);
         PointF vpt = canvas.Viewport.ProjectPoint(pt);
         Point screenPt = canvas.PointToScreen(Point.Round(vpt));
+        menu.Closed += (s, e) => menu.BeginInvoke(new Action(menu.Dispose));
         menu.Show(screenPt);
     }
 }
