@@ -553,7 +553,7 @@ namespace FEMurGH.Components.Results
                 }
             }
 
-            if (ShowLegend && SelectedForceType != ShellForceType.None && _model != null)
+            if (ShowLegend && SelectedForceType != ShellForceType.None && _model != null && _preview.Meshes.Count > 0)
             {
                 DrawLegend(args);
             }
