@@ -425,6 +425,7 @@ namespace FEMurGH.Components.Results
 
             graphics.DrawString(label, GH_FontServer.StandardBold, brush, area, stringFormat);
             brush.Dispose();
+            stringFormat.Dispose();
         }
 
         private void RenderComponentsContent(Graphics graphics)
@@ -547,7 +548,7 @@ namespace FEMurGH.Components.Results
             float handleX = track.Left + (float)t * track.Width;
 
             string valStr = FormatSliderValue(s.Get(), s.Decimals);
-            StringFormat centerFmt = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+            using StringFormat centerFmt = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
             using (var textBrush = new SolidBrush(SLIDER_TEXT_COLOR))
             {
                 graphics.DrawString(valStr, SLIDER_VALUE_FONT, textBrush, track, centerFmt);
@@ -908,7 +909,7 @@ namespace FEMurGH.Components.Results
                     menu.Close();
                 }
             };
-            menu.Closed += (s, e) => Commit();
+            menu.Closed += (s, e) => { Commit(); menu.BeginInvoke((System.Action)menu.Dispose); };
 
             menu.Items.Add(textBox);
             ShowMenuAt(menu, anchor);
@@ -925,6 +926,7 @@ namespace FEMurGH.Components.Results
                 item.Click += (s, e) => { Cmp.SelectedForceUnit = unit; Cmp.ExpireSolution(true); };
                 menu.Items.Add(item);
             }
+            menu.Closed += (s, e) => menu.BeginInvoke((System.Action)menu.Dispose);
             ShowMenuAt(menu, _forceUnitDropdownBounds);
         }
 
@@ -937,6 +939,7 @@ namespace FEMurGH.Components.Results
                 item.Click += (s, e) => { Cmp.SelectedLengthUnit = unit; Cmp.ExpireSolution(true); };
                 menuL.Items.Add(item);
             }
+            menuL.Closed += (s, e) => menuL.BeginInvoke((System.Action)menuL.Dispose);
             ShowMenuAt(menuL, _lengthUnitDropdownBounds);
         }
 
