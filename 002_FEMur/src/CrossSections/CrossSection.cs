@@ -352,9 +352,15 @@ namespace FEMur.CrossSections
         public override string ToString() => $"CrossSection_Custom(Name={Name})";
 
         /// <summary>
-        /// Only A, Iyy, Izz, J, Asy and Asz are passed on, so values set directly on Iy, Iz, Zy,
-        /// Zz, Cy or Cz are not carried to the copy.
+        /// A, Iyy, Izz, J, Asy and Asz are passed to the constructor and Zy, Zz, Cy and Cz are
+        /// copied across, so values set directly on Iy or Iz are not carried to the copy.
         /// </summary>
-        internal override CrossSection DeepCopyCore() => new CrossSection_Custom(Name, A, Iyy, Izz, J, Asy, Asz);
+        internal override CrossSection DeepCopyCore() => new CrossSection_Custom(Name, A, Iyy, Izz, J, Asy, Asz)
+        {
+            Zy = this.Zy,
+            Zz = this.Zz,
+            Cy = this.Cy,
+            Cz = this.Cz
+        };
     }
 }
