@@ -2,7 +2,8 @@
  * The linear static analysis as the plug-in runs it: a model assembled from parts located by
  * geometry, LinearStaticSolver.Solve, then the analysed model's results. Closed-form checks for a
  * two-bar truss, a propped beam through a released joint, a prescribed displacement and a simply
- * supported plate; load combinations next to a rejected one; a tension-only brace.
+ * supported plate; a wall whose reference axis lies along its normal; load combinations next to a
+ * rejected one; a tension-only brace.
  */
 using System;
 using System.Collections.Generic;
@@ -165,6 +166,24 @@ namespace FEMur.Tests
             double force = delta / CantileverFlexibility(L);
             Assert.Equal(force, model.Result.GetReaction(tip).Fz, 3);
             Assert.Equal(-force, model.Result.GetReaction(NodeAt(model, P(0, 0))).Fz, 3);
+        }
+
+        [Fact]
+        public void Wall_WithReferenceAlongItsNormal_DeflectsAsWithTheDefaultAxes()
+        {
+            // A wall in the XZ plane, fixed at its foot and pushed along X at its top corners.
+            Point3[] corners = { P(0, 0, 0), P(1000, 0, 0), P(1000, 0, 1000), P(0, 0, 1000) };
+            double TopUx(Vector3? reference)
+            {
+                var (model, _) = Solve(new[] { ShellElement.FromPoints(corners, Steel, new CrossSection_Shell(10), reference) },
+                    new[] { Fix(corners[0]), Fix(corners[1]) },
+                    new Load[] { new PointLoad(corners[2], V(1000, 0, 0), Zero), new PointLoad(corners[3], V(1000, 0, 0), Zero) });
+                return model.Result.GetDisplacement(NodeAt(model, corners[2])).Ux;
+            }
+
+            double expected = TopUx(null);
+            Assert.True(expected > 0);
+            Assert.Equal(expected, TopUx(V(0, 1, 0)), 9);
         }
 
         [Fact]

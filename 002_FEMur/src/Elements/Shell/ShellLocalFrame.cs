@@ -119,8 +119,14 @@ namespace FEMur.Elements.Shell
                 // Reference vector too close to the normal — fall back to global Y
                 refVec = new Vector3(0.0, 1.0, 0.0);
                 ex = refVec - normal * Vector3.Dot(refVec, normal);
+                if (ex.Length() < 1e-3)
+                {
+                    // Normal also lies along global Y — fall back to global Z
+                    refVec = new Vector3(0.0, 0.0, 1.0);
+                    ex = refVec - normal * Vector3.Dot(refVec, normal);
+                }
             }
-            // X is normalized only after the fallback, so both paths give a unit axis.
+            // X is normalized only after the fallback, so every path gives a unit axis.
             ex = ex * (1.0 / ex.Length());
             // Y is the normal crossed with X, so it is at right angles to both X and the normal.
             Vector3 ey = Vector3.Cross(normal, ex);
