@@ -2,7 +2,7 @@
  * Model.Assemble as the plug-in's AssembleModel calls it, with parts located by geometry (id -1):
  * coincident points merge into one node, crossing beams are split with their element load and
  * joint carried over, supports and point loads given by position resolve to node ids, and a floor
- * load becomes element loads that carry its whole pressure.
+ * load becomes element loads that carry its whole pressure, with a warning where edge beams overlap.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -122,6 +122,20 @@ namespace FEMur.Tests
             Assert.Equal(4, edgeLoads.Select(l => l.ElementId).Distinct().Count());
             Assert.All(edgeLoads, l => Assert.Equal("LL", l.LoadCase));
             Assert.Equal(-0.001 * 2000 * 1000, edgeLoads.Sum(l => TotalZ(l, LengthOf(model, l.ElementId))), 6);
+        }
+
+        [Fact]
+        public void FloorLoadOnPartlyOverlappingEdgeBeams_WarnsOfDoubleCounting()
+        {
+            Point3[] c = { P(0, 0), P(2000, 0), P(2000, 1000), P(0, 1000) };
+            // The edge along y = 0 is covered by two beams that share the stretch from 800 to 1200.
+            var beams = new[] { Beam(c[0], P(1200, 0)), Beam(P(800, 0), c[1]), Beam(c[1], c[2]), Beam(c[2], c[3]), Beam(c[3], c[0]) };
+            var floor = new FloorLoad(c.ToList(), 0.001, FloorLoadMode.TwoWay, new Vector3(0, 0, -1), false, "LL");
+            var warnings = new List<string>();
+
+            Model.Assemble(beams, null, new Load[] { floor }, null, new ModelAssemblyOptions(0.001), warnings: warnings);
+
+            Assert.Contains(warnings, w => w.Contains("overlapping beam elements") && w.Contains("(0.0, 0.0, 0.0) to (2000.0, 0.0, 0.0)"));
         }
     }
 }

@@ -523,7 +523,7 @@ internal static class FloorLoadDistributor
     /// <summary>
     /// Sorts the collected intervals by start; the edge is fully covered when the first
     /// interval starts at the corner (within tolerance), consecutive intervals are gapless
-    /// (within tolerance), and the last one ends at the corner. An interval that ends
+    /// (within tolerance), and the last one ends at the corner. An interval that starts
     /// inside the already covered run by more than tolerance produces a
     /// double-counting warning.
     /// </summary>
@@ -545,7 +545,7 @@ internal static class FloorLoadDistributor
         for (int i = 1; i < sorted.Count; i++)
         {
             if (sorted[i].t0 > reached + tolerance) return false; // gap between beams
-            if (sorted[i].t1 < reached - tolerance)
+            if (sorted[i].t0 < reached - tolerance)
             {
                 warnings.Add(
                     $"FloorLoad: overlapping beam elements were found on the floor edge from " +
