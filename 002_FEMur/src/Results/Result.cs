@@ -220,7 +220,8 @@ namespace FEMur.Results
             // For example, cases named "DL" and "W" give the name "DL+W".
             var combined = new Result
             {
-                LoadCaseName = string.Join("+", results.Select(r => r.LoadCaseName))
+                LoadCaseName = string.Join("+", results.Select(r => r.LoadCaseName)),
+                IsCombinationCase = true
             };
 
             // Nodal displacements
