@@ -40,7 +40,7 @@ namespace FEMurGH.Common.UI
 
             var textBounds = new RectangleF(bounds.X + TextPadding, bounds.Y,
                 bounds.Width - TextPadding - ArrowAreaWidth, bounds.Height);
-            var format = new StringFormat
+            using var format = new StringFormat
             {
                 Alignment = StringAlignment.Near,
                 LineAlignment = StringAlignment.Center,

@@ -118,7 +118,7 @@ public class TrussElementAttributes : GH_ComponentAttributes
         Font smallFont = GH_FontServer.Small;
         using (var blackBrush = new SolidBrush(Color.Black))
         {
-            var stringFormat = new StringFormat
+            using var stringFormat = new StringFormat
             {
                 Alignment = StringAlignment.Center,
                 LineAlignment = StringAlignment.Near,

@@ -195,7 +195,7 @@ namespace FEMurGH.Components.Loads
             var smallFont = GH_FontServer.Small;
             using (var brush = new SolidBrush(Color.Black))
             {
-                var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+                using var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
 
                 // Labels sit above the checkboxes, centred on each one
                 float labelY = uiArea.Top + 7f;

@@ -420,7 +420,7 @@ public class BeamForceViewAttributes : GH_ComponentAttributes
 
         // 数値（所定桁数丸め）
         String text = FormatSliderValue(s.Get(), s.Decimals);
-        var sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+        using var sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
         using (var brush = new SolidBrush(SLIDER_TEXT_COLOR))
         {
             graphics.DrawString(text, SLIDER_VALUE_FONT, brush, track, sf);
@@ -441,7 +441,7 @@ public class BeamForceViewAttributes : GH_ComponentAttributes
         using (var whiteBrush = new SolidBrush(Color.White))
             graphics.FillRectangle(whiteBrush, box);
         graphics.DrawRectangle(Pens.Gray, box.X, box.Y, box.Width, box.Height);
-        var sf = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center };
+        using var sf = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center };
         using (var brush = new SolidBrush(Color.Black))
             graphics.DrawString(value, GH_FontServer.Small, brush, RectangleF.Inflate(box, -3, 0), sf);
     }

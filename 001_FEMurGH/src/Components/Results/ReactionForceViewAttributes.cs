@@ -257,7 +257,7 @@ public class ReactionForceViewAttributes : GH_ComponentAttributes
         cap.Render(graphics, Selected, Cmp.Locked, false);
         cap.Dispose();
 
-        var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+        using var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
         using var brush = new SolidBrush(TAB_TEXT_COLOR);
         graphics.DrawString(label, GH_FontServer.StandardBold, brush, area, format);
     }
@@ -271,7 +271,7 @@ public class ReactionForceViewAttributes : GH_ComponentAttributes
 
         Font f = GH_FontServer.Small;
         float rl = reactionGroupArea.Top + 2;
-        var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Near };
+        using var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Near };
         using var brush = new SolidBrush(TEXT_COLOR);
 
         DrawRadioWithLabel(graphics, f, brush, format, "Fx", fxRadio, rl, Cmp.ShowFx);

@@ -448,7 +448,7 @@ namespace FEMurGH.Components.Results
             DrawCheckBox(graphics, legendCheckBox, Cmp.ShowLegend);
 
             RenderGroupCapsule(graphics, componentsGroupArea);
-            StringFormat stringFormat = new StringFormat
+            using StringFormat stringFormat = new StringFormat
             {
                 Alignment = StringAlignment.Near,
                 LineAlignment = StringAlignment.Near,
@@ -574,7 +574,7 @@ namespace FEMurGH.Components.Results
                 graphics.FillRectangle(bg, box);
             }
             graphics.DrawRectangle(Pens.Gray, box.X, box.Y, box.Width, box.Height);
-            StringFormat fmt = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center };
+            using StringFormat fmt = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center };
             using (var textBrush = new SolidBrush(Color.Black))
             {
                 graphics.DrawString(value, GH_FontServer.Small, textBrush, RectangleF.Inflate(box, -3, 0), fmt);

@@ -395,7 +395,7 @@ namespace FEMurGH.Components.Results
             capsule.Render(graphics, Selected, Owner.Locked, false);
             capsule.Dispose();
 
-            var format = new StringFormat
+            using var format = new StringFormat
             {
                 Alignment = StringAlignment.Center,
                 LineAlignment = StringAlignment.Center
@@ -519,7 +519,7 @@ namespace FEMurGH.Components.Results
             float xPos = track.Left + (float)t * track.Width;
 
             string valueText = FormatSliderValue(value, s.Decimals);
-            var format = new StringFormat
+            using var format = new StringFormat
             {
                 Alignment = StringAlignment.Center,
                 LineAlignment = StringAlignment.Center
