@@ -28,9 +28,9 @@ namespace FEMurGH.Common.Utils
             if (model?.Results == null || model.Results.Count <= 1 || model.Elements == null)
                 return null;
 
-            bool hasStatermnetElements = model.Elements.OfType<StatusTrussElementBase>().Any();
+            bool hasStatusTrussElements = model.Elements.OfType<StatusTrussElementBase>().Any();
             bool hasCompressionOnlySprings = model.SurfaceSprings != null && model.SurfaceSprings.Any(s => s != null && s.CompressionOnly);
-            if (!hasStatermnetElements && !hasCompressionOnlySprings)
+            if (!hasStatusTrussElements && !hasCompressionOnlySprings)
                 return null;
 
             // A single (non-combination) case involves no superposition.
