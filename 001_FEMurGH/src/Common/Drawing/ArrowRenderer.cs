@@ -58,12 +58,12 @@ namespace FEMurGH.Common.Drawing
             }
 
             int arcPoints = 32;
-            double arc = Math.PI * 1.5 / arcPoints;
+            double angleStep = Math.PI * 1.5 / arcPoints;
             var points = new List<Point3d>();
 
             for (int i = 0; i <= arcPoints; i++)
             {
-                double angle = i * arc;
+                double angle = i * angleStep;
                 if (!moment.Clockwise) angle = -angle;
 
                 Vector3d direction = uVec * Math.Cos(angle) + vVec * Math.Sin(angle);
@@ -81,15 +81,15 @@ namespace FEMurGH.Common.Drawing
                 Point3d arrowEnd = points[points.Count - 1];
                 if (points.Count >= 2)
                 {
-                    Vector3d arrowStart = points[points.Count - 1] - points[points.Count - 2];
-                    arrowStart.Unitize();
+                    Vector3d tangent = points[points.Count - 1] - points[points.Count - 2];
+                    tangent.Unitize();
 
                     double arrowSize = moment.Radius * 0.3;
                     Vector3d toCenter = moment.Center - arrowEnd;
                     toCenter.Unitize();
 
-                    Vector3d arrowLeft = arrowStart * -arrowSize + toCenter * (arrowSize * 0.3);
-                    Vector3d arrowRight = arrowStart * -arrowSize - toCenter * (arrowSize * 0.3);
+                    Vector3d arrowLeft = tangent * -arrowSize + toCenter * (arrowSize * 0.3);
+                    Vector3d arrowRight = tangent * -arrowSize - toCenter * (arrowSize * 0.3);
 
                     display.DrawLine(arrowEnd, arrowEnd + arrowLeft, moment.Color, 3);
                     display.DrawLine(arrowEnd, arrowEnd + arrowRight, moment.Color, 3);

@@ -403,11 +403,11 @@ namespace FEMurGH.Common.Drawing
             private void AccumulateMirroredExtent(Point3d origin, Point3d deformed)
             {
                 if (!IncludeReference) return;
-                Point3d synced = origin + (origin - deformed);
+                Point3d mirrored = origin + (origin - deformed);
                 if (!_mirroredExtent.IsValid)
-                    _mirroredExtent = new BoundingBox(synced, synced);
+                    _mirroredExtent = new BoundingBox(mirrored, mirrored);
                 else
-                    _mirroredExtent.Union(synced);
+                    _mirroredExtent.Union(mirrored);
             }
 
             private Vector3d[]? ComputeVertexDeltas(Mesh? baseMesh, Mesh? deformedMesh)

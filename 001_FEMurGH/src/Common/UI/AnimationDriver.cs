@@ -78,10 +78,10 @@ internal sealed class AnimationDriver
             return;
         }
 
-        double now = _clock.Elapsed.TotalSeconds;
+        double elapsed = _clock.Elapsed.TotalSeconds;
         _clock.Restart();
 
-        _onTick(now * _getSpeed());
+        _onTick(elapsed * _getSpeed());
         RefreshPreview(_owner, _refreshCanvasOnTick == null || _refreshCanvasOnTick());
     }
 
