@@ -29,35 +29,32 @@ namespace FEMurGH.Common.Drawing
             // 범례 바 높이: 가용 높이에 크기 비율을 곱한다.
             int availH = Math.Max(1, vh - 100);
             int legendH = Math.Max(1, (int)(availH * Clamp01(size)));
-            int effTextHeight = textHeight;
-            int effTextHeight2 = Math.Max(6, textHeight - 2);
+            int labelTextHeight = Math.Max(6, textHeight - 2);
 
             // 범례 바가 화면 안에 들어가도록 좌표 범위를 제한한다.
-            int legendX2 = Math.Max(0, vw - legendW);
-            int legendY2 = offset;
-            int legendYMax = Math.Max(legendY2, vh - legendH - offset);
+            int legendXMax = Math.Max(0, vw - legendW);
+            int legendYMin = offset;
+            int legendYMax = Math.Max(legendYMin, vh - legendH - offset);
 
-            string effNumberFormat = numberFormat;
-
-            int legendX = (int)(legendX2 * Clamp01(locationX));
-            int legendY = legendY2 + (int)((legendYMax - legendY2) * Clamp01(locationY));
+            int legendX = (int)(legendXMax * Clamp01(locationX));
+            int legendY = legendYMin + (int)((legendYMax - legendYMin) * Clamp01(locationY));
 
             // 문자열 폭 추정: 글자 높이 × 폭비(~0.6) × 글자 수
             int estWidth = (int)((subtitle != null
                 ? Math.Max(title.Length, subtitle.Length)
-                : title.Length) * effTextHeight * 0.6);
+                : title.Length) * textHeight * 0.6);
             int textX = Math.Max(5, Math.Min(legendX, vw - estWidth - 75));
 
             // 제목은 범례 바 위, 부제는 제목 아래
             int titleY = subtitle != null
-                ? legendY - 20 - (effTextHeight + 6)
+                ? legendY - 20 - (textHeight + 6)
                 : legendY - 20;
             display.Draw2dText(title, Color.Black,
-                new Point2d(textX + 70, titleY), false, effTextHeight);
+                new Point2d(textX + 70, titleY), false, textHeight);
             if (subtitle != null)
             {
                 display.Draw2dText(subtitle, Color.Black,
-                    new Point2d(textX + 70, legendY - 20), false, effTextHeight);
+                    new Point2d(textX + 70, legendY - 20), false, textHeight);
             }
 
             if (!drawBar) return;
@@ -76,18 +73,17 @@ namespace FEMurGH.Common.Drawing
                 Color.Black, 2, Color.Transparent);
 
             // 값 라벨: 범례 바 오른쪽에 바 높이에 맞춰 배치한다.
-            double labelMax = maxValue;
             int labelX = legendX + legendW + 5;
-            display.Draw2dText(labelMax.ToString(effNumberFormat), Color.Black,
-                new Point2d(labelX, legendY), false, effTextHeight2);
-            display.Draw2dText((labelMax * 0.75).ToString(effNumberFormat), Color.Black,
-                new Point2d(labelX, legendY + legendH / 4 - 5), false, effTextHeight2);
-            display.Draw2dText((labelMax * 0.5).ToString(effNumberFormat), Color.Black,
-                new Point2d(labelX, legendY + legendH / 2 - 5), false, effTextHeight2);
-            display.Draw2dText((labelMax * 0.25).ToString(effNumberFormat), Color.Black,
-                new Point2d(labelX, legendY + legendH * 3 / 4 - 5), false, effTextHeight2);
+            display.Draw2dText(maxValue.ToString(numberFormat), Color.Black,
+                new Point2d(labelX, legendY), false, labelTextHeight);
+            display.Draw2dText((maxValue * 0.75).ToString(numberFormat), Color.Black,
+                new Point2d(labelX, legendY + legendH / 4 - 5), false, labelTextHeight);
+            display.Draw2dText((maxValue * 0.5).ToString(numberFormat), Color.Black,
+                new Point2d(labelX, legendY + legendH / 2 - 5), false, labelTextHeight);
+            display.Draw2dText((maxValue * 0.25).ToString(numberFormat), Color.Black,
+                new Point2d(labelX, legendY + legendH * 3 / 4 - 5), false, labelTextHeight);
             display.Draw2dText("0", Color.Black,
-                new Point2d(labelX, legendY + legendH - 10), false, effTextHeight2);
+                new Point2d(labelX, legendY + legendH - 10), false, labelTextHeight);
         }
 
         private static double Clamp01(double v) => Math.Max(0, Math.Min(1, v));
