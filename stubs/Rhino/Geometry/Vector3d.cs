@@ -18,9 +18,6 @@ namespace Rhino.Geometry
             Z = z;
         }
 
-        /// <summary>Copies a vector.</summary>
-        public Vector3d(Vector3d vector) : this(vector.X, vector.Y, vector.Z) { }
-
         /// <summary>X component.</summary>
         public double X { get; set; }
 

@@ -129,23 +129,23 @@ namespace FEMurGH.Common.Drawing
             double tf = tSection.t_f;
 
             // 重心y_c
-            double rectHeightH = H - tf;
-            double rectAreaF = B * tf;
-            double rectCenterYFTop = H - tf / 2;
-            double rectAreaW = tw * rectHeightH;
-            double rectCenterYWTop = rectHeightH / 2;
-            double centerOfGravityTopY = (rectAreaF * rectCenterYFTop + rectAreaW * rectCenterYWTop) / (rectAreaF + rectAreaW);
+            double webHeight = H - tf;
+            double flangeArea = B * tf;
+            double flangeCenterY = H - tf / 2;
+            double webArea = tw * webHeight;
+            double webCenterY = webHeight / 2;
+            double centerOfGravityTopY = (flangeArea * flangeCenterY + webArea * webCenterY) / (flangeArea + webArea);
 
             var pts = new List<Point3d>
             {
                 plane.PointAt(-B / 2,  H - centerOfGravityTopY),
                 plane.PointAt( B / 2,  H - centerOfGravityTopY),
-                plane.PointAt( B / 2,  rectHeightH - centerOfGravityTopY),
-                plane.PointAt( tw / 2, rectHeightH - centerOfGravityTopY),
+                plane.PointAt( B / 2,  webHeight - centerOfGravityTopY),
+                plane.PointAt( tw / 2, webHeight - centerOfGravityTopY),
                 plane.PointAt( tw / 2, 0.0 - centerOfGravityTopY),
                 plane.PointAt(-tw / 2, 0.0 - centerOfGravityTopY),
-                plane.PointAt(-tw / 2, rectHeightH - centerOfGravityTopY),
-                plane.PointAt(-B / 2,  rectHeightH - centerOfGravityTopY),
+                plane.PointAt(-tw / 2, webHeight - centerOfGravityTopY),
+                plane.PointAt(-B / 2,  webHeight - centerOfGravityTopY),
                 plane.PointAt(-B / 2,  H - centerOfGravityTopY)
             };
 
@@ -165,16 +165,16 @@ namespace FEMurGH.Common.Drawing
             double webArea = tw * webHeight;
             double flangeArea = B * tf;
             double centerOfGravityX = (webArea * (tw / 2) + 2 * flangeArea * (B / 2)) / (webArea + 2 * flangeArea);
-            double halfHeight = H / 2 - tf;
+            double innerHalfHeight = H / 2 - tf;
 
             var pts = new List<Point3d>
             {
                 plane.PointAt(0.0 - centerOfGravityX, H / 2),
                 plane.PointAt(B  - centerOfGravityX,  H / 2),
-                plane.PointAt(B  - centerOfGravityX,  halfHeight),
-                plane.PointAt(tw - centerOfGravityX,  halfHeight),
-                plane.PointAt(tw - centerOfGravityX,  -halfHeight),
-                plane.PointAt(B  - centerOfGravityX,  -halfHeight),
+                plane.PointAt(B  - centerOfGravityX,  innerHalfHeight),
+                plane.PointAt(tw - centerOfGravityX,  innerHalfHeight),
+                plane.PointAt(tw - centerOfGravityX,  -innerHalfHeight),
+                plane.PointAt(B  - centerOfGravityX,  -innerHalfHeight),
                 plane.PointAt(B  - centerOfGravityX,  -H / 2),
                 plane.PointAt(0.0 - centerOfGravityX, -H / 2),
                 plane.PointAt(0.0 - centerOfGravityX, H / 2)
@@ -276,8 +276,8 @@ namespace FEMurGH.Common.Drawing
             double halfWidth = width / 2;
             double halfHeight = height / 2;
 
-            Point3d pt1, pt2, pt3, pt4, center;
-            Vector3d startDir, endDir;
+            Point3d pt1, pt2, pt3, center;
+            Vector3d startDir;
             Arc arc;
 
             // 上辺（右から左）
@@ -289,7 +289,7 @@ namespace FEMurGH.Common.Drawing
             pt1 = plane.PointAt(-halfWidth + radius, halfHeight);
             center = plane.PointAt(-halfWidth, halfHeight);
             pt3 = plane.PointAt(-halfWidth, halfHeight - radius);
-            startDir = new Vector3d(center - pt1);
+            startDir = center - pt1;
             arc = new Arc(pt1, startDir, pt3);
             curves.Add(arc.ToNurbsCurve());
 
@@ -302,7 +302,7 @@ namespace FEMurGH.Common.Drawing
             pt1 = plane.PointAt(-halfWidth, -halfHeight + radius);
             center = plane.PointAt(-halfWidth, -halfHeight);
             pt3 = plane.PointAt(-halfWidth + radius, -halfHeight);
-            startDir = new Vector3d(center - pt1);
+            startDir = center - pt1;
             arc = new Arc(pt1, startDir, pt3);
             curves.Add(arc.ToNurbsCurve());
 
@@ -315,7 +315,7 @@ namespace FEMurGH.Common.Drawing
             pt1 = plane.PointAt(halfWidth - radius, -halfHeight);
             center = plane.PointAt(halfWidth, -halfHeight);
             pt3 = plane.PointAt(halfWidth, -halfHeight + radius);
-            startDir = new Vector3d(center - pt1);
+            startDir = center - pt1;
             arc = new Arc(pt1, startDir, pt3);
             curves.Add(arc.ToNurbsCurve());
 
@@ -328,7 +328,7 @@ namespace FEMurGH.Common.Drawing
             pt1 = plane.PointAt(halfWidth, halfHeight - radius);
             center = plane.PointAt(halfWidth, halfHeight);
             pt3 = plane.PointAt(halfWidth - radius, halfHeight);
-            startDir = new Vector3d(center - pt1);
+            startDir = center - pt1;
             arc = new Arc(pt1, startDir, pt3);
             curves.Add(arc.ToNurbsCurve());
 
