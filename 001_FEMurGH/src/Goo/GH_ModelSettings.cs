@@ -48,9 +48,9 @@ namespace FEMurGH.Goo
             if (source == null)
                 return false;
 
-            if (source is ModelSettings model)
+            if (source is ModelSettings settings)
             {
-                Value = model;
+                Value = settings;
                 return true;
             }
 

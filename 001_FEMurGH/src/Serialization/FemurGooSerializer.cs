@@ -264,12 +264,12 @@ namespace FEMurGH.Serialization
             var w = parent.CreateChunk(key);
             w.SetDouble("NodeTolerance", m.NodeTolerance);
 
-            WriteChunkList(w, "Nodes", m.Nodes, (n1, k, n) => WriteNode(n1, k, n));
-            WriteChunkList(w, "Elements", m.Elements, (n1, k, n) => WriteElement(n1, k, n));
-            WriteChunkList(w, "Supports", m.Supports, (n1, k, n) => WriteSupport(n1, k, n));
-            WriteChunkList(w, "SurfaceSprings", m.SurfaceSprings, (n1, k, n) => WriteSurfaceSpring(n1, k, n));
-            WriteChunkList(w, "Loads", m.Loads, (n1, k, n) => WriteLoad(n1, k, n));
-            WriteChunkList(w, "Joints", m.Joints, (n1, k, n) => WriteJoint(n1, k, n));
+            WriteChunkList(w, "Nodes", m.Nodes, (writer, k, item) => WriteNode(writer, k, item));
+            WriteChunkList(w, "Elements", m.Elements, (writer, k, item) => WriteElement(writer, k, item));
+            WriteChunkList(w, "Supports", m.Supports, (writer, k, item) => WriteSupport(writer, k, item));
+            WriteChunkList(w, "SurfaceSprings", m.SurfaceSprings, (writer, k, item) => WriteSurfaceSpring(writer, k, item));
+            WriteChunkList(w, "Loads", m.Loads, (writer, k, item) => WriteLoad(writer, k, item));
+            WriteChunkList(w, "Joints", m.Joints, (writer, k, item) => WriteJoint(writer, k, item));
         }
 
         /// <summary>Reads a <see cref="Model"/>; returns null when the chunk is absent. Empty lists stay empty (never null).</summary>

@@ -39,8 +39,7 @@ namespace FEMurGH.Common.UI
         {
             base.Layout ();
 
-            var compBounds = this.Bounds;
-            var bounds = GH_Convert.ToRectangle (compBounds);
+            var bounds = GH_Convert.ToRectangle (this.Bounds);
             bounds.Height += (int) UI_HEIGHT;
             this.Bounds = bounds;
 
@@ -75,23 +74,23 @@ namespace FEMurGH.Common.UI
             {
                 graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
-                var trackPath = new RectangleF(
+                var trackRect = new RectangleF(
                     track.X + TRACK_BORDER_WIDTH / 2,
                     track.Y + TRACK_BORDER_WIDTH / 2,
                     track.Width - TRACK_BORDER_WIDTH,
                     track.Height - TRACK_BORDER_WIDTH
                 );
 
-                using (var trackBack = CreateRoundedPath (trackPath, TRACK_CORNER_RADIUS))
+                using (var trackBack = CreateRoundedPath (trackRect, TRACK_CORNER_RADIUS))
                 using (var brush = new SolidBrush (TrackBackColor))
                 {
                     graphics.FillPath (brush, trackBack);
                 }
 
-                RenderFill (graphics, owner, trackPath);
-                RenderHighlight (graphics, trackPath);
+                RenderFill (graphics, owner, trackRect);
+                RenderHighlight (graphics, trackRect);
 
-                using (var trackBorder = CreateRoundedPath (trackPath, TRACK_CORNER_RADIUS))
+                using (var trackBorder = CreateRoundedPath (trackRect, TRACK_CORNER_RADIUS))
                 using (var pen = new Pen (TrackBorderColor, TRACK_BORDER_WIDTH))
                 {
                     graphics.DrawPath (pen, trackBorder);
@@ -103,7 +102,7 @@ namespace FEMurGH.Common.UI
             }
         }
 
-        private static void RenderFill (Graphics graphics, IProgressBarOwner owner, RectangleF trackPath)
+        private static void RenderFill (Graphics graphics, IProgressBarOwner owner, RectangleF trackRect)
         {
             double progress = owner.ProgressState == ProgressBarState.Idle ? 0 : owner.ProgressValue;
 
@@ -111,8 +110,8 @@ namespace FEMurGH.Common.UI
 
             if (progress > 1) progress = 1;
 
-            float trackWidth = trackPath.Width;
-            float trackHeight = trackPath.Height;
+            float trackWidth = trackRect.Width;
+            float trackHeight = trackRect.Height;
 
             if (trackWidth <= 0 || trackHeight <= 0) return;
 
@@ -123,38 +122,38 @@ namespace FEMurGH.Common.UI
             if (width < minWidth) width = minWidth;
             if (width > trackWidth) width = trackWidth;
 
-            var fillPath = new RectangleF(
-                trackPath.X,
-                trackPath.Y,
+            var fillRect = new RectangleF(
+                trackRect.X,
+                trackRect.Y,
                 width,
                 trackHeight
             );
 
-            using (var shape = CreateRoundedPath (fillPath, FILL_CORNER_RADIUS))
-            using (var brush = CreateGlossBrush (fillPath))
+            using (var shape = CreateRoundedPath (fillRect, FILL_CORNER_RADIUS))
+            using (var brush = CreateGlossBrush (fillRect))
             {
                 graphics.FillPath (brush, shape);
             }
         }
 
-        private static void RenderHighlight (Graphics graphics, RectangleF trackPath)
+        private static void RenderHighlight (Graphics graphics, RectangleF trackRect)
         {
-            float highlightY = trackPath.Y + TRACK_BORDER_WIDTH;
-            if (highlightY + HIGHLIGHT_HEIGHT > trackPath.Bottom) return;
+            float highlightY = trackRect.Y + TRACK_BORDER_WIDTH;
+            if (highlightY + HIGHLIGHT_HEIGHT > trackRect.Bottom) return;
 
             var state = graphics.Save ();
 
             try
             {
-                using (var trackClip = CreateRoundedPath (trackPath, TRACK_CORNER_RADIUS))
+                using (var trackClip = CreateRoundedPath (trackRect, TRACK_CORNER_RADIUS))
                     graphics.SetClip (trackClip, CombineMode.Intersect);
 
                 using (var brush = new SolidBrush (HighlightColor))
                     graphics.FillRectangle (
                         brush,
-                        trackPath.X,
+                        trackRect.X,
                         highlightY,
-                        trackPath.Width,
+                        trackRect.Width,
                         HIGHLIGHT_HEIGHT
                     );
             }
