@@ -20,7 +20,7 @@ namespace FEMur.Supports
     /// <param name="elementId">Id of the host shell element.</param>
     /// <param name="stiffness">Defining stiffness vector (N/mm³ × length = force/stroke convention).</param>
     /// <param name="local">True if the vector lives in the element's local frame.</param>
-    /// <param name="compressionOnly">True activates the SurfaceSpringNonlinear tension-loss loop (Phase-4a.3.2).</param>
+    /// <param name="compressionOnly">True activates the SurfaceSpringNonlinear tension-loss loop.</param>
     public sealed class SurfaceSpring : SupportBase
     {
         /// <summary>
@@ -49,7 +49,7 @@ namespace FEMur.Supports
 
         /// <summary>
         /// True activates per-node tension-loss iteration in <c>SurfaceSpringNonlinearSolver</c>
-        /// (Phase-4a.3.2). Linear solvers ignore this flag and treat the spring as bilateral.
+        /// Linear solvers ignore this flag and treat the spring as bilateral.
         /// </summary>
         public bool CompressionOnly { get; set; }
 
