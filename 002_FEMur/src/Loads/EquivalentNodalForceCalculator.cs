@@ -21,8 +21,7 @@ namespace FEMur.Loads
             double L = GetElementLength(element, nodes);
             GetShearPhi(element, L, out double phiY, out double phiZ);
             Vector<double> fe = BuildFixedEndForces(load, L, phiY, phiZ);
-            Vector<double> feMod = ApplyJointCondensation(fe, element, nodes, joint);
-            return feMod;
+            return ApplyJointCondensation(fe, element, nodes, joint);
         }
 
         /// <summary>

@@ -41,9 +41,9 @@ namespace FEMur.Loads
         /// </summary>
         public NodalMass() : base()
         {
-            // Same text as AnalysisSettingLoadCase; every constructor except the copy constructor
-            // sets it, either here or through Initialize.
-            LoadCase = "_NODALMASS"; // Special case name for nodal masses
+            // Every constructor except the copy constructor sets it, either here or through
+            // Initialize.
+            LoadCase = AnalysisSettingLoadCase; // Special case name for nodal masses
         }
 
         public NodalMass(Point3 position, Vector3 mass, Vector3 inertia) : base(position)
@@ -104,7 +104,7 @@ namespace FEMur.Loads
         {
             Mass = mass;
             Inertia = inertia;
-            LoadCase = "_NODALMASS"; // Special case name for nodal mass
+            LoadCase = AnalysisSettingLoadCase; // Special case name for nodal mass
         }
 
         /// <summary>

@@ -190,7 +190,7 @@ public sealed class EigenSolver
 
                 for (int k = 0; k < vNodal.Count; k++)
                 {
-                    if ((k % 6) <= 2)
+                    if ((k % dof) <= 2)
                         maxTrans = Math.Max(maxTrans, Math.Abs(vNodal[k]));
                     else
                         maxRot = Math.Max(maxRot, Math.Abs(vNodal[k]));

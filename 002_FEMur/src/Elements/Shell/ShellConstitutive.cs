@@ -38,9 +38,8 @@ internal static class ShellConstitutive
     /// </summary>
     public static Matrix<double> ShearWithResidualBending(double e, double nu, double t, double[] localX, double[] localY)
     {
-        const double CorrectionFactor = ShearCorrectionFactor;
         double g = e / (2 * (1 + nu));
-        double baseShear = CorrectionFactor * g * t;
+        double baseShear = ShearCorrectionFactor * g * t;
 
         if (!ShellFaceGeometry.TryPrincipalSpans(localX, localY, out double[] dir1, out double span1, out double[] dir2, out double span2))
         {
