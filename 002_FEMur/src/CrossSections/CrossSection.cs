@@ -216,23 +216,23 @@ namespace FEMur.CrossSections
             double a_flange = Math.Max(A_flange - t, 0);
             double b_lip = Math.Max(B_lip - t / 2.0, 0);
 
-            double z_web = H / 2.0 - t / 2.0;
-            double z_flange = t / 2.0;
+            double y_flange = H / 2.0 - t / 2.0;
+            double z_web = t / 2.0;
             double z_flange2 = A_flange - t / 2.0;
-            double z_lip = z_web - b_lip / 2.0;
+            double y_lip = y_flange - b_lip / 2.0;
 
             var parts = new List<Part>();
             // The web part sits at Z = t/2 and Y = 0, spanning h_web.
             parts.Add(new Part
             {
                 Area = h_web * t,
-                Z = z_flange,
+                Z = z_web,
                 Y = 0,
                 Iyy0 = t * h_web * h_web * h_web / 12.0,
                 Izz0 = h_web * t * t * t / 12.0
             });
 
-            // sign takes −1 and then +1, adding the two mirrored flanges at Y = ±z_web and Z =
+            // sign takes −1 and then +1, adding the two mirrored flanges at Y = ±y_flange and Z =
             // A_flange/2.
             for (int sign = -1; sign <= 1; sign += 2)
             {
@@ -240,20 +240,20 @@ namespace FEMur.CrossSections
                 {
                     Area = a_flange * t,
                     Z = A_flange / 2.0,
-                    Y = sign * z_web,
+                    Y = sign * y_flange,
                     Iyy0 = a_flange * t * t * t / 12.0,
                     Izz0 = t * a_flange * a_flange * a_flange / 12.0
                 });
             }
 
-            // The lips are added the same way, at Y = ±z_lip and Z = A_flange − t/2.
+            // The lips are added the same way, at Y = ±y_lip and Z = A_flange − t/2.
             for (int sign = -1; sign <= 1; sign += 2)
             {
                 parts.Add(new Part
                 {
                     Area = b_lip * t,
                     Z = z_flange2,
-                    Y = sign * z_lip,
+                    Y = sign * y_lip,
                     Iyy0 = t * b_lip * b_lip * b_lip / 12.0,
                     Izz0 = b_lip * t * t * t / 12.0
                 });

@@ -113,15 +113,15 @@ public sealed class ShellElement : ElementBase
     /// <inheritdoc />
     internal override void CalcLocalAxis(List<Node> nodes)
     {
-        var indexById = new Dictionary<int, Node>(nodes.Count);
+        var nodesById = new Dictionary<int, Node>(nodes.Count);
         foreach (var node in nodes)
         {
             // Duplicate IDs are ignored; the first node with a given ID wins.
-            if (!indexById.ContainsKey(node.Id))
-                indexById[node.Id] = node;
+            if (!nodesById.ContainsKey(node.Id))
+                nodesById[node.Id] = node;
         }
 
-        CalcLocalAxis(indexById);
+        CalcLocalAxis(nodesById);
     }
 
     /// <summary>
@@ -172,9 +172,9 @@ public sealed class ShellElement : ElementBase
         var shell = CrossSection as CrossSection_Shell
                     ?? throw new InvalidOperationException($"ShellElement ID {Id} requires a CrossSection_Shell.");
 
-        var halfThickness = shell.Thickness;
+        var shellThickness = shell.Thickness;
         // Zero or negative thickness would make the constitutive laws return degenerate or indefinite stiffness.
-        if (halfThickness <= 0)
+        if (shellThickness <= 0)
             throw new InvalidOperationException($"ShellElement ID {Id} requires a positive thickness.");
         if (Material == null)
             throw new InvalidOperationException($"ShellElement ID {Id} requires a Material.");
@@ -184,9 +184,9 @@ public sealed class ShellElement : ElementBase
 
         double youngsModulus = Material.E;
         double poissonsRatio = Material.Nu;
-        var membraneConstitutive = ShellConstitutive.Membrane(youngsModulus, poissonsRatio, halfThickness);
-        var bendingConstitutive = ShellConstitutive.Bending(youngsModulus, poissonsRatio, halfThickness);
-        var shearConstitutive = BuildShearConstitutive(frame, halfThickness);
+        var membraneConstitutive = ShellConstitutive.Membrane(youngsModulus, poissonsRatio, shellThickness);
+        var bendingConstitutive = ShellConstitutive.Bending(youngsModulus, poissonsRatio, shellThickness);
+        var shearConstitutive = BuildShearConstitutive(frame, shellThickness);
 
         var nodeCount = frame.NodeCount;
         Matrix<double> membraneUv;
@@ -209,7 +209,7 @@ public sealed class ShellElement : ElementBase
         // bending block and must add the drilling stiffness. Lift membrane to 3-DOF/node (u,v,rz) with rz=0 here.
         membrane = ExpandMembraneToDrillingDof(membraneUv, nodeCount);
 
-        thickness = halfThickness;
+        thickness = shellThickness;
     }
 
     private static Matrix<double> ExpandMembraneToDrillingDof(Matrix<double> membraneUv, int n)
@@ -284,11 +284,11 @@ public sealed class ShellElement : ElementBase
             local[6 * i + 2 + a, 6 * j + 2 + b] = bending[3 * i + a, 3 * j + b];
 
         // Add the drilling stiffness into the rz–rz block.
-        var shearModulus = Material.G * thickness;
+        var shearStiffness = Material.G * thickness;
         if (nodeCount == 4)
-            ShellDrilling.AddQuad4(local, frame.LocalX, frame.LocalY, shearModulus, DrillingStiffnessFactor);
+            ShellDrilling.AddQuad4(local, frame.LocalX, frame.LocalY, shearStiffness, DrillingStiffnessFactor);
         else
-            ShellDrilling.AddTri3(local, frame.LocalX, frame.LocalY, frame.ProjectedArea, shearModulus, DrillingStiffnessFactor);
+            ShellDrilling.AddTri3(local, frame.LocalX, frame.LocalY, frame.ProjectedArea, shearStiffness, DrillingStiffnessFactor);
 
         return local;
     }

@@ -94,11 +94,11 @@ public abstract class StatusTrussElementBase : TrussElement
 
         // Six DOFs per node. Only the translations, projected onto the local x axis, contribute to extension and compression.
         const int dofPerNode = 6;
-        var node2dx = globalDisplacements[nodeIndexJ * dofPerNode] - globalDisplacements[nodeIndexI * dofPerNode];
-        var node2dy = globalDisplacements[nodeIndexJ * dofPerNode + 1] - globalDisplacements[nodeIndexI * dofPerNode + 1];
-        var node2dz = globalDisplacements[nodeIndexJ * dofPerNode + 2] - globalDisplacements[nodeIndexI * dofPerNode + 2];
+        var dux = globalDisplacements[nodeIndexJ * dofPerNode] - globalDisplacements[nodeIndexI * dofPerNode];
+        var duy = globalDisplacements[nodeIndexJ * dofPerNode + 1] - globalDisplacements[nodeIndexI * dofPerNode + 1];
+        var duz = globalDisplacements[nodeIndexJ * dofPerNode + 2] - globalDisplacements[nodeIndexI * dofPerNode + 2];
 
-        return LocalAxisX[0] * node2dx + LocalAxisX[1] * node2dy + LocalAxisX[2] * node2dz;
+        return LocalAxisX[0] * dux + LocalAxisX[1] * duy + LocalAxisX[2] * duz;
     }
 
     /// <inheritdoc />

@@ -178,12 +178,12 @@ internal static class FloorLoadDistributor
             throw new InvalidOperationException("FloorLoad: the corner points are not coplanar.");
 
         var ex = Vector3.Normalize(e0);
-        var fy = Vector3.Cross(normal, ex);
+        var ey = Vector3.Cross(normal, ex);
         (double x, double y)[] xy = corners
             .Select(p =>
             {
                 var offset = ToVector(corners[0], p);
-                return (Vector3.Dot(offset, ex), Vector3.Dot(offset, fy));
+                return (Vector3.Dot(offset, ex), Vector3.Dot(offset, ey));
             })
             .ToArray();
         if (SegmentsIntersect(xy[0], xy[1], xy[2], xy[3], tolerance) ||
@@ -660,11 +660,11 @@ internal static class FloorLoadDistributor
         var bp2b = points[2].pos;
         var re1 = points[1].v - Lerp(bp1b);
         var re2 = points[2].v - Lerp(bp2b);
-        var l1l = Tent(bp2b, bp1b);
-        var l2r = Tent(bp1b, bp2b);
-        var det = 1 - l1l * l2r;
-        var w1 = (re1 - l1l * re2) / det;
-        var w2 = (re2 - l2r * re1) / det;
+        var tent2At1 = Tent(bp2b, bp1b);
+        var tent1At2 = Tent(bp1b, bp2b);
+        var det = 1 - tent2At1 * tent1At2;
+        var w1 = (re1 - tent2At1 * re2) / det;
+        var w2 = (re2 - tent1At2 * re1) / det;
         if (Math.Abs(w1) >= eps)
             AddLoad(floorLoad, elementId, w1, w1, bp1b, le - bp1b, dir, result);
         if (Math.Abs(w2) >= eps)

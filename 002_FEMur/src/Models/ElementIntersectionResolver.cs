@@ -372,7 +372,7 @@ internal static class ElementIntersectionResolver
         }
 
         int createdNodeCount = 0;
-        SortedSet<int> endpointNodeMatches = null;
+        SortedSet<int> unsplitElementIds = null;
         for (int i = 0; i < elementCount; i++)
         {
             LineGeometry lineA = geometries[i];
@@ -407,15 +407,15 @@ internal static class ElementIntersectionResolver
                 bool excludedB = siteB == SplitSite.Interior && !lineB.IsSplitTarget;
                 if (excludedA || excludedB)
                 {
-                    endpointNodeMatches ??= new SortedSet<int>();
+                    unsplitElementIds ??= new SortedSet<int>();
                     if (excludedA)
                     {
-                        endpointNodeMatches.Add(lineA.ElementId);
+                        unsplitElementIds.Add(lineA.ElementId);
                     }
 
                     if (excludedB)
                     {
-                        endpointNodeMatches.Add(lineB.ElementId);
+                        unsplitElementIds.Add(lineB.ElementId);
                     }
 
                     continue;
@@ -459,10 +459,10 @@ internal static class ElementIntersectionResolver
             infos.Add($"Intersection detection created {createdNodeCount} node(s) where line elements cross each other.");
         }
 
-        if (endpointNodeMatches != null && infos != null)
+        if (unsplitElementIds != null && infos != null)
         {
-            infos.Add($"Intersection detection did not split {endpointNodeMatches.Count} element(s) that are not " +
-                      $"beam elements (element ID(s): {string.Join(", ", endpointNodeMatches)}). " +
+            infos.Add($"Intersection detection did not split {unsplitElementIds.Count} element(s) that are not " +
+                      $"beam elements (element ID(s): {string.Join(", ", unsplitElementIds)}). " +
                       "Such elements (currently truss and tension/compression-only elements) have translational " +
                       "degrees of freedom only, so a new node at an interior intersection would have no out-of-plane " +
                       "stiffness and would turn a solvable model into a mechanism.");
@@ -476,17 +476,17 @@ internal static class ElementIntersectionResolver
             return;
         }
 
-        bool endA = siteA == SplitSite.StartNode;
-        bool endB = siteB == SplitSite.StartNode;
-        int nodeIdA = endA ? lineA.StartNodeId : lineA.EndNodeId;
-        int nodeIdB = endB ? lineB.StartNodeId : lineB.EndNodeId;
+        bool atStartA = siteA == SplitSite.StartNode;
+        bool atStartB = siteB == SplitSite.StartNode;
+        int nodeIdA = atStartA ? lineA.StartNodeId : lineA.EndNodeId;
+        int nodeIdB = atStartB ? lineB.StartNodeId : lineB.EndNodeId;
         if (nodeIdA == nodeIdB)
         {
             return;
         }
 
-        Point3 positionA = endA ? lineA.P0 : lineA.P1;
-        Point3 positionB = endB ? lineB.P0 : lineB.P1;
+        Point3 positionA = atStartA ? lineA.P0 : lineA.P1;
+        Point3 positionB = atStartB ? lineB.P0 : lineB.P1;
         double gap = Distance(positionA, positionB);
         if (gap <= tolerance)
         {

@@ -341,10 +341,10 @@ namespace FEMur.Results
             // contributes nothing. Because hi never exceeds xHi, full is above 1e-12 whenever the
             // division below runs.
             double hi = Math.Min(x, xHi);
-            double half = hi - xLo;
-            if (half <= 1e-12) return;
+            double width = hi - xLo;
+            if (width <= 1e-12) return;
             double full = xHi - xLo;
-            double h = half / 2.0;
+            double h = width / 2.0;
             double center = (xLo + hi) / 2.0;
             for (int k = 0; k < 3; k++)
             {
@@ -365,9 +365,9 @@ namespace FEMur.Results
             // Takes the first output of both calls, giving −∫₀ˣ p + (x/L)∫₀ᴸ p, which is zero at
             // both ends. For a uniform load over the full length the integral grows linearly, so
             // the correction is zero everywhere.
-            PolylineIntegrals(x, wStart, wEnd, a, b, L, out double ix1, out double _);
-            PolylineIntegrals(L, wStart, wEnd, a, b, L, out double iL1, out double _);
-            return -ix1 + (x / L) * iL1;
+            PolylineIntegrals(x, wStart, wEnd, a, b, L, out double ix0, out double _);
+            PolylineIntegrals(L, wStart, wEnd, a, b, L, out double iL0, out double _);
+            return -ix0 + (x / L) * iL0;
         }
 
         private static double ShearParticular(
@@ -377,8 +377,8 @@ namespace FEMur.Results
             // uniform w over the full length this is w·x − wL/2: −wL/2 at x = 0 and +wL/2 at x =
             // L.
             PolylineIntegrals(x, wStart, wEnd, a, b, L, out double ix0, out double _);
-            PolylineIntegrals(L, wStart, wEnd, a, b, L, out double _, out double iL0);
-            return ix0 - iL0 / L;
+            PolylineIntegrals(L, wStart, wEnd, a, b, L, out double _, out double iL1);
+            return ix0 - iL1 / L;
         }
 
         private static double MomentParticular(

@@ -35,13 +35,13 @@ internal sealed class NewmarkIntegrator
     {
         double g0 = 1.0 + newmarkGamma * rayleighBeta / (newmarkBeta * dt);
         double m0 = 1.0 / (newmarkBeta * dt * dt) + newmarkGamma * rayleighAlpha / (newmarkBeta * dt);
-        CompressedColumnStorage<double> khat = DynamicSystemAssembler.AddScaled(k, g0, m, m0);
-        if (khat.Values == null || khat.Values.Length == 0)
+        CompressedColumnStorage<double> kHatMatrix = DynamicSystemAssembler.AddScaled(k, g0, m, m0);
+        if (kHatMatrix.Values == null || kHatMatrix.Values.Length == 0)
             return null;
         SparseCholesky kHat;
         try
         {
-            kHat = SparseCholesky.Create(khat, ColumnOrdering.MinimumDegreeAtPlusA);
+            kHat = SparseCholesky.Create(kHatMatrix, ColumnOrdering.MinimumDegreeAtPlusA);
         }
         catch (Exception e) when (e.GetType() == typeof(Exception))
         {

@@ -85,11 +85,11 @@ namespace FEMur.Solver
             // in a valid diaphragm.  The master is the first node in the
             // diaphragm's node list with all in-plane DOFs active.
             //
-            // slaveDofSet: node indices already assigned to a diaphragm; a node
+            // assignedNodes: node indices already assigned to a diaphragm; a node
             // joins at most one diaphragm.
             // ------------------------------------------------------------------
-            var slaveDofSet   = new HashSet<int>();
-            var diaphragmSlaveNodes = new List<int>();  // nodeIdx of all diaphragm node members (for validation)
+            var assignedNodes = new HashSet<int>();
+            var diaphragmNodes = new List<int>();  // nodeIdx of all diaphragm node members (for validation)
 
             // slaveRelations: maps slave equation index → its dependent linear combination of master equations.
             var slaveRelations = new Dictionary<int, List<(int MasterEqIdx, double Coeff)>>();
@@ -103,7 +103,7 @@ namespace FEMur.Solver
                 foreach (int nid in dia.NodeIds)
                 {
                     int ni = cache.GetNodeIndex(nid);
-                    if (ni >= 0 && !slaveDofSet.Contains(ni) && !nodeIndices.Contains(ni))
+                    if (ni >= 0 && !assignedNodes.Contains(ni) && !nodeIndices.Contains(ni))
                         nodeIndices.Add(ni);
                 }
 
@@ -141,8 +141,8 @@ namespace FEMur.Solver
 
                 foreach (int ni in nodeIndices)
                 {
-                    slaveDofSet.Add(ni);
-                    diaphragmSlaveNodes.Add(ni);
+                    assignedNodes.Add(ni);
+                    diaphragmNodes.Add(ni);
 
                     if (ni == masterNodeIdx) continue;
 
@@ -180,7 +180,7 @@ namespace FEMur.Solver
             // Step 2: Validate that no in-plane support or load is applied to
             // a rigid-diaphragm node's in-plane DOF (that would over-constrain).
             // ------------------------------------------------------------------
-            ValidateNoInPlaneConstraints(model, dofMap, cache, diaphragmSlaveNodes);
+            ValidateNoInPlaneConstraints(model, dofMap, cache, diaphragmNodes);
 
             // ------------------------------------------------------------------
             // Step 3: Build reduced-to-full and full-to-reduced index maps.

@@ -140,12 +140,12 @@ internal sealed class TimeHistoryOutputRecorder
         double[] a, double[] force, double alpha, double betaR)
     {
         int n = u.Length;
-        var ratio = new double[n];
+        var uDamped = new double[n];
         for (int i = 0; i < n; i++)
-            ratio[i] = u[i] + betaR * v[i];
+            uDamped[i] = u[i] + betaR * v[i];
         var kTerm = new double[n];
         if (sys.MemberK.Values != null)
-            sys.MemberK.Multiply(ratio, kTerm);
+            sys.MemberK.Multiply(uDamped, kTerm);
 
         var reactions = new List<ReactionForce>();
         foreach (Support s in model.Supports)
