@@ -90,10 +90,10 @@ namespace FEMurGH.Components.Loads
                 Vector3d qeVector = qeInputs[Math.Min(i, qeCount - 1)];
                 Vector3d msVector = msInputs[Math.Min(i, msCount - 1)];
                 Vector3d meVector = meInputs[Math.Min(i, meCount - 1)];
-                FEMur.Geometry.Vector3 load4Dq = qsVector.ToFEMurVector3();
-                FEMur.Geometry.Vector3 load4Dm = qeVector.ToFEMurVector3();
-                FEMur.Geometry.Vector3 moment4Dm = msVector.ToFEMurVector3();
-                FEMur.Geometry.Vector3 moment4Dq = meVector.ToFEMurVector3();
+                FEMur.Geometry.Vector3 qStart = qsVector.ToFEMurVector3();
+                FEMur.Geometry.Vector3 qEnd = qeVector.ToFEMurVector3();
+                FEMur.Geometry.Vector3 mStart = msVector.ToFEMurVector3();
+                FEMur.Geometry.Vector3 mEnd = meVector.ToFEMurVector3();
 
                 FEMur.Loads.ElementLoad load = null;
 
@@ -101,12 +101,12 @@ namespace FEMurGH.Components.Loads
                 // 1. GH_Element型
                 if (input is GH_Element ghElement && ghElement.Value is LineElement lineElement)
                 {
-                    load = new FEMur.Loads.ElementLoad(lineElement, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                    load = new FEMur.Loads.ElementLoad(lineElement, qStart, qEnd, mStart, mEnd, getLocal);
                 }
                 // 2. LineElement型
                 else if (input is LineElement directElement)
                 {
-                    load = new FEMur.Loads.ElementLoad(directElement, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                    load = new FEMur.Loads.ElementLoad(directElement, qStart, qEnd, mStart, mEnd, getLocal);
                 }
                 // 3. ElementBase型 (基底クラス対応)
                 else if (input is ElementBase elementBase)
@@ -114,7 +114,7 @@ namespace FEMurGH.Components.Loads
                     // LineElementのみサポート（分布荷重はLineElementにしか作用できない）
                     if (elementBase is LineElement)
                     {
-                        load = new FEMur.Loads.ElementLoad(elementBase, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                        load = new FEMur.Loads.ElementLoad(elementBase, qStart, qEnd, mStart, mEnd, getLocal);
                     }
                     else
                     {
@@ -131,7 +131,7 @@ namespace FEMurGH.Components.Loads
                     {
                         if (int.TryParse(ghStr.Value, out elementId))
                         {
-                            load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                            load = new FEMur.Loads.ElementLoad(elementId, qStart, qEnd, mStart, mEnd, getLocal);
                         }
                         else
                         {
@@ -143,7 +143,7 @@ namespace FEMurGH.Components.Loads
                     else if (input is GH_Integer ghInt)
                     {
                         elementId = ghInt.Value;
-                        load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                        load = new FEMur.Loads.ElementLoad(elementId, qStart, qEnd, mStart, mEnd, getLocal);
                     }
                     // 整数値のdouble型（Grasshopper Number対応）
                     else if (input is GH_Number ghNum)
@@ -151,7 +151,7 @@ namespace FEMurGH.Components.Loads
                         if (Math.Abs(ghNum.Value - Math.Round(ghNum.Value)) < 1e-10)
                         {
                             elementId = (int)Math.Round(ghNum.Value);
-                            load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                            load = new FEMur.Loads.ElementLoad(elementId, qStart, qEnd, mStart, mEnd, getLocal);
                         }
                         else
                         {
@@ -163,7 +163,7 @@ namespace FEMurGH.Components.Loads
                     else if (input is int intElementId)
                     {
                         elementId = intElementId;
-                        load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                        load = new FEMur.Loads.ElementLoad(elementId, qStart, qEnd, mStart, mEnd, getLocal);
                     }
                     // 整数値のdouble型
                     else if (input is double doubleElementId)
@@ -171,7 +171,7 @@ namespace FEMurGH.Components.Loads
                         if (Math.Abs(doubleElementId - Math.Round(doubleElementId)) < 1e-10)
                         {
                             elementId = (int)Math.Round(doubleElementId);
-                            load = new FEMur.Loads.ElementLoad(elementId, load4Dq, load4Dm, moment4Dm, moment4Dq, getLocal);
+                            load = new FEMur.Loads.ElementLoad(elementId, qStart, qEnd, mStart, mEnd, getLocal);
                         }
                         else
                         {

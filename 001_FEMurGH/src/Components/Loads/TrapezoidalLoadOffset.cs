@@ -131,35 +131,33 @@ namespace FEMurGH.Components.Loads
                 if (kind == TargetKind.Element)
                 {
                     // Up-front length check for actual element
-                    double totalOffsetL = lineElement.Points != null && lineElement.Points.Count >= 2
+                    double elementLength = lineElement.Points != null && lineElement.Points.Count >= 2
                         ? lineElement.Points[0].DistanceTo(lineElement.Points[1])
                         : 0.0;
-                    if (totalOffsetL > 0 && oS + oE > totalOffsetL + 1e-6)
+                    if (elementLength > 0 && oS + oE > elementLength + 1e-6)
                     {
-                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Input[{i}]: OffsetStart + OffsetEnd ({oS + oE}) exceeds element length ({totalOffsetL}). Skipped.");
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Input[{i}]: OffsetStart + OffsetEnd ({oS + oE}) exceeds element length ({elementLength}). Skipped.");
                         continue;
                     }
 
                     // Check for potential discontinuity at the peak when offsets sum to length but qStart != qEnd
                     bool valuesDifferAtPeak = Math.Abs(qS.X - qE.X) > 1e-12 || Math.Abs(qS.Y - qE.Y) > 1e-12 || Math.Abs(qS.Z - qE.Z) > 1e-12;
-                    if ((totalOffsetL > 0 && Math.Abs((oS + oE) - totalOffsetL) < 1e-6) && valuesDifferAtPeak)
+                    if ((elementLength > 0 && Math.Abs((oS + oE) - elementLength) < 1e-6) && valuesDifferAtPeak)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Input[{i}]: a+b=L (triangle) with qStart != qEnd causes a discontinuity at the peak.");
                     }
 
-                    var load = new FEMur.Loads.ElementLoad(lineElement, qS, qE, mS, mE, oS, oE, local)
+                    elementLoad = new FEMur.Loads.ElementLoad(lineElement, qS, qE, mS, mE, oS, oE, local)
                     {
                         LoadCase = loadCase
                     };
-                    elementLoad = load;
                 }
                 else
                 {
-                    var load = new FEMur.Loads.ElementLoad(elementId, qS, qE, mS, mE, oS, oE, local)
+                    elementLoad = new FEMur.Loads.ElementLoad(elementId, qS, qE, mS, mE, oS, oE, local)
                     {
                         LoadCase = loadCase
                     };
-                    elementLoad = load;
                 }
 
                 loads.Add(elementLoad);

@@ -33,17 +33,17 @@ namespace FEMurGH.Components.Results
             if (forceType == BeamForceView.SectionForceType.None) return BeamForcePreview.Empty;
 
             // ElementId から ElementBase への辞書を構築。
-            Dictionary<int, FEMur.Elements.ElementBase> elementByDictionary = new Dictionary<int, FEMur.Elements.ElementBase>(model.Elements.Count);
+            Dictionary<int, FEMur.Elements.ElementBase> elementById = new Dictionary<int, FEMur.Elements.ElementBase>(model.Elements.Count);
             foreach (var element in model.Elements)
             {
-                if (!elementByDictionary.ContainsKey(element.Id)) elementByDictionary[element.Id] = element;
+                if (!elementById.ContainsKey(element.Id)) elementById[element.Id] = element;
             }
 
             // NodeId から Node への辞書を構築。
-            Dictionary<int, FEMur.Nodes.Node> nodeByDictionary = new Dictionary<int, FEMur.Nodes.Node>(model.Nodes.Count);
+            Dictionary<int, FEMur.Nodes.Node> nodeById = new Dictionary<int, FEMur.Nodes.Node>(model.Nodes.Count);
             foreach (var node in model.Nodes)
             {
-                if (!nodeByDictionary.ContainsKey(node.Id)) nodeByDictionary[node.Id] = node;
+                if (!nodeById.ContainsKey(node.Id)) nodeById[node.Id] = node;
             }
 
             bool isMoment = forceType == BeamForceView.SectionForceType.Mx ||
@@ -61,9 +61,9 @@ namespace FEMurGH.Components.Results
 
             foreach (var stress in result.ElementStresses)
             {
-                if (!elementByDictionary.TryGetValue(stress.ElementId, out var element) || element.NodeIds == null || element.NodeIds.Count < 2)
+                if (!elementById.TryGetValue(stress.ElementId, out var element) || element.NodeIds == null || element.NodeIds.Count < 2)
                     continue;
-                if (!nodeByDictionary.TryGetValue(element.NodeIds[0], out var node_i) || !nodeByDictionary.TryGetValue(element.NodeIds[1], out var node_j))
+                if (!nodeById.TryGetValue(element.NodeIds[0], out var node_i) || !nodeById.TryGetValue(element.NodeIds[1], out var node_j))
                     continue;
 
                 int divisions = ResolveDivisions(node_i, node_j, contourSegmentLength);
@@ -143,7 +143,7 @@ namespace FEMurGH.Components.Results
 
                     var geomPtsBase = new List<R.Point3d>();
                     var geomPtsOffset = new List<R.Point3d>();
-                    var dispValues = new List<double>();
+                    var forceValues = new List<double>();
 
                     for (int d = 0; d <= divisions; d++)
                     {
@@ -155,14 +155,14 @@ namespace FEMurGH.Components.Results
 
                         geomPtsBase.Add(pt);
                         geomPtsOffset.Add(offsetPt);
-                        dispValues.Add(val);
+                        forceValues.Add(val);
                     }
 
                     if (showFilled)
                     {
                         for (int d = 0; d < divisions; d++)
                         {
-                            var filled = CreateFilledDiagram(geomPtsBase[d], geomPtsOffset[d], geomPtsOffset[d + 1], geomPtsBase[d + 1], dispValues[d], dispValues[d + 1], preview.ColorMinValue, preview.ColorMaxValue);
+                            var filled = CreateFilledDiagram(geomPtsBase[d], geomPtsOffset[d], geomPtsOffset[d + 1], geomPtsBase[d + 1], forceValues[d], forceValues[d + 1], preview.ColorMinValue, preview.ColorMaxValue);
                             preview.FilledMeshes.Add(filled);
                         }
                     }
@@ -175,18 +175,18 @@ namespace FEMurGH.Components.Results
                         double offsetDist = p_i.DistanceTo(p_j) * 0.1;
 
                         // 始
-                        double v0 = component.ConvertSectionForceValue(dispValues[0], isMoment);
+                        double v0 = component.ConvertSectionForceValue(forceValues[0], isMoment);
                         var txtPt0 = geomPtsOffset[0] + elemVec * offsetDist - normal * 0.03;
                         preview.Labels.Add(new LabelDot { Location = txtPt0, Text = component.FormatDisplayValue(v0), TextColor = D.Color.Black, BgColor = D.Color.Transparent });
 
                         // 中央
                         int mid = divisions / 2;
-                        double vm = component.ConvertSectionForceValue(dispValues[mid], isMoment);
+                        double vm = component.ConvertSectionForceValue(forceValues[mid], isMoment);
                         var txtPtM = geomPtsOffset[mid] - normal * 0.03;
                         preview.Labels.Add(new LabelDot { Location = txtPtM, Text = component.FormatDisplayValue(vm), TextColor = D.Color.Black, BgColor = D.Color.Transparent });
 
                         // 終
-                        double v2 = component.ConvertSectionForceValue(dispValues[divisions], isMoment);
+                        double v2 = component.ConvertSectionForceValue(forceValues[divisions], isMoment);
                         string label2 = component.FormatDisplayValue(v2);
                         double textScale = 6.0;
                         double textWidth = System.Math.Min(label2.Length * textScale, offsetDist);
@@ -319,17 +319,11 @@ namespace FEMurGH.Components.Results
                 var colZero = System.Drawing.Color.FromArgb(alpha, GetColor(0.0, minValue, maxValue));
                 var colPj = System.Drawing.Color.FromArgb(alpha, GetColor(value_j, minValue, maxValue));
 
-                var c_PiToA0 = colPi;
-                var c_PiToA1 = colZero;
-                var c_PjToA1 = colPj;
-                var c_PiToA3 = colPi;
-                var c_PjToA4 = colPj;
-
-                mesh.VertexColors.Add(c_PiToA0);
-                mesh.VertexColors.Add(c_PiToA1);
-                mesh.VertexColors.Add(c_PjToA1);
-                mesh.VertexColors.Add(c_PiToA3);
-                mesh.VertexColors.Add(c_PjToA4);
+                mesh.VertexColors.Add(colPi);
+                mesh.VertexColors.Add(colZero);
+                mesh.VertexColors.Add(colPj);
+                mesh.VertexColors.Add(colPi);
+                mesh.VertexColors.Add(colPj);
 
                 mesh.Normals.ComputeNormals();
 
