@@ -108,7 +108,7 @@ public class ElementLoad : GH_Component
         {
             var currentElemOrId = elementsOrIds[Math.Min(i, elemCount - 1)];
             var currentLoad = loadDirections[Math.Min(i, loadCount - 1)].ToFEMurVector3();
-            var dummyMomentEnd = new Vector3(0, 0, 0);
+            var zeroMoment = new Vector3(0, 0, 0);
 
             // Object型に対して個別にElementLoadを作成
             FEMur.Loads.ElementLoad? femurLoad = null;
@@ -116,13 +116,13 @@ public class ElementLoad : GH_Component
             // Case 1: GH_Element型の場合
             if (currentElemOrId is GH_Element ghElement && ghElement.Value is LineElement lineElement)
             {
-                femurLoad = new FEMur.Loads.ElementLoad(lineElement, currentLoad, dummyMomentEnd, isLocal);
+                femurLoad = new FEMur.Loads.ElementLoad(lineElement, currentLoad, zeroMoment, isLocal);
             }
 
             // Case 2: 要素型の場合
             else if (currentElemOrId is LineElement lineEl)
             {
-                femurLoad = new FEMur.Loads.ElementLoad(lineEl, currentLoad, dummyMomentEnd, isLocal);
+                femurLoad = new FEMur.Loads.ElementLoad(lineEl, currentLoad, zeroMoment, isLocal);
             }
             
             // Case 3: 抽象要素型の場合
@@ -130,7 +130,7 @@ public class ElementLoad : GH_Component
             {
                 if (elBase is LineElement)
                 {
-                    femurLoad = new FEMur.Loads.ElementLoad(elBase, currentLoad, dummyMomentEnd, isLocal);
+                    femurLoad = new FEMur.Loads.ElementLoad(elBase, currentLoad, zeroMoment, isLocal);
                 }
                 else
                 {
@@ -150,7 +150,7 @@ public class ElementLoad : GH_Component
                 {
                     if (int.TryParse(ghString.Value, out elementId))
                     {
-                        femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, dummyMomentEnd, isLocal);
+                        femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, zeroMoment, isLocal);
                     }
                     else
                     {
@@ -165,14 +165,14 @@ public class ElementLoad : GH_Component
                 else if (currentElemOrId is GH_Integer ghInt)
                 {
                     elementId = ghInt.Value;
-                    femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, dummyMomentEnd, isLocal);
+                    femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, zeroMoment, isLocal);
                 } else if (currentElemOrId is GH_Number ghNum)
                 {
                     var doubleValue = ghNum.Value;
                     if (Math.Abs(doubleValue - Math.Round(doubleValue)) < 1e-10)
                     {
                         elementId = (int)Math.Round(doubleValue);
-                        femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, dummyMomentEnd, isLocal);
+                        femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, zeroMoment, isLocal);
                     }
                     else
                     {
@@ -186,7 +186,7 @@ public class ElementLoad : GH_Component
                 else if (currentElemOrId is int intValue)
                 {
                     elementId = intValue;
-                    femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, dummyMomentEnd, isLocal);
+                    femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, zeroMoment, isLocal);
                 }
 
                 // Sub-case 4.4: 数値の場合（整数変換チェック）
@@ -195,7 +195,7 @@ public class ElementLoad : GH_Component
                     if (Math.Abs(dblValue - Math.Round(dblValue)) < 1e-10)
                     {                        
                         elementId = (int)Math.Round(dblValue);
-                        femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, dummyMomentEnd, isLocal);
+                        femurLoad = new FEMur.Loads.ElementLoad(elementId, currentLoad, zeroMoment, isLocal);
                     }
                     else
                     {

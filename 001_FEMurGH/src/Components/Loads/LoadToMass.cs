@@ -61,13 +61,13 @@ namespace FEMurGH.Components.Loads
             DA.GetDataList(1, factors);
 
             // Build the load case entries from the names and factors.
-            var entries = FEMur.Loads.LoadToMass.TryBuildEntries(loadCaseNames, factors,
+            var succeeded = FEMur.Loads.LoadToMass.TryBuildEntries(loadCaseNames, factors,
                 out var built, out var buildError, out var buildWarnings);
 
             foreach (var w in buildWarnings)
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, w);
 
-            if (!entries)
+            if (!succeeded)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, buildError);
                 return;

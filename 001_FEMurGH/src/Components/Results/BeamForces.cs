@@ -75,13 +75,13 @@ namespace FEMurGH.Components.Results
                 return;
             }
 
-            Result combNamedResult = LoadCaseCombiner.Combine(model, loadCaseNames, out List<string> warnings);
+            Result combinedResult = LoadCaseCombiner.Combine(model, loadCaseNames, out List<string> warnings);
             foreach (var w in warnings) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, w);
 
             var superposWarn = FEMurGH.Common.Utils.SuperpositionGuard.GetWarning(model, loadCaseNames);
             if (superposWarn != null) AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, superposWarn);
 
-            if (combNamedResult == null || combNamedResult.ElementStresses == null || combNamedResult.ElementStresses.Count == 0)
+            if (combinedResult == null || combinedResult.ElementStresses == null || combinedResult.ElementStresses.Count == 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No element stresses available for the specified load cases.");
                 DA.SetData(0, model);
@@ -105,7 +105,7 @@ namespace FEMurGH.Components.Results
             var momentsJ = new List<Vector3d>();
 
             // 断面力抽出
-            ExtractSectionForcesFromResult(model, combNamedResult, targetElementIds, forcesI, momentsI, forcesMid, momentsMid, forcesJ, momentsJ);
+            ExtractSectionForcesFromResult(model, combinedResult, targetElementIds, forcesI, momentsI, forcesMid, momentsMid, forcesJ, momentsJ);
 
             // 出力
             DA.SetData(0, model);

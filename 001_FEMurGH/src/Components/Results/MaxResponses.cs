@@ -189,14 +189,14 @@ public class MaxResponses : GH_Component
         List<int> enveloped = FilterByEnvelope(nodeIds, env.NodeIds, "envelope");
 
         var nodeT = new List<RG.Vector3d>(enveloped.Count);
-        var nodeTmax = new List<RG.Vector3d>(enveloped.Count);
+        var nodeTime = new List<RG.Vector3d>(enveloped.Count);
         var nodeR = new List<RG.Vector3d>(enveloped.Count);
 
         foreach (int n in enveloped)
         {
             ComponentEnvelope t = env.GetNode(n, quantity);
             nodeT.Add(new RG.Vector3d(t.Get(0).MaxAbs, t.Get(1).MaxAbs, t.Get(2).MaxAbs));
-            nodeTmax.Add(new RG.Vector3d(
+            nodeTime.Add(new RG.Vector3d(
                 t.Get(0).TimeAtMaxAbs,
                 t.Get(1).TimeAtMaxAbs,
                 t.Get(2).TimeAtMaxAbs));
@@ -205,14 +205,14 @@ public class MaxResponses : GH_Component
 
         List<int> supports = FilterByEnvelope(nodeIds, env.SupportNodeIds, "reaction envelope");
         var reactionMax = new List<RG.Vector3d>(supports.Count);
-        var reactionT = new List<RG.Vector3d>(supports.Count);
+        var reactionTime = new List<RG.Vector3d>(supports.Count);
         var reactionM = new List<RG.Vector3d>(supports.Count);
 
         foreach (int n in supports)
         {
             ComponentEnvelope r = env.GetReaction(n);
             reactionMax.Add(new RG.Vector3d(r.Get(0).MaxAbs, r.Get(1).MaxAbs, r.Get(2).MaxAbs));
-            reactionT.Add(new RG.Vector3d(
+            reactionTime.Add(new RG.Vector3d(
                 r.Get(0).TimeAtMaxAbs,
                 r.Get(1).TimeAtMaxAbs,
                 r.Get(2).TimeAtMaxAbs));
@@ -266,12 +266,12 @@ public class MaxResponses : GH_Component
 
         DA.SetDataList(0, enveloped);
         DA.SetDataList(1, nodeT);
-        DA.SetDataList(2, nodeTmax);
+        DA.SetDataList(2, nodeTime);
         DA.SetDataList(3, nodeR);
 
         DA.SetDataList(4, supports);
         DA.SetDataList(5, reactionMax);
-        DA.SetDataList(6, reactionT);
+        DA.SetDataList(6, reactionTime);
         DA.SetDataList(7, reactionM);
 
         DA.SetDataList(8, elementIds);

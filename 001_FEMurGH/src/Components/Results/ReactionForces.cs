@@ -271,11 +271,11 @@ namespace FEMurGH.Components.Results
         {
             foreach (int nodeId in targetNodeIds)
             {
-                var rFResult = result.ReactionForces.FirstOrDefault(r => r.NodeId == nodeId);
-                if (rFResult != null)
+                var reaction = result.ReactionForces.FirstOrDefault(r => r.NodeId == nodeId);
+                if (reaction != null)
                 {
-                    reactionForces.Add(new Vector3d(rFResult.Fx, rFResult.Fy, rFResult.Fz));
-                    reactionMoments.Add(new Vector3d(rFResult.Mx, rFResult.My, rFResult.Mz));
+                    reactionForces.Add(new Vector3d(reaction.Fx, reaction.Fy, reaction.Fz));
+                    reactionMoments.Add(new Vector3d(reaction.Mx, reaction.My, reaction.Mz));
                 }
                 else
                 {

@@ -273,8 +273,8 @@ namespace FEMurGH.Components.Results
             preview.ColorMaxValue = maxValue;
 
             double range = maxValue - minValue;
-            double tol = Math.Max(Math.Abs(minValue), Math.Abs(maxValue));
-            double eps = tol < 1e-6 ? 1e-6 : tol * 0.01;
+            double absMax = Math.Max(Math.Abs(minValue), Math.Abs(maxValue));
+            double eps = absMax < 1e-6 ? 1e-6 : absMax * 0.01;
             bool isConstant = range < eps;
 
             for (int m = 0; m < meshes.Count; m++)
@@ -607,8 +607,8 @@ namespace FEMurGH.Components.Results
             double visualMin = _preview.ColorMinValue;
             double visualMax = _preview.ColorMaxValue;
             double rangeScale = visualMax - visualMin;
-            double tolScale = Math.Max(Math.Abs(visualMin), Math.Abs(visualMax));
-            double epsScale = tolScale < 1e-6 ? 1e-6 : tolScale * 0.01;
+            double absMaxScale = Math.Max(Math.Abs(visualMin), Math.Abs(visualMax));
+            double epsScale = absMaxScale < 1e-6 ? 1e-6 : absMaxScale * 0.01;
             bool isConstant = rangeScale < epsScale;
 
             int segments = 50;

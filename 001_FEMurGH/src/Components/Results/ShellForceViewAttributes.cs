@@ -947,8 +947,8 @@ namespace FEMurGH.Components.Results
         {
             GH_Canvas canvas = Instances.ActiveCanvas;
             PointF canvasPt = new PointF(anchor.Left, anchor.Bottom);
-            PointF screenPt = canvas.Viewport.ProjectPoint(canvasPt);
-            var screenLocation = canvas.PointToScreen(System.Drawing.Point.Round(screenPt));
+            PointF viewportPoint = canvas.Viewport.ProjectPoint(canvasPt);
+            var screenLocation = canvas.PointToScreen(System.Drawing.Point.Round(viewportPoint));
             menu.Show(screenLocation);
         }
     }

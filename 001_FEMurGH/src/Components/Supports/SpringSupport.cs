@@ -78,11 +78,11 @@ namespace FEMurGH.Components.Supports
                 }
 
                 // Grasshopper point
-                if (value is GH_Point femurPoint)
+                if (value is GH_Point ghPoint)
                 {
                     // Rhino coordinates are copied into FEMur's own Point3 so the support model
                     // needs no Rhino types.
-                    positions.Add(new Point3(femurPoint.Value.X, femurPoint.Value.Y, femurPoint.Value.Z));
+                    positions.Add(new Point3(ghPoint.Value.X, ghPoint.Value.Y, ghPoint.Value.Z));
                     continue;
                 }
 
