@@ -81,7 +81,7 @@ public class DeconstructBeamElement : GH_Component
         var crossSection = beamElement.CrossSection;
 
         // Extract beta angle
-        var betaAngle = ((LineElement)beamElement).BetaAngle;
+        var betaAngle = beamElement.BetaAngle;
 
         // Set outputs
         DA.SetData(0, elementId);

@@ -81,7 +81,7 @@ public class DeconstructTrussElement : GH_Component
         var crossSection = trussElement.CrossSection;
 
         // Extract beta angle
-        var betaAngle = ((LineElement)trussElement).BetaAngle;
+        var betaAngle = trussElement.BetaAngle;
 
         // Set outputs
         DA.SetData(0, elementId);

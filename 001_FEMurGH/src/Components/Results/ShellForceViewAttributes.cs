@@ -289,8 +289,7 @@ namespace FEMurGH.Components.Results
             float groupLeft = bounds.Left + COMPONENT_MARGIN_HORIZONTAL;
             float groupWidth = bounds.Width - (COMPONENT_MARGIN_HORIZONTAL * 2f);
 
-            float labelW = SLIDER_LABEL_WIDTH;
-            float trackLeft = bounds.Left + MENU_LEFT_MARGIN + labelW;
+            float trackLeft = bounds.Left + MENU_LEFT_MARGIN + SLIDER_LABEL_WIDTH;
             float trackRight = bounds.Right - CONTROL_FILL_MARGIN - SLIDER_RIGHT_MARGIN;
             float trackW = MathF.Max(20f, trackRight - trackLeft);
 
@@ -326,13 +325,11 @@ namespace FEMurGH.Components.Results
             float groupLeft = bounds.Left + COMPONENT_MARGIN_HORIZONTAL;
             float groupWidth = bounds.Width - (COMPONENT_MARGIN_HORIZONTAL * 2f);
 
-            float labelW = SLIDER_LABEL_WIDTH;
-            float trackLeft = bounds.Left + MENU_LEFT_MARGIN + labelW;
+            float trackLeft = bounds.Left + MENU_LEFT_MARGIN + SLIDER_LABEL_WIDTH;
             float trackRight = bounds.Right - CONTROL_FILL_MARGIN - SLIDER_RIGHT_MARGIN;
             float trackW = MathF.Max(20f, trackRight - trackLeft);
 
-            float valueLabelW = VALUE_BOX_WIDTH;
-            float valueBoxX = bounds.Right - CONTROL_FILL_MARGIN - valueLabelW - SLIDER_RIGHT_MARGIN;
+            float valueBoxX = bounds.Right - CONTROL_FILL_MARGIN - VALUE_BOX_WIDTH - SLIDER_RIGHT_MARGIN;
 
             float y = startY;
 
