@@ -537,7 +537,7 @@ namespace FEMurGH.Components.Joints
         private void LayoutCheckBoxes(RectangleF capsule, out RectangleF rxBox, out RectangleF ryBox, out RectangleF rzBox)
         {
             // Center the group of checkboxes
-            float boxSize = 9f; // 直径 for drawing
+            float boxSize = CHECKBOX_SIZE; // 直径 for drawing
             float spacing = 20f;
             float totalWidth = 3 * ITEM_WIDTH + 2 * SPACING;
 

@@ -157,7 +157,7 @@ namespace FEMurGH.Components.Loads
 
             // Calculate element positions using relative layout
             // Single line: [X] [Y] [Z]
-            float elementWidth = ITEM_WIDTH + 2; // 20px per element
+            float elementWidth = ITEM_WIDTH + SPACING; // 20px per element
             float totalWidth = elementWidth * 3 - SPACING; // 58px
 
             // Center the elements horizontally

@@ -822,7 +822,7 @@ namespace FEMurGH.Components.Results
 
         private bool SliderHitTest(SliderSpec s, PointF loc)
         {
-            RectangleF hit = RectangleF.Inflate(s.Track, 3f, 2f);
+            RectangleF hit = RectangleF.Inflate(s.Track, SLIDER_HANDLE_RADIUS, 2f);
             return hit.Contains(loc);
         }
 

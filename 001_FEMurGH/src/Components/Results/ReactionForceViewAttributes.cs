@@ -176,7 +176,7 @@ public class ReactionForceViewAttributes : GH_ComponentAttributes
         myRadio = new RectangleF(groupStartX + 4 * RADIO_SPACING, labelTop, RADIO_SIZE, RADIO_SIZE);
         mzRadio = new RectangleF(groupStartX + 5 * RADIO_SPACING, labelTop, RADIO_SIZE, RADIO_SIZE);
 
-        reactionGroupArea = new RectangleF(x, startY - 2, width, LABEL_HEIGHT + 15 + 2);
+        reactionGroupArea = new RectangleF(x, startY - 2, width, LABEL_HEIGHT + LINE_HEIGHT_NORMAL + 2);
 
         float dropdownY = startY + LABEL_HEIGHT + LINE_HEIGHT_NORMAL + 2;
         float halfWidth = width / 2 - 1;
@@ -526,7 +526,7 @@ public class ReactionForceViewAttributes : GH_ComponentAttributes
     }
 
     private bool SliderHitTest(SliderSpec s, PointF loc)
-        => RectangleF.Inflate(s.Track, 3, 2).Contains(loc);
+        => RectangleF.Inflate(s.Track, SLIDER_HANDLE_RADIUS, 2).Contains(loc);
 
     private void UpdateSliderFromMouse(SliderSpec s, float mouseX)
     {

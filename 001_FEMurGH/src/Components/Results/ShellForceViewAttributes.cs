@@ -273,12 +273,12 @@ namespace FEMurGH.Components.Results
             float sepY = radioTopY + 60 + COMPONENT_SEPARATOR_HEIGHT / 2f;
             _componentSeparatorBounds = new RectangleF(contentLeft, sepY, contentRight - contentLeft, 0f);
 
-            float unitY = radioTopY + ComponentRowCount * LINE_HEIGHT_NORMAL + 6 + UNIT_SPACING;
+            float unitY = radioTopY + ComponentRowCount * LINE_HEIGHT_NORMAL + COMPONENT_SEPARATOR_HEIGHT + UNIT_SPACING;
             float ddHalf = (bounds.Width - 2 * COMPONENT_MARGIN_HORIZONTAL) / 2f - 1f;
             _forceUnitDropdownBounds = new RectangleF(groupLeft, unitY, ddHalf, UNIT_DROPDOWN_HEIGHT);
             _lengthUnitDropdownBounds = new RectangleF(groupLeft + ddHalf + UNIT_SPACING, unitY, ddHalf, UNIT_DROPDOWN_HEIGHT);
 
-            float groupContentHeight = ComponentRowCount * LINE_HEIGHT_NORMAL + 6 + COMPONENT_CELL_INNER_GAP + UNIT_DROPDOWN_HEIGHT;
+            float groupContentHeight = ComponentRowCount * LINE_HEIGHT_NORMAL + COMPONENT_SEPARATOR_HEIGHT + COMPONENT_CELL_INNER_GAP + UNIT_DROPDOWN_HEIGHT;
             componentsGroupArea = new RectangleF(groupLeft, radioTopY - COMPONENT_CELL_INNER_GAP, groupWidth, groupContentHeight + COMPONENT_CELL_INNER_GAP);
 
             return startY + COMPONENTS_CONTENT_HEIGHT;

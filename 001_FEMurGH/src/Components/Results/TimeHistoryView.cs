@@ -447,7 +447,7 @@ public class TimeHistoryView : GH_Component
     public double TextSize { get; set; } = DefaultTextSize;
     public int DisplayDecimals { get; set; } = DefaultDisplayDecimals;
     public double LegendLocationX { get; set; } = 0.95;
-    public double LegendSize { get; set; } = 1.0;
+    public double LegendSize { get; set; } = DefaultLegendSize;
 
     public override bool Write(GH_IWriter writer)
     {

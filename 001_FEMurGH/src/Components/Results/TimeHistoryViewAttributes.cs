@@ -150,7 +150,7 @@ namespace FEMurGH.Components.Results
             var bounds = GH_Convert.ToRectangle(Bounds);
             float topY = bounds.Bottom;
 
-            float totalHeight = 4f;
+            float totalHeight = SECTION_GAP;
             totalHeight += TAB_HEIGHT;
             if (Cmp.IsDisplayTabExpanded)
                 totalHeight += SECTION_GAP + DISPLAY_CONTENT_HEIGHT;
@@ -286,7 +286,7 @@ namespace FEMurGH.Components.Results
                 PLAY_BUTTON_SIZE,
                 PLAY_BUTTON_SIZE);
             animationSpeedTextRect = new RectangleF(
-                playButton.Right + 4f,
+                playButton.Right + PLAY_BUTTON_GAP,
                 currentY,
                 ANIMATION_SPEED_TEXT_WIDTH,
                 LINE_HEIGHT_NORMAL);
