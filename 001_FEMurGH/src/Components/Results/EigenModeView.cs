@@ -32,6 +32,9 @@ namespace FEMurGH.Components.Results
         public const double MinAnimationSpeed = 0.1;
         public const double MaxAnimationSpeed = 10.0;
         private const int DOF_PER_NODE = 6;
+
+        /// <summary>With AutoScale the peak modal translation is drawn this fraction of the model diagonal.</summary>
+        private const double AutoScaleRatio = 0.1;
         private double _modeT = 0;
         private double _modeF = 0;
         private double _modeMeffX;
@@ -186,7 +189,7 @@ namespace FEMurGH.Components.Results
 
             // AutoScale makes the peak modal translation reach 10% of the model diagonal.
             double modelDiagonal = DeformedShapeBuilder.ComputeModelDiagonal(model);
-            double targetRatio = modelDiagonal > 0 ? modelDiagonal * MinAnimationSpeed / maxMode : 1.0;
+            double targetRatio = modelDiagonal > 0 ? modelDiagonal * AutoScaleRatio / maxMode : 1.0;
             double effectiveScale = (UseAutoScale ? targetRatio : 1.0) * Scale;
 
             _shape = DeformedShapeBuilder.Build(model, displacements, effectiveScale, new DeformedShapeOptions
