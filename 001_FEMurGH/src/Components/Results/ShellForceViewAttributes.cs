@@ -906,7 +906,7 @@ namespace FEMurGH.Components.Results
                     menu.Close();
                 }
             };
-            menu.Closed += (s, e) => { Commit(); menu.BeginInvoke((System.Action)menu.Dispose); };
+            menu.Closed += (s, e) => Commit();
 
             menu.Items.Add(textBox);
             ShowMenuAt(menu, anchor);
@@ -923,7 +923,6 @@ namespace FEMurGH.Components.Results
                 item.Click += (s, e) => { Cmp.SelectedForceUnit = unit; Cmp.ExpireSolution(true); };
                 menu.Items.Add(item);
             }
-            menu.Closed += (s, e) => menu.BeginInvoke((System.Action)menu.Dispose);
             ShowMenuAt(menu, _forceUnitDropdownBounds);
         }
 
@@ -936,7 +935,6 @@ namespace FEMurGH.Components.Results
                 item.Click += (s, e) => { Cmp.SelectedLengthUnit = unit; Cmp.ExpireSolution(true); };
                 menuL.Items.Add(item);
             }
-            menuL.Closed += (s, e) => menuL.BeginInvoke((System.Action)menuL.Dispose);
             ShowMenuAt(menuL, _lengthUnitDropdownBounds);
         }
 
@@ -946,6 +944,7 @@ namespace FEMurGH.Components.Results
             PointF canvasPt = new PointF(anchor.Left, anchor.Bottom);
             PointF viewportPoint = canvas.Viewport.ProjectPoint(canvasPt);
             var screenLocation = canvas.PointToScreen(System.Drawing.Point.Round(viewportPoint));
+            menu.Closed += (s, e) => menu.BeginInvoke((System.Action)menu.Dispose);
             menu.Show(screenLocation);
         }
     }
