@@ -48,7 +48,7 @@ namespace FEMur.Supports
         public bool Local { get; set; } = true;
 
         /// <summary>
-        /// True activates per-node tension-loss iteration in <c>SurfaceSpringNonlinearSolver</c>
+        /// True activates per-node tension-loss iteration in <c>SurfaceSpringNonlinearSolver</c>.
         /// Linear solvers ignore this flag and treat the spring as bilateral.
         /// </summary>
         public bool CompressionOnly { get; set; }
